@@ -1,0 +1,31 @@
+using DorveDor.Enums;
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace DriveMaster.Src.EtherCATMonitor
+{
+    /// <summary>
+    /// 将PDO类型转换为示意图
+    /// </summary>
+    public class CurveShowToImageConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            OBJ_READ showType = (OBJ_READ)value;
+            if (showType == OBJ_READ.RXPDO)
+            {
+                return "Img/Receive.png";
+            }
+            else
+            {
+                return "Img/Transmit.png";
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,146 @@
+using DorveDor;
+using DorveDor.Enums;
+using DorveDor.INFO;
+using DorveDor.JsonHandle;
+using DorveDor.Property;
+using DeviceAdapter.Adapter;
+using DeviceAdapter.Core;
+using DriveMaster.User;
+using DriveProUserAuthority;
+using DriveProUserAuthority.ViewModels.MotorSetting;
+using DriveProUserAuthority.WorkContext;
+using HandyControl.Data;
+using HandyControl.Tools.Command;
+using HandyControl.ViewModel;
+using MotorDatabaseLib;
+using MotorDatabaseLib.Shared;
+using MotorDatabaseLib.SharedMotor;
+using MotorDatabaseLib.ViewModels;
+using MotorDatabaseLib.ViewModels.Motor;
+using MotorDatabaseLib.Views;
+using MotorDatabaseLib.Wpf;
+using NLog;
+using System;
+using System.ComponentModel;
+using System.Data;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Media.TextFormatting;
+using System.Windows.Threading;
+using WPFLocalizeExtension.Attributes;
+using WPFLocalizeExtension.Engine;
+using WPFLocalizeExtension.Extensions;
+
+namespace DriveMaster
+{
+    /// <summary>
+    ///     MainWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class MainWindow : Window, IComponentConnector, INotifyPropertyChanged, IStyleConnector
+    {
+        private async Task<bool> ExecuteWriteRAM(Meta m)
+        {
+            if (m.ThisTypeName == "ByteMeta")
+            {
+                var ByteOffset = m.Index;
+                var Address = m.Address;
+                var CurrentSelected = m.CurrentSelected;
+
+                var svr = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr.Where(i => i.Address == Address)
+                    .FirstOrDefault();
+
+                if (svr != null)
+                {
+                    //只有读取了参数 才会有参数值
+
+                    //将当前读到的参数赋值到CD类对象里面
+                    var isRead = await XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1,
+                        [(ushort)m.Address], "");
+
+                    if (isRead)
+                    {
+                        svr = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr.Where(i => i.Address == Address)
+                            .FirstOrDefault();
+                        var val = new uint[4]
+                        {
+                            svr.ByteSet[0], svr.ByteSet[1], svr.ByteSet[2], svr.ByteSet[3]
+                        };
+
+                        if (val[ByteOffset] != CurrentSelected?.Item1)
+                        {
+                            var ByteDesc = svr.ByteDescription[ByteOffset].Split('\n');
+                            ByteDesc.ToList().ForEach(i => { MessageBox.Show($"{i},\t读取的值为：{CurrentSelected?.Item2}"); });
+                        }
+                        else
+                        {
+                            if (m.Child?.Count > 0)
+                            {
+                                m.Child.Where(i => i.ClassStyle == "ss-ByteValue")
+                                    .ToList()
+                                    .ForEach(c =>
+                                    {
+                                        //对当前几个字节参数进行赋值
+                                        var svr = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr
+                                            .Where(x => x.Address == c.Address)
+                                            .FirstOrDefault();
+
+                                        if (svr != null)
+                                        {
+                                            var task = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]
+                                                ?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1,
+                                                [(ushort)c.Address], "");
+
+                                            //这里需要判断下类型
+                                            if (c.ThisTypeName == "ByteMeta")
+                                            {
+                                                var val = svr.ByteSet[c.Index];
+
+                                                if (c is ByteMeta byteMeta)
+                                                    c.CurrentSelected = byteMeta.Items?
+                                                        .Where(w => w.Item1 == val)
+                                                        .FirstOrDefault();
+                                            }
+                                            else
+                                            {
+                                                MessageBox.Show("编码器参数需要扩展");
+                                            }
+                                        }
+                                    });
+                            }
+                        }
+                    }
+                }
+            }
+            else if (m.ThisTypeName == "TextMeta")
+            {
+                var drive = vm.CurrentAxisInfo == null
+                    ? XYItemControl.CDX
+                    : XYItemControl.lsCDX[vm.CurrentAxisInfo.Index];
+
+                var svr = drive?.Data.Svr.Where(i => i.Address == m.Address)
+                    .FirstOrDefault();
+
+                if (svr != null)
+                {
+                    //将当前读到的参数赋值到CD类对象里面
+                    var isRead = await drive.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1,
+                        [(ushort)m.Address], "");
+
+                    if (isRead)
+                    {
+                        svr = drive.Data.Svr
+                            .Where(i => i.Address == m.Address).FirstOrDefault();
+
+                        m.RawRestorDefault = svr.Value;
+                        m.RawValue = m.RawRestorDefault;
+                    }
+                }
+            }
+
+            return await Task.FromResult(true);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace DriveMaster
+{
+	public partial class WinTryRun : Window
+	{
+	}
+}
