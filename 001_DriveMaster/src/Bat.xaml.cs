@@ -66,7 +66,7 @@ namespace DriveMaster
                 messageAG.DisplayName = string.Empty;
                 // A single connection object serves all axes; setting Axis and calling
                 // Subscription before Connect retargets it to the next axis.
-                DorveDor.DorveDor dorveDor = new DorveDor.DorveDor(null, 0, 0);
+                DorveDor dorveDor = new DorveDor(null, 0, 0);
                 List<BackData> listData = new List<BackData>();
                 bool sta = await dorveDor.OpenCOM(com);
                 if (!sta)
@@ -234,7 +234,7 @@ namespace DriveMaster
             }, Dispatcher.CurrentDispatcher);
         }
 
-        public async Task<bool> ReadAllServoParameter(DorveDor.DorveDor dorveDor)
+        public async Task<bool> ReadAllServoParameter(DorveDor dorveDor)
         {
             bool sta = true;
             // Parameters are read in batches of at most 16 indices, which are positions 0 to cun-1
@@ -287,7 +287,7 @@ namespace DriveMaster
                     return;
                 }
                 messageAG.DisplayName = string.Empty;
-                DorveDor.DorveDor dorveDor = new DorveDor.DorveDor(null, 0, 0);
+                DorveDor dorveDor = new DorveDor(null, 0, 0);
                 bool sta = await dorveDor.OpenCOM(com);
                 if (!sta)
                 {
@@ -368,7 +368,7 @@ namespace DriveMaster
 
         }
 
-        public async Task<bool> WriteAllServoParameter(DorveDor.DorveDor dorveDor,List<SvrData> list)
+        public async Task<bool> WriteAllServoParameter(DorveDor dorveDor,List<SvrData> list)
         {
             bool sta = true;
             // With an empty list, d is Infinity, the loop is skipped and progress is set to 100.

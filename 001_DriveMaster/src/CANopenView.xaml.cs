@@ -9,7 +9,7 @@
  * replacing the lists.
  */
 #define CODE_ANALYSIS
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -4,7 +4,7 @@
  * checks the text's length and its uniqueness against the other drives in lsCDX, writes it with
  * IDWrite at high priority, reports the result, and then calls IDRead.
  */
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using System;
 using System.Windows;
 using System.Windows.Controls;

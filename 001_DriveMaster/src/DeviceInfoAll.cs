@@ -8,9 +8,7 @@
  * by the constructor.
  */
 using DorveDor;
-using DorveDor.Data;
-using DorveDor.Property;
-using DriveSupport.Control;
+using static DorveDor.Property;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -110,7 +108,7 @@ namespace DriveMaster
         /// Entries of lstNum are zero-based axis numbers, and position i in lstNum pairs with
         /// lstCD[i]. curID indexes each drive's lsID or lsVer list, and isID picks between them.
         /// </summary>
-        public DeviceInfoAll(List<int> lstNum, List<DorveDor.DorveDor>? lstCD, int curID, IDInformation? mdc, bool isID)
+        public DeviceInfoAll(List<int> lstNum, List<DorveDor>? lstCD, int curID, IDInformation? mdc, bool isID)
         {
             IDInfoAxisCur = mdc;
             // Example: lstNum = [0, 2], two drives, curID 3, isID true. Axis 1 gets

@@ -1,6 +1,4 @@
-using DorveDor.Property;
-using DriveMaster.Property;
-using MLRuntime.NeuralLab;
+using static DorveDor.Property;
 using Newtonsoft.Json;
 using NLog;
 using NLog.Config;
@@ -17,8 +15,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using static DorveDor.Enums;
-using static MLRuntime.NeuralLab.MLNeuronNetwork;
-using static OfflineAutoTuning.Files.FilesInfo;
 
 namespace DriveMaster
 {

@@ -4,9 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
-using DriveMaster.Converter;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties;
 using MotorDatabaseLib;
 

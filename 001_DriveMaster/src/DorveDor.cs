@@ -16,8 +16,8 @@ using System.IO;
 using System.Threading.Tasks;
 using NLog;
 using System.Collections.ObjectModel;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 
 namespace DriveMaster
 {

@@ -7,14 +7,10 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Linq;
 using DorveDor;
-using DorveDor.Core;
-using DorveDor.Database;
-using DorveDor.Enums;
-using DorveDor.Property;
-using DorveDor.TextBoxDecimal;
-using DriveMaster.Pages;
+using static DorveDor.Database;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using NLog;
-using static DorveDor.Database.Database;
 
 namespace DriveMaster
 {
@@ -85,7 +81,7 @@ namespace DriveMaster
             Logger.Info(desc);
         }
 
-        public static void ShowMsgbox(DorveDor.DorveDor _cdx)
+        public static void ShowMsgbox(DorveDor _cdx)
         {
         }
 
@@ -95,7 +91,7 @@ namespace DriveMaster
         /// <param name="_cdx">需要初始化的对象</param>
         /// <param name="nCode">1为强制重新加载数据库并读取数据</param>
         /// <returns>成功或失败</returns>
-        public static async Task<bool> DorveDor_InitAsync(DorveDor.DorveDor _cdx, int nCode)
+        public static async Task<bool> DorveDor_InitAsync(DorveDor _cdx, int nCode)
         {
             bool sta = false;
             if (_cdx == null)
@@ -103,7 +99,7 @@ namespace DriveMaster
                 MessageBox.Show("创建线程失败");
                 return sta;
             }
-            sta = await _cdx.VersionRead("", DorveDor.CommunicationProtocol.CommandPriorityLevel.High);
+            sta = await _cdx.VersionRead("", CommunicationProtocol.CommandPriorityLevel.High);
 
             if (sta)
             {
@@ -114,7 +110,7 @@ namespace DriveMaster
             if (nCode == 1 || _cdx.Data.Info.ID.SerialNumber.Value != _cdx.SN)
             {
                 sta = await DorveDor_ReLoadDB(_cdx);
-                sta = await _cdx.VersionRead("", DorveDor.CommunicationProtocol.CommandPriorityLevel.High);
+                sta = await _cdx.VersionRead("", CommunicationProtocol.CommandPriorityLevel.High);
                 if (!sta)
                 {
                 }
@@ -247,7 +243,7 @@ namespace DriveMaster
                             }
                             if (ExitThreadPro)
                                 break;
-                            DorveDor.DorveDor _cdx = (Main.dic_CDX[portNum])[keyArr[i]];
+                            DorveDor _cdx = (Main.dic_CDX[portNum])[keyArr[i]];
                             try
                             {
                                 if (_cdx.IsOpen)
@@ -256,7 +252,7 @@ namespace DriveMaster
 
                                     if (_cdx.IsDeviceInit)
                                     {
-                                        sta = await _cdx.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT, false, "", DorveDor.CommunicationProtocol.CommandPriorityLevel.High);
+                                        sta = await _cdx.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT, false, "", CommunicationProtocol.CommandPriorityLevel.High);
                                         if (!sta)
                                         {
                                             continue;
@@ -350,7 +346,7 @@ namespace DriveMaster
         /// 产品初始化相关,初始化读取参数只是为了值的传承，无实际意义
         /// </summary>
         /// <param name="_cdx"></param>
-        public static async void DorveDor_InitEx(DorveDor.DorveDor _cdx)
+        public static async void DorveDor_InitEx(DorveDor _cdx)
         {
             if (_cdx == null) return;
 
@@ -388,7 +384,7 @@ namespace DriveMaster
         /// 重进该程序，防止重新插拔导致的监视对象软复位
         /// </summary>
         /// <param name="_cdx"></param>
-        public static async Task<bool> DorveDor_ReConnect(DorveDor.DorveDor _cdx)
+        public static async Task<bool> DorveDor_ReConnect(DorveDor _cdx)
         {
             if (_cdx == null)
             {
@@ -396,7 +392,7 @@ namespace DriveMaster
             }
             bool sta = false;
             /// 连接驱动器
-            sta = await _cdx.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT, false, "", DorveDor.CommunicationProtocol.CommandPriorityLevel.High);
+            sta = await _cdx.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT, false, "", CommunicationProtocol.CommandPriorityLevel.High);
             Logger.Info("Connect, " + _cdx.LastRxStatus);
             if (!sta) { return false; }
             if (_cdx.dbName.Contains("7L"))
@@ -428,7 +424,7 @@ namespace DriveMaster
             return true;
         }
 
-        public static void DistinguishSetDBFile(int type, DorveDor.DorveDor _cdx)
+        public static void DistinguishSetDBFile(int type, DorveDor _cdx)
         {
             string tName;
             switch (type)
@@ -485,7 +481,7 @@ namespace DriveMaster
             Database_GetMonitorProp(_cdx, tName, ref _cdx.Data.Mon);
         }
 
-        public static bool SetDBFile(DorveDor.DorveDor _cdx, ref string msg)
+        public static bool SetDBFile(DorveDor _cdx, ref string msg)
         {
             string[] strArr = null;
             string tmpModel = "";
@@ -623,7 +619,7 @@ namespace DriveMaster
             return isOK;
         }
 
-        public static async Task<bool> DorveDor_ReLoadDB(DorveDor.DorveDor _cdx)
+        public static async Task<bool> DorveDor_ReLoadDB(DorveDor _cdx)
         {
             /// 标准物理参数内容
             string msg = "";
@@ -823,12 +819,12 @@ namespace DriveMaster
                     Database_GetSysEnumSta(_cdx, tableName, ref _cdx.Data.lsECFOSF);
                 }
             }
-            if (DorveDor.Database.Database.lsencInnerFaults.Count == 0)
+            if (Database.lsencInnerFaults.Count == 0)
             {
                 tableName = "V1.0.0.0_Enum_Enc_Inner_Fault";
                 if (Database_TableExists(_cdx, tableName))
                 {
-                    Database_GetEncEnumSta(_cdx, tableName, DorveDor.Database.Database.lsencInnerFaults);
+                    Database_GetEncEnumSta(_cdx, tableName, Database.lsencInnerFaults);
                 }
             }
             if (_cdx.Data.dicSpecificMonitorAddr.Count == 0)
@@ -874,14 +870,14 @@ namespace DriveMaster
 
             if (_cdx.Data.Mon.Count > 195 && !_cdx.isCurDeviceCDRA)
             {
-                DorveDor.Database.Database.lsFaultCodeOfPoleLocationError = _cdx.Data.Mon[195].Description[0];
+                Database.lsFaultCodeOfPoleLocationError = _cdx.Data.Mon[195].Description[0];
             }
 
             _cdx.Data.MonRefreshOneTime.Clear();
             _cdx.Data.lstMonRefreshAlwaysNormalAddress.Clear();
             Database_GetMonRefreshAlwaysAndOneTime(_cdx, ref _cdx.Data.MonRefreshOneTime, ref _cdx.Data.lstMonRefreshAlwaysNormalAddress);
 
-            DorveDor.Property.MonitorSta tmpMonSta = _cdx.Data.MonSta;
+            MonitorSta tmpMonSta = _cdx.Data.MonSta;
             /// 标准DI信息
             tableName = ver.IoDatabase + "_Bit_StandDataIO";
             if (!Database_TableExists(_cdx, tableName))
@@ -1156,7 +1152,7 @@ namespace DriveMaster
             return true;
         }
 
-        public static void LoadMonitorUnitSel(DorveDor.DorveDor _cdx)
+        public static void LoadMonitorUnitSel(DorveDor _cdx)
         {
             string filePath = @"C:\Users\Public\Documents\DriveMaster\MainConfig.xml";
             try
@@ -1206,7 +1202,7 @@ namespace DriveMaster
             }
         }
 
-        public static async Task<bool?> ClearRepowerOrSoftResetFlag(DorveDor.DorveDor _cdx)
+        public static async Task<bool?> ClearRepowerOrSoftResetFlag(DorveDor _cdx)
         {
             if (!_cdx.Data.dicSpecificMonitorAddr.ContainsKey("SystemInternalState"))
             {

@@ -15,10 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Data;
 using System.Data.SQLite;
-using Gloryontech.WpfNumtelControl;
 using System.Windows.Threading;
-using Gma.System.MouseKeyHook;
-using DriveMaster.Src.DevController;
 using System.Windows.Controls.Primitives;
 
 namespace DriveMaster

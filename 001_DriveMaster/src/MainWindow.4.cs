@@ -10,8 +10,8 @@ using System.Windows.Input;
 
 using System.Threading.Tasks;
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 
 using System.Management;
 using Newtonsoft.Json;
@@ -19,7 +19,7 @@ using Newtonsoft.Json;
 using System.Windows.Threading;
 using DriveMaster.Src.FailureTrace;
 using MotorDatabaseLib;
-using CommunicationProtocol;
+using static CommunicationProtocol;
 using System.Dynamic;
 
 using System.Windows.Media.Animation;
@@ -918,12 +918,12 @@ namespace DriveMaster
                         }
                     }
                     if (CDX.wTrace.WindowState == WindowState.Minimized) CDX.wTrace.WindowState = WindowState.Normal;
-                    CDX.wTrace.btnStart.Click += new RoutedEventHandler(Abcd_Click);
+                    if (!listTrac.Contains(CDX.wTrace)) CDX.wTrace.btnStart.Click += new RoutedEventHandler(Abcd_Click);
                     AddToWindowInfo(CDX.wTrace, true, CDX.PortNumber, CDX.Axis);
                     Global.gUser.SetControlAuthority(CDX.wTrace, CDX, (int)gLogin.User.UserType);
                     CDX.wTrace.Focus();
                     CDX.wTrace.Show();
-                    listTrac.Add(CDX.wTrace);
+                    if (!listTrac.Contains(CDX.wTrace)) listTrac.Add(CDX.wTrace);
                     break;
                 #endregion
 

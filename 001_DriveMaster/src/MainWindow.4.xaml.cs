@@ -1,13 +1,8 @@
 using DorveDor;
-using DorveDor.Alarming;
-using DorveDor.Enums;
-using MLRuntime;
-using DriveMaster.Help;
-using MotionInterface;
+using static DorveDor.Enums;
 using MotorDatabaseLib;
 using MotorDatabaseLib.SharedMotor;
 using MotorDatabaseLib.ViewModels;
-using DriverState;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -20,20 +15,12 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using DriveProUserAuthority;
-using Wpf.Ui.Controls;
-using Wpf.Ui.Controls.Window;
-using MessageTpLib.Windows;
 using static CommunicationProtocol;
 using System.Windows.Controls;
 using System.Windows.Media.TextFormatting;
 using System.CodeDom.Compiler;
-using DriveProVersion_1.ViewModels.SoftUpdateViewModels.Services;
 using Window = System.Windows.Window;
-using static DriveMaster.SoftUpdateHelper;
 using MessageBox = System.Windows.MessageBox;
-using DriveProVersion_1.ViewModels.SoftUpdateViewModels;
-using only4;
 
 
 namespace DriveMaster

@@ -1,24 +1,10 @@
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.INFO;
-using DorveDor.JsonHandle;
-using DorveDor.Property;
-using DeviceAdapter.Adapter;
-using DeviceAdapter.Core;
-using DriveMaster.User;
-using DriveProUserAuthority;
-using DriveProUserAuthority.ViewModels.MotorSetting;
-using DriveProUserAuthority.WorkContext;
-using HandyControl.Data;
-using HandyControl.Tools.Command;
-using HandyControl.ViewModel;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using MotorDatabaseLib;
-using MotorDatabaseLib.Shared;
 using MotorDatabaseLib.SharedMotor;
 using MotorDatabaseLib.ViewModels;
-using MotorDatabaseLib.ViewModels.Motor;
 using MotorDatabaseLib.Views;
-using MotorDatabaseLib.Wpf;
 using NLog;
 using System;
 using System.ComponentModel;
@@ -30,9 +16,6 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Threading;
-using WPFLocalizeExtension.Attributes;
-using WPFLocalizeExtension.Engine;
-using WPFLocalizeExtension.Extensions;
 
 namespace DriveMaster
 {

@@ -1,4 +1,4 @@
-using DorveDor.Property;
+using static DorveDor.Property;
 using MotorDatabaseLib.SharedMotor;
 using System;
 using System.Collections.Generic;

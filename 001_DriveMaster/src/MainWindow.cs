@@ -1,6 +1,4 @@
-using DriveMaster.Src.FFT;
-using DorveDor.Global;
-using static DorveDor.Global.CMD;
+using DorveDor;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -15,8 +13,6 @@ using System.Windows.Input;
 using System.Runtime.InteropServices;
 using System.Reflection;
 using DriveMaster.Src.DataTrace;
-using LightBuzz.Archiver;
-using MLAppModel.ViewModel;
 using System.Threading;
 using System.Windows.Markup;
 
@@ -192,7 +188,7 @@ namespace DriveMaster
                                 {
                                     //CDX 连接
                                     bool isOk = true;
-                                    isOk = await dd.Value.Connect(DorveDor.Enums.CONNECT_ID.USB, DorveDor.Enums.CONNECT_REQ.CONNECT);
+                                    isOk = await dd.Value.Connect(Enums.CONNECT_ID.USB, Enums.CONNECT_REQ.CONNECT);
                                     if (!isOk)
                                     {
                                         break;
@@ -267,7 +263,7 @@ namespace DriveMaster
                                 {
                                     //CDX 连接
                                     bool isOk = true;
-                                    isOk = await dd.Value.Connect(DorveDor.Enums.CONNECT_ID.USB, DorveDor.Enums.CONNECT_REQ.CONNECT);
+                                    isOk = await dd.Value.Connect(Enums.CONNECT_ID.USB, Enums.CONNECT_REQ.CONNECT);
                                     if (!isOk)
                                     {
                                         break;
@@ -310,8 +306,8 @@ namespace DriveMaster
                             sbiModule.Foreground = Brushes.White;
                             sbiModule.Background = Brushes.Green;
                             ushort[] Nums = { (ushort)CDX.Data.dicSpecificMonitorAddr["SystemInternalState"] };
-                            CommandSerialPort cmd = await CDX.Monitor(DorveDor.Enums.MON_CODE.NONE, 1, Nums);
-                            var messageRe = CDX.Data.MonSta.SysInter.Reboot == DorveDor.Property.Monitor_SysInterSta.REBOOT.系统上电或软复位 ? true : false;
+                            CommandSerialPort cmd = await CDX.Monitor(Enums.MON_CODE.NONE, 1, Nums);
+                            var messageRe = CDX.Data.MonSta.SysInter.Reboot == Property.Monitor_SysInterSta.REBOOT.系统上电或软复位 ? true : false;
                             var txtmessage = Properties.Res.Helper.检测到设备重新连接;
                             if (messageRe) txtmessage = Properties.Res.Helper.系统上电或软复位;
                             new WinRelink(Global.Main, Global.Main.CDX, txtmessage).ShowDialog(); //提示已经自动重新连接，恢复通讯
@@ -513,7 +509,7 @@ namespace DriveMaster
                 }
             }
 
-            if (CDX.Data.CiA402Sta.Motor == DorveDor.Property.DevCiA402Sta.MOTOR.出力中)
+            if (CDX.Data.CiA402Sta.Motor == Property.DevCiA402Sta.MOTOR.出力中)
             {
                 if (bSevroEnabling == false)
                 {
@@ -596,7 +592,7 @@ namespace DriveMaster
 				{
 					CDX = cdx;
 					if (Global.Main?.CDX?.Data?.MonSta?.SysInter?.Controler
-						== DorveDor.Property.Monitor_SysInterSta.CONTROLER.EtherCAT_Master
+						== Property.Monitor_SysInterSta.CONTROLER.EtherCAT_Master
 						&& Global.Main?.CDX?.dbName?.Contains("CCR_C") == true)
 					{
 						ControlRight = 5;
@@ -647,7 +643,7 @@ namespace DriveMaster
 			string strA = (sender as Button).Content.ToString();
 
 			var ttag = (sender as Button).Tag;
-			if (ttag.ToString() == "false") return;
+			if (ttag?.ToString() == "false") return;
 
 			foreach (WinDataTracking d in listTrac)
 			{
@@ -658,7 +654,7 @@ namespace DriveMaster
 		public async Task<bool> DeviceInit(DorveDor cdx)
 		{
 			//CDX 连接
-			bool isOk = await cdx.Connect(DorveDor.Enums.CONNECT_ID.USB, DorveDor.Enums.CONNECT_REQ.CONNECT);
+			bool isOk = await cdx.Connect(Enums.CONNECT_ID.USB, Enums.CONNECT_REQ.CONNECT);
 			if (isOk == false)
 			{
 				return isOk;
@@ -701,25 +697,25 @@ namespace DriveMaster
 			Global.LoadMonitorUnitSel(cdx);
 
 			Loading._T.Text = DriveMaster.Properties.Resources.正在读取伺服参数;
-			sta = await cdx.ReadAllServoParameter(DorveDor.Enums.PRM_RD_CODE.STD_ALLINFO);
+			sta = await cdx.ReadAllServoParameter(Enums.PRM_RD_CODE.STD_ALLINFO);
 			if (!sta)
             {
                 return sta;
             }
 			Loading._T.Text = DriveMaster.Properties.Resources.正在读取监控信息;
-			sta = await cdx.ReadAllMonitorData(DorveDor.Enums.MON_CODE.NONE);
+			sta = await cdx.ReadAllMonitorData(Enums.MON_CODE.NONE);
 			if (!sta)
             {
                 return sta;
             }
-			if (ControlRight == 1) await cdx.TrialRun(DorveDor.Enums.TRIAL_RUN_RW.READ, 0, cdx.Data.TryRun.Count);
+			if (ControlRight == 1) await cdx.TrialRun(Enums.TRIAL_RUN_RW.READ, 0, cdx.Data.TryRun.Count);
 
             if (cdx.Data.dicSpecificMonitorAddr.ContainsKey("InitState"))
             {
                 var InitValue = cdx.Data.Mon.Find(x => x.Number == cdx.Data.dicSpecificMonitorAddr["InitState"]).OriginalValue >> 16;
                 if (InitValue >= 2562)
                 {
-                    await cdx.ReadAllServoParameter(DorveDor.Enums.PRM_RD_CODE.STD_ALLINFO);
+                    await cdx.ReadAllServoParameter(Enums.PRM_RD_CODE.STD_ALLINFO);
                 }
             }
 

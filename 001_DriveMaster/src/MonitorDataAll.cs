@@ -8,7 +8,7 @@
  * representative MonitorData in MonDataAxisCur. Unit and Remark are copied from that
  * representative once, at the end of construction.
  */
-using DorveDor.Property;
+using static DorveDor.Property;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DorveDor;
-using DorveDor.Property;
+using static DorveDor.Property;
 
 namespace DriveMaster
 {
@@ -33,7 +33,7 @@ namespace DriveMaster
         }
 
 
-        public RunViewModel(DorveDor.DorveDor mcdx)
+        public RunViewModel(DorveDor mcdx)
         {
             {
                 var arrOrder = new[] { 6, 3, 4, 1, 2, 5 };

@@ -4,7 +4,6 @@
  * the value differs. Selecting or deselecting a record swaps its Background brush, which raises a
  * second notification so a bound highlight follows the selection.
  */
-using DriveProUserAuthority;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows.Media;

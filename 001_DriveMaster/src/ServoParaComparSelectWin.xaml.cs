@@ -29,13 +29,13 @@ namespace DriveMaster
         }
         private void Btn_OK_Click(object sender, RoutedEventArgs e)
         {
-            WinServoParamImport WinImport;
+            WinServoParamImport2 WinImport;
             if (radio_OffLineOffLine.IsChecked == true) {
-                WinImport = new WinServoParamImport(m_MainWin, null,null,true,0);
+                WinImport = new WinServoParamImport2(m_MainWin, null,null,true,0);
             } else if(radio_OnLineOffLine.IsChecked == true) {
-                WinImport = new WinServoParamImport(m_MainWin, null,_cdx,true,1);
+                WinImport = new WinServoParamImport2(m_MainWin, null,_cdx,true,1);
             } else {
-                WinImport = new WinServoParamImport(m_MainWin, null,_cdx,true,2);
+                WinImport = new WinServoParamImport2(m_MainWin, null,_cdx,true,2);
             }
             Close();
             WinImport.Show();

@@ -1,8 +1,9 @@
-using CommunicationProtocol;
+using static CommunicationProtocol;
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 using NLog;
 using System;
 using System.Collections.Generic;
@@ -43,7 +44,7 @@ namespace DriveMaster
 
         private static readonly Logger Logger = LogManager.GetCurrentClassLogger();
 
-        private DorveDor.DorveDor _cdx;
+        private DorveDor _cdx;
 
         private bool busy = false;
         private TextBox[] TXT;
@@ -69,7 +70,7 @@ namespace DriveMaster
         /// <summary>
         /// 构造函数
         /// </summary>
-        public WinSysParamIdent(DorveDor.DorveDor mcdx)
+        public WinSysParamIdent(DorveDor mcdx)
         {
             InitializeComponent();
             _cdx = mcdx;
@@ -621,7 +622,7 @@ namespace DriveMaster
             {
                 return;
             }
-            var PIDENT = (DorveDor.Property.ParameterIdentify)dtgPrm.SelectedItem;
+            var PIDENT = (Property.ParameterIdentify)dtgPrm.SelectedItem;
             if (PIDENT == null)
                 return;
             var sta = _cdx.ParamIdentify(SYSTEM_PRM_IDENTIFY_RW.READ, PIDENT.Address, 1,0,false, "",

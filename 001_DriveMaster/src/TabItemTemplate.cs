@@ -1,5 +1,5 @@
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;

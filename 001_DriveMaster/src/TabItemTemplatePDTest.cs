@@ -2,8 +2,8 @@
  * Filters shared test entries down to one tab's group, excluding CONTROL and STATUS edit modes,
  * and keeps them with the tab index.
  */
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -5,8 +5,9 @@ using System.Windows.Controls;
 using NLog;
 using System.Collections.Generic;
 using System.Linq;
-using DorveDor.Property;
+using static DorveDor.Property;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 using DriveProUserAuthority.Properties;
 
 namespace DriveMaster

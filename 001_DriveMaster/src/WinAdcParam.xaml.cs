@@ -4,10 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using DorveDor;
-using DorveDor.Property;
+using static DorveDor.Property;
 using System.Diagnostics.CodeAnalysis;
-using CommunicationProtocol;
-using DorveDor.Enums;
+using static CommunicationProtocol;
+using static DorveDor.Enums;
 
 namespace DriveMaster
 {
@@ -16,13 +16,13 @@ namespace DriveMaster
     /// </summary>
     public partial class WinAdcParam : Window
     {
-        private DorveDor.DorveDor _cdx;
+        private DorveDor _cdx;
         public readonly int _axisNum = 0;
         public readonly int _PortNum = 0;
         private ushort _outFlag = 0x0000;
 
 
-        public WinAdcParam(Window mainWin, DorveDor.DorveDor mcdx)
+        public WinAdcParam(Window mainWin, DorveDor mcdx)
         {
             InitializeComponent();
             this.Owner = mainWin;
@@ -149,12 +149,12 @@ namespace DriveMaster
 
         private void BtnExport_Click(object sender, RoutedEventArgs e)
         {
-            bool sta = DorveDor.Database.File_ADCData(true, 0, this._cdx);
+            bool sta = Database.File_ADCData(true, 0, this._cdx);
         }
 
         private void BtnImport_Click(object sender, RoutedEventArgs e)
         {
-            bool sta = DorveDor.Database.File_ADCData(false, 0, this._cdx);
+            bool sta = Database.File_ADCData(false, 0, this._cdx);
             BtnSetAll_Click(this.btnSetAll, null);
         }
         private void TxbValue_TextChanged(object sender, TextChangedEventArgs e)

@@ -1,6 +1,6 @@
 using DorveDor;
-using DorveDor.Database;
-using DorveDor.Property;
+using static DorveDor.Database;
+using static DorveDor.Property;
 using DriveMaster.Properties;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 

@@ -10,8 +10,8 @@ using DorveDor;
 using DriveMaster.Properties;
 using System.Reflection;
 using NLog;
-using DorveDor.Enums;
-using CommunicationProtocol;
+using static DorveDor.Enums;
+using static CommunicationProtocol;
 
 
 namespace DriveMaster

@@ -10,8 +10,8 @@
  * copies the selected rows across. Both paths finish by setting control rights and calling
  * CheckDeviceAliasesAndSet, which rewrites clashing remarks on the devices.
  */
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties.Res;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 using DorveDor;
 using res = DriveMaster.Properties.Resources;
 using DriveMaster.Properties.Res;
-using DorveDor.Property;
+using static DorveDor.Property;
 
 namespace DriveMaster
 {

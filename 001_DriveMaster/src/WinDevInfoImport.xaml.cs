@@ -6,8 +6,8 @@ using System.Windows;
 using System.Windows.Media;
 
 using DorveDor;
-using DorveDor.Property;
-using DorveDor.Enums;
+using static DorveDor.Property;
+using static DorveDor.Enums;
 using System.Windows.Controls;
 
 namespace DriveMaster
@@ -15,13 +15,13 @@ namespace DriveMaster
 #pragma warning disable IDE1006
     public partial class WinDevInfoImport : Window
     {
-        private readonly DorveDor.DorveDor _cdx;
+        private readonly DorveDor _cdx;
         private List<DevInfoExport> _lsDIE;
 
         private bool _import = false;
         private int importCount = 0;
 
-        public WinDevInfoImport(Window ownerWin, DorveDor.DorveDor mcdx)
+        public WinDevInfoImport(Window ownerWin, DorveDor mcdx)
         {
             InitializeComponent();
             Owner = ownerWin;

@@ -3,6 +3,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 
 namespace DriveMaster
 {
@@ -163,7 +164,7 @@ namespace DriveMaster
                 return;
             }
 
-            bool sta = await _cdx.IDWrite(DorveDor.Enums.ID_WR_CODE.DEV_TYPE, _cdx.Data.lstIDDatabaseMap[0].Num_Private, str, "", CommunicationProtocol.CommandPriorityLevel.High);
+            bool sta = await _cdx.IDWrite(global::DorveDor.Enums.ID_WR_CODE.DEV_TYPE, _cdx.Data.lstIDDatabaseMap[0].Num_Private, str, "", CommunicationProtocol.CommandPriorityLevel.High);
             str = sta ? Properties.Resources.成功 : Properties.Resources.失败;
             MessageBox.Show(Properties.Resources.设备类型设置 + str, Properties.Resources.操作提示, MessageBoxButton.OK);
         }

@@ -1,6 +1,6 @@
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties.Res;
 using System;
 using System.Windows;
@@ -14,7 +14,7 @@ namespace DriveMaster
     /// </summary>    
     public partial class WinEncoder : Window
     {
-        private readonly DorveDor.DorveDor _cdx;
+        private readonly DorveDor _cdx;
         public readonly int _axisNum = 0;       
         private string[] subType = new string[8];
         public readonly int _PortNum = 0;       
@@ -31,7 +31,7 @@ namespace DriveMaster
             编码器需要重新初始化配置 = 0x40,
         }
 
-        public WinEncoder(MainWindow mainWin, DorveDor.DorveDor mcdx)
+        public WinEncoder(MainWindow mainWin, DorveDor mcdx)
         {
             InitializeComponent();
             Owner = mainWin;

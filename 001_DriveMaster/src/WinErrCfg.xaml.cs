@@ -1,4 +1,4 @@
-using DorveDor.Property;
+using static DorveDor.Property;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,7 +1,7 @@
 using DorveDor;
-using DorveDor.Database;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Database;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties;
 using Microsoft.Win32;
 using NLog;

@@ -1,5 +1,6 @@
-using DorveDor.Property;
+using static DorveDor.Property;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 using System.CodeDom.Compiler;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;

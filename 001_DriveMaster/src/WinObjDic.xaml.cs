@@ -10,9 +10,8 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using DorveDor.Property;
+using static DorveDor.Property;
 using DriveMaster.Properties;
-using DriveProUserAuthority;
 using Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
 using NLog;
@@ -427,7 +426,7 @@ namespace DriveMaster
                 //切记要关闭流
                 fs.Close();
 
-                if (MessageBox.Show(Resources.保存数据成功_需要打开请按_Y,
+                if (MessageBox.Show(Properties.Resources.保存数据成功_需要打开请按_Y,
                         Properties.Resources.导出数据, MessageBoxButton.YesNo, MessageBoxImage.Asterisk) ==
                     MessageBoxResult.Yes)
                 {
@@ -528,7 +527,7 @@ namespace DriveMaster
             excelWorkbook.Close(Type.Missing, Type.Missing, Type.Missing);
             excelApplication.Quit();
 
-            if (MessageBox.Show(Resources.保存数据成功_需要打开请按_Y,
+            if (MessageBox.Show(Properties.Resources.保存数据成功_需要打开请按_Y,
                     Properties.Resources.导出数据, MessageBoxButton.YesNo, MessageBoxImage.Asterisk) ==
                 MessageBoxResult.Yes)
             {

@@ -1,7 +1,7 @@
-using CommunicationProtocol;
+using static CommunicationProtocol;
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using NLog;
 using System;
 using System.Collections.Generic;

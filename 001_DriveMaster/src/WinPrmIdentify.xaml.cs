@@ -2,10 +2,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using System.Diagnostics.CodeAnalysis;
-using DorveDor.Property;
-using CommunicationProtocol;
+using static DorveDor.Property;
+using static CommunicationProtocol;
 using System.Collections.Generic;
 
 namespace DriveMaster

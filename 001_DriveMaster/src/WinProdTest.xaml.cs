@@ -1,5 +1,6 @@
-using DorveDor.Property;
+using static DorveDor.Property;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 using System;
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

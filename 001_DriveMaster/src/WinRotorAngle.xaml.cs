@@ -1,4 +1,3 @@
-using MLRuntime.Algorithms;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -11,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using DorveDor.Enums;
+using static DorveDor.Enums;
 
 namespace DriveMaster
 {
@@ -23,7 +22,7 @@ namespace DriveMaster
         private static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
 
         private readonly MainWindow _mainWin;
-        private readonly DorveDor.DorveDor _cdx;
+        private readonly DorveDor _cdx;
 
         public readonly Int32 _axisNum = 0;
         public readonly Int32 _PortNum = 0;
@@ -45,7 +44,7 @@ namespace DriveMaster
         /// </summary>
         /// <param name="mainWin"></param>
         /// <param name="mcdx"></param>
-        public WinRotorAngle(MainWindow mainWin, DorveDor.DorveDor mcdx)
+        public WinRotorAngle(MainWindow mainWin, DorveDor mcdx)
         {
             InitializeComponent();
             _mainWin = mainWin;
@@ -172,7 +171,7 @@ namespace DriveMaster
                         }
                         else
                         {
-                            if (_cdx.Data.MonSta.CIA402.Sta == DorveDor.Property.Monitor_CiA402Sta.STA.故障) //S1->S2   
+                            if (_cdx.Data.MonSta.CIA402.Sta == global::DorveDor.Property.Monitor_CiA402Sta.STA.故障) //S1->S2   
                             {
                                 StateMachineSwitchCommon("S2");
                             }
@@ -214,7 +213,7 @@ namespace DriveMaster
                         }
                         else
                         {
-                            if (_cdx.Data.MonSta.CIA402.Sta == DorveDor.Property.Monitor_CiA402Sta.STA.故障) //static method
+                            if (_cdx.Data.MonSta.CIA402.Sta == global::DorveDor.Property.Monitor_CiA402Sta.STA.故障) //static method
                             {
                                 StateMachineSwitchStatic("S2");
                             }

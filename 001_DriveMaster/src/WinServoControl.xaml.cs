@@ -5,8 +5,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using DorveDor.Enums;
-using CommunicationProtocol;
+using static DorveDor.Enums;
+using static CommunicationProtocol;
 using DriveMaster.Properties;
 
 namespace DriveMaster

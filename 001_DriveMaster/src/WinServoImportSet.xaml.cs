@@ -6,7 +6,8 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Text.RegularExpressions;
 
-using IxneRel;
+using DorveDor;
+using static DorveDor.Property;
 
 namespace DriveMaster
 {
@@ -17,10 +18,10 @@ namespace DriveMaster
         private List<CheckBox> lsChkBits = new List<CheckBox>();
         public long value_ServoImportSet = 0;
         public string sValue = string.Empty;
-        private WinServoParamImport m_wspi = null;
+        private WinServoParamImport2 m_wspi = null;
         private int m_LeftOrRight;
         #region Init
-        public WinServoImportSet(WinServoParamImport wspi, int LeftOrRight, ref ServoParameter svr)
+        public WinServoImportSet(WinServoParamImport2 wspi, int LeftOrRight, ref ServoParameter svr)
         {
             this.InitializeComponent();
             this.SvrItem = svr;
@@ -69,19 +70,19 @@ namespace DriveMaster
 
             switch (SvrItem.Attribute.MaskType)
             {
-                case DorveDor.Enums.SVR_MASKTYPE.VALUE:
+                case Enums.SVR_MASKTYPE.VALUE:
                     SetModeValue();
                     tabMode.SelectedIndex = 0;
                     break;
-                case DorveDor.Enums.SVR_MASKTYPE.BYTES:
+                case Enums.SVR_MASKTYPE.BYTES:
                     SetModeBytes();
                     tabMode.SelectedIndex = 1;
                     break;
-                case DorveDor.Enums.SVR_MASKTYPE.BITS:
+                case Enums.SVR_MASKTYPE.BITS:
                     SetModeBits();
                     tabMode.SelectedIndex = 2;
                     break;
-                case DorveDor.Enums.SVR_MASKTYPE.OTHERS:
+                case Enums.SVR_MASKTYPE.OTHERS:
                     break;
                 default:
                     break;
@@ -198,7 +199,7 @@ namespace DriveMaster
         #endregion
 
         #region Functions
-        private List<string> ConvByteDesc(string data, DorveDor.Enums.SVR_MASKTYPE type, ref string desc)
+        private List<string> ConvByteDesc(string data, Enums.SVR_MASKTYPE type, ref string desc)
         {
             List<string> lsRt = null;
             int j = 0;
@@ -207,7 +208,7 @@ namespace DriveMaster
             {
                 desc = vars[0];
 
-                if (type == DorveDor.Enums.SVR_MASKTYPE.BYTES) j = 1;
+                if (type == Enums.SVR_MASKTYPE.BYTES) j = 1;
 
                 for (int i = j; i < vars.Length; i++)
                 {
@@ -262,7 +263,7 @@ namespace DriveMaster
             bool IsOutRange = false;
             switch (SvrItem.Attribute.DataType)
             {
-                case DorveDor.Enums.SVR_DATATYPE.INT16:
+                case Enums.SVR_DATATYPE.INT16:
 
                     if (!txtDec.IsFocused) txtDec.Text = ((Int16)value).ToString();
                     if (!txtHex.IsFocused) txtHex.Text = ((Int16)value).ToString("X4");
@@ -270,12 +271,12 @@ namespace DriveMaster
                     
                     switch (SvrItem.Attribute.MaskType)
                     {
-                        case DorveDor.Enums.SVR_MASKTYPE.VALUE:
+                        case Enums.SVR_MASKTYPE.VALUE:
                             if (Convert.ToInt16(SvrItem.MinimumValueText) > (Int16) value || (Int16)value>Convert.ToInt16(SvrItem.MaximumValueText))
                                 IsOutRange = true;
                             break;
-                        case DorveDor.Enums.SVR_MASKTYPE.BYTES:
-                        case DorveDor.Enums.SVR_MASKTYPE.BITS:
+                        case Enums.SVR_MASKTYPE.BYTES:
+                        case Enums.SVR_MASKTYPE.BITS:
                             if (Convert.ToInt16(SvrItem.MinimumValueText, 16) > (Int16)value || (Int16)value>Convert.ToInt16(SvrItem.MaximumValueText,16))
                                 IsOutRange = true;
                             break;
@@ -283,7 +284,7 @@ namespace DriveMaster
                     }
                     
                     break;
-                case DorveDor.Enums.SVR_DATATYPE.UINT16:
+                case Enums.SVR_DATATYPE.UINT16:
 
                     if (!txtDec.IsFocused) txtDec.Text = ((UInt16)value).ToString();
                     if (!txtHex.IsFocused) txtHex.Text = ((UInt16)value).ToString("X4");
@@ -291,48 +292,48 @@ namespace DriveMaster
                     
                     switch (SvrItem.Attribute.MaskType)
                     {
-                        case DorveDor.Enums.SVR_MASKTYPE.VALUE:
+                        case Enums.SVR_MASKTYPE.VALUE:
                             if (Convert.ToUInt16(SvrItem.MinimumValueText) > (UInt16)value || (UInt16)value > Convert.ToUInt16(SvrItem.MaximumValueText))
                                 IsOutRange = true;
                             break;
-                        case DorveDor.Enums.SVR_MASKTYPE.BYTES:
-                        case DorveDor.Enums.SVR_MASKTYPE.BITS:
+                        case Enums.SVR_MASKTYPE.BYTES:
+                        case Enums.SVR_MASKTYPE.BITS:
                             if (Convert.ToUInt16(SvrItem.MinimumValueText, 16) > (UInt16)value || (UInt16)value > Convert.ToUInt16(SvrItem.MaximumValueText, 16))
                                 IsOutRange = true;
                             break;
 
                     }
                     break;
-                case DorveDor.Enums.SVR_DATATYPE.INT32:
+                case Enums.SVR_DATATYPE.INT32:
                     if (!txtDec.IsFocused) txtDec.Text = ((Int32)value).ToString();
                     if (!txtHex.IsFocused) txtHex.Text = ((Int32)value).ToString("X8");
                     if (!txtBin.IsFocused) txtBin.Text = System.Text.RegularExpressions.Regex.Replace(Convert.ToString((Int32)value, 2).PadLeft(32, '0'), ".{4}", "$0 ");
                     switch (SvrItem.Attribute.MaskType)
                     {
-                        case DorveDor.Enums.SVR_MASKTYPE.VALUE:
+                        case Enums.SVR_MASKTYPE.VALUE:
                             if (Convert.ToInt64(SvrItem.MinimumValueText) > (Int32)value || (Int32)value > Convert.ToInt64(SvrItem.MaximumValueText))
                                 IsOutRange = true;
                             break;
-                        case DorveDor.Enums.SVR_MASKTYPE.BYTES:
-                        case DorveDor.Enums.SVR_MASKTYPE.BITS:
+                        case Enums.SVR_MASKTYPE.BYTES:
+                        case Enums.SVR_MASKTYPE.BITS:
                             if (Convert.ToInt64(SvrItem.MinimumValueText, 16) > (Int32)value || (Int32)value > Convert.ToInt64(SvrItem.MaximumValueText, 16))
                                 IsOutRange = true;
                             break;
 
                     }
                     break;
-                case DorveDor.Enums.SVR_DATATYPE.UINT32:
+                case Enums.SVR_DATATYPE.UINT32:
                     if (!txtDec.IsFocused) txtDec.Text = ((UInt32)value).ToString();
                     if (!txtHex.IsFocused) txtHex.Text = ((UInt32)value).ToString("X8");
                     if (!txtBin.IsFocused) txtBin.Text = System.Text.RegularExpressions.Regex.Replace(Convert.ToString((UInt32)value, 2).PadLeft(32,'0'), ".{4}", "$0 ");
                     switch (SvrItem.Attribute.MaskType)
                     {
-                        case DorveDor.Enums.SVR_MASKTYPE.VALUE:
+                        case Enums.SVR_MASKTYPE.VALUE:
                             if (Convert.ToUInt32(SvrItem.MinimumValueText) > (UInt32)value || (UInt32)value> Convert.ToUInt32(SvrItem.MaximumValueText))
                                 IsOutRange = true;
                             break;
-                        case DorveDor.Enums.SVR_MASKTYPE.BYTES:
-                        case DorveDor.Enums.SVR_MASKTYPE.BITS:
+                        case Enums.SVR_MASKTYPE.BYTES:
+                        case Enums.SVR_MASKTYPE.BITS:
                             if (Convert.ToUInt32(SvrItem.MinimumValueText, 16) > (UInt32)value || (UInt32)value>Convert.ToUInt32(SvrItem.MaximumValueText,16))
                                 IsOutRange = true;
                             break;
@@ -381,9 +382,9 @@ namespace DriveMaster
 
             switch (SvrItem.Attribute.MaskType)
             {
-                case DorveDor.Enums.SVR_MASKTYPE.VALUE:
+                case Enums.SVR_MASKTYPE.VALUE:
                     break;
-                case DorveDor.Enums.SVR_MASKTYPE.BYTES:
+                case Enums.SVR_MASKTYPE.BYTES:
                     ComboBox[] cboarr = new ComboBox[] { cboByte0, cboByte1, cboByte2, cboByte3 };
                     int t = 0;
                     for (int i = 0; i < cboarr.Length; i++)
@@ -418,7 +419,7 @@ namespace DriveMaster
                     }
 
                     break;
-                case DorveDor.Enums.SVR_MASKTYPE.BITS:
+                case Enums.SVR_MASKTYPE.BITS:
 
                     for (int j = 0; j < lsChkBits.Count; j++)
                     {
@@ -532,17 +533,17 @@ namespace DriveMaster
 	            }
                 switch (SvrItem.Attribute.MaskType)
                 {
-                    case DorveDor.Enums.SVR_MASKTYPE.VALUE:
+                    case Enums.SVR_MASKTYPE.VALUE:
 
-                        if (SvrItem.Attribute.DataType == DorveDor.Enums.SVR_DATATYPE.UINT16) { sValue = ((ushort)value_ServoImportSet).ToString(); };
-                        if (SvrItem.Attribute.DataType == DorveDor.Enums.SVR_DATATYPE.UINT32) { sValue = ((uint)value_ServoImportSet).ToString(); };
-                        if (SvrItem.Attribute.DataType == DorveDor.Enums.SVR_DATATYPE.INT16) { sValue = ((Int16)value_ServoImportSet).ToString(); };
-                        if (SvrItem.Attribute.DataType == DorveDor.Enums.SVR_DATATYPE.INT32) { sValue = ((Int32)value_ServoImportSet).ToString(); };
+                        if (SvrItem.Attribute.DataType == Enums.SVR_DATATYPE.UINT16) { sValue = ((ushort)value_ServoImportSet).ToString(); };
+                        if (SvrItem.Attribute.DataType == Enums.SVR_DATATYPE.UINT32) { sValue = ((uint)value_ServoImportSet).ToString(); };
+                        if (SvrItem.Attribute.DataType == Enums.SVR_DATATYPE.INT16) { sValue = ((Int16)value_ServoImportSet).ToString(); };
+                        if (SvrItem.Attribute.DataType == Enums.SVR_DATATYPE.INT32) { sValue = ((Int32)value_ServoImportSet).ToString(); };
 
                         break;
-                    case DorveDor.Enums.SVR_MASKTYPE.BYTES:
-                    case DorveDor.Enums.SVR_MASKTYPE.BITS:
-                        if (SvrItem.Attribute.DataType == DorveDor.Enums.SVR_DATATYPE.INT16 || SvrItem.Attribute.DataType == DorveDor.Enums.SVR_DATATYPE.UINT16)
+                    case Enums.SVR_MASKTYPE.BYTES:
+                    case Enums.SVR_MASKTYPE.BITS:
+                        if (SvrItem.Attribute.DataType == Enums.SVR_DATATYPE.INT16 || SvrItem.Attribute.DataType == Enums.SVR_DATATYPE.UINT16)
                         {
                             sValue = "0x" + string.Format("{0:X4}", (ushort)value_ServoImportSet);
                         }

@@ -9,17 +9,14 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using DorveDor.Property;
-using DorveDor.Enums;
+using static DorveDor.Property;
+using static DorveDor.Enums;
 using System.IO;
-using DrivePro.UserAuthority;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using DriveMaster.Src.ServoParm;
-using DriveMaster.Src.ParamMonitoring.Scope;
 using System.Windows.Media;
-using CommunicationProtocol;
-using DriveMaster.Src.TraceMaster.Trace;
+using static CommunicationProtocol;
 using System.Diagnostics.CodeAnalysis;
 
 namespace DriveMaster

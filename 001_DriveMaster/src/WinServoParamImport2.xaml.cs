@@ -1,9 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using DorveDor.Property;
+using static DorveDor.Property;
 using System.Windows.Media;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 
 namespace DriveMaster
 {

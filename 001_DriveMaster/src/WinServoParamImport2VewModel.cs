@@ -1,7 +1,6 @@
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
-using DriveMaster.Properties.Src.MotorData;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties.Res;
 using DriveMaster.Src.ServoParm;
 using MotorDatabaseLib;
@@ -180,10 +179,10 @@ namespace DriveMaster
         public ICommand btnWriteSvrCommand { get; set; }//写入
         public ICommand DoubleClickCommand { get; set; }//双击
         private MainWindow m_MainWin;
-        private DorveDor.DorveDor _cdx;
+        private DorveDor _cdx;
         private List<ServoParameter> buf_servoParameterSet = new List<ServoParameter>();
 
-        public WinServoParamImport2VewModel(MainWindow mainWin, DorveDor.DorveDor mcdx)
+        public WinServoParamImport2VewModel(MainWindow mainWin, DorveDor mcdx)
         {
             OnlineSvr = new ObservableCollection<ServoParameter>(mcdx.Data.Svr);
             foreach (var svr in OnlineSvr)
@@ -349,7 +348,7 @@ namespace DriveMaster
             }
 
 
-            DorveDor.DorveDor driveTemp = new DorveDor.DorveDor(m_MainWin, 0, 0);
+            DorveDor driveTemp = new DorveDor(m_MainWin, 0, 0);
             driveTemp.dbFile = dbs;
 
             var devTableName = stringlist[2] + "_Prop_SvrPrm";

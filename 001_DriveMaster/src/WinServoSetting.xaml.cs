@@ -1,11 +1,10 @@
-using MLRuntime.MLRuntime;
 using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using DriveMaster.Properties;
-using DriveMaster.Src.Others;
+using Res = DriveMaster.Properties.Res;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Windows.Markup;
@@ -22,8 +21,8 @@ using System.Windows.Media.TextFormatting;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using DorveDor;
-using DorveDor.Property;
-using DorveDor.Enums;
+using static DorveDor.Property;
+using static DorveDor.Enums;
 
 
 namespace DriveMaster
@@ -53,7 +52,7 @@ namespace DriveMaster
         /// <param name="window"></param>
         /// <param name="servoParam"></param>
         /// <param name="str"></param>
-        public WinServoSetting(WinServoParamImport wspi, Window window, ServoParameter servoParam, string str, DorveDor mcdx)
+        public WinServoSetting(WinServoParamImport2 wspi, Window window, ServoParameter servoParam, string str, DorveDor mcdx)
         {
             InitializeComponent();
             if (wspi != null)

@@ -8,9 +8,9 @@ namespace DriveMaster
     using System.Windows;
     using System.Windows.Controls;
 
-    using DorveDor;
-    using DorveDor.Enums;
-    using DorveDor.Property;
+    using global::DorveDor;
+    using static global::DorveDor.Enums;
+    using static global::DorveDor.Property;
 
     #endregion
 

@@ -1,11 +1,8 @@
-using DorveDor.Database;
-using DorveDor.Enums;
-using DorveDor.MotorParameterBlock;
-using DorveDor.Property;
-using DorveDor.Utilities;
+using static DorveDor.Database;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using NLog;
 using DriveMaster.Properties.Res;
-using SqliteDB;
 using System;
 using System.Collections.Concurrent;
 using System.Drawing;
@@ -22,7 +19,6 @@ using Label = System.Windows.Controls.Label;
 using MessageBox = System.Windows.MessageBox;
 using NLogLevel = NLog.LogLevel;
 using Rectangle = System.Drawing.Rectangle;
-using SharedDB;
 using WindowsTextBox = System.Windows.Controls.TextBox;
 
 namespace DriveMaster

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.Remoting.Channels;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -11,10 +10,10 @@ using TextBox = System.Windows.Controls.TextBox;
 
 using Microsoft.Win32;
 
-using DorveDor.Enums;
-using DorveDor.Framework;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 
 namespace DriveMaster
 {
@@ -168,7 +167,7 @@ namespace DriveMaster
                         t.Index != 37 &&
                         t.Index != 39 &&
                         t.Index != 1)
-                        .ToList<DorveDor.Property.TrialRunData>()
+                        .ToList<TrialRunData>()
                         .ForEach(t =>
                         {
                             //增加范围限制

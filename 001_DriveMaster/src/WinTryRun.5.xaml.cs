@@ -3,13 +3,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Text.RegularExpressions;
-using DorveDor.Data;
-using DriveMaster.Server;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 using DorveDor;
-using DriveMaster.ByCode;
 
 namespace DriveMaster
 {

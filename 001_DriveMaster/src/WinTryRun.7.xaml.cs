@@ -1,6 +1,5 @@
-using DorveDor.Enums;
-using DorveDor.Property;
-using DriveMasterProduct.Info;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using System;
 using System.Linq;
 using System.Management;
@@ -10,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using TraceTool;
 
 namespace DriveMaster
 {

@@ -1,8 +1,6 @@
-using BLL;
 using DorveDor;
-using DorveDor.CommunicationProtocol;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties.Res;
 using System;
 using System.Collections.Generic;

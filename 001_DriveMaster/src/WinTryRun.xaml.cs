@@ -1,10 +1,6 @@
 using DorveDor;
-using DorveDor.DataFlash;
-using DorveDor.Enums;
-using DorveDor.Models;
-using DorveDor.Property;
-using DorveDor.Utils;
-using DriveMaster.Modules.MotorDatabaseContext;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties.Res;
 using DriveMaster.Src.TryRunOperation;
 using NLog;
@@ -27,7 +23,7 @@ namespace DriveMaster
     public partial class WinTryRun : Window, IDisposable
     {
         private readonly MainWindow _mainWin;
-        private readonly DorveDor.DorveDor _cdx;
+        private readonly DorveDor _cdx;
 
         private DispatcherTimer statusTimer;
         public int SelectedIndex { get; set; } = 0;
@@ -67,7 +63,7 @@ namespace DriveMaster
         /// </summary>
         /// <param name="mainWin"></param>
         /// <param name="mcdx"></param>
-        public WinTryRun(MainWindow mainWin, DorveDor.DorveDor mcdx)
+        public WinTryRun(MainWindow mainWin, DorveDor mcdx)
         {
             this.InitializeComponent();
             _mainWin = mainWin;

@@ -10,7 +10,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using NLog;
 using DorveDor;
-using DorveDor.Property;
+using static DorveDor.Property;
 
 namespace DriveMaster
 {
@@ -53,7 +53,7 @@ namespace DriveMaster
         /// <summary>
         /// Dashboard控件刷新
         /// </summary>
-        public void Refresh(MainWindow mw, DorveDor.DorveDor _cdx)
+        public void Refresh(MainWindow mw, DorveDor _cdx)
         {
             if (_cdx == null)
             {

@@ -1,7 +1,6 @@
 using DorveDor;
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using DriveMaster.Properties;
-using PCController.Utils;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
@@ -16,13 +15,13 @@ namespace DriveMaster
     /// </summary>
     public partial class WinCtrlSource : Window
     {
-        private readonly DorveDor.DorveDor _cdx;
+        private readonly DorveDor _cdx;
         public readonly int _axisNum = 0;
         public readonly int _PortNum = 0;
         private MainWindow mw;
         private bool m_isAll = false;
 
-        public WinCtrlSource(MainWindow mainWin, DorveDor.DorveDor mcdx, bool isAll)
+        public WinCtrlSource(MainWindow mainWin, DorveDor mcdx, bool isAll)
         {
             InitializeComponent();
             this.Owner = mainWin;
@@ -116,7 +115,7 @@ namespace DriveMaster
                             if (CtrlVal != (uint)item2.Value.Data.MonSta.SysInter.Controler)
                             {
                                 uint tempVal = (uint)item2.Value.Data.Svr[103].Value;
-                                tempVal = DorveDor.DorveDor.SetBits(tempVal, CtrlVal, 0, 8);
+                                tempVal = DorveDor.SetBits(tempVal, CtrlVal, 0, 8);
 
                                 ret = await item2.Value.ServoParamaterWrite(PRM_WR_CODE.CURRENT, 103, tempVal);
                                 if (ret)
@@ -150,7 +149,7 @@ namespace DriveMaster
                 if (CtrlVal == (uint)_cdx.Data.MonSta.SysInter.Controler) return false;
 
                 uint tempVal = (uint)_cdx.Data.Svr[103].Value;
-                tempVal = DorveDor.DorveDor.SetBits(tempVal, CtrlVal, 0, 8);
+                tempVal = DorveDor.SetBits(tempVal, CtrlVal, 0, 8);
 
                 ret = await _cdx.ServoParamaterWrite(PRM_WR_CODE.CURRENT, 103, tempVal);
                 if (ret)

@@ -1,7 +1,5 @@
-using CommunicationProtocol;
-using DorveDor.Enums;
-using DataMonitorLib;
-using MLRuntime;
+using static CommunicationProtocol;
+using static DorveDor.Enums;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -1,5 +1,4 @@
-using DorveDor.Enums;
-using DataMonitorLib;
+using static DorveDor.Enums;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;

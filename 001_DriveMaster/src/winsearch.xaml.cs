@@ -1,6 +1,6 @@
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using DorveDor.Enums;
+using static DorveDor.Enums;
 
 namespace DriveMaster
 {

@@ -4,12 +4,12 @@
  * to a file's or folder's ACL. Derived view models call OnPropertyChanged from their setters,
  * which passes the property name to any subscribers. Each ACL helper reads the existing security
  * descriptor, appends its rules and writes the descriptor back, and catches every exception so
- * callers never see a failure. An instance method exposes the folder helper, and each instance
- * keeps the Dispatcher of the thread that created it.
+ * callers never see a failure. An instance method exposes the folder helper.
  */
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
@@ -189,14 +189,6 @@ namespace MotorDatabaseLib
         {
             AddSecurityControll2Folder(dirPath);
         }
-
-        /// <summary>
-        /// Set when the object is constructed, so it holds the dispatcher of the constructing
-        /// thread; JsonIgnore keeps it out of Json.NET output.
-        /// </summary>
-        [JsonIgnore]
-        public System.Windows.Threading.Dispatcher Dispatcher { get; set; } = 
-            System.Windows.Threading.Dispatcher.CurrentDispatcher;
     }
 
 }

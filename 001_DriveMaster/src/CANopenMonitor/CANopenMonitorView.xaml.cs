@@ -1,8 +1,8 @@
-using DorveDor.Enums;
-using DorveDor.Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 using DriveMaster.Src.EtherCATMonitor;
-using DriveMaster.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

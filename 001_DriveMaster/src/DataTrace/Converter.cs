@@ -1,5 +1,4 @@
-using DorveDor.Enums;
-using DorveDor.Extensions;
+using static DorveDor.Enums;
 using DriveMaster.Properties;
 using System;
 using System.Globalization;

@@ -430,6 +430,18 @@ namespace DorveDor
         }
 
         /// <summary>
+        /// 重新连接后的初始化方式(Global.DorveDor_InitAsync 的 nCode)
+        /// </summary>
+        public enum INIT_MODE
+        {
+            /// <summary>
+            /// 重新加载数据库并读取数据
+            /// </summary>
+            USB_REBOOT = 1,
+            USB_INIT = 2,
+        }
+
+        /// <summary>
         ///连接状态
         /// </summary>
         public enum CONNECT_STA
@@ -585,6 +597,15 @@ namespace DorveDor
             COS_OFFSET,
         }
 
+        /// <summary>
+        /// 伺服参数名称 Name[] 的下标
+        /// </summary>
+        public enum SVRNAME
+        {
+            ORIG = 0,
+            CUSTOM = 1,
+        }
+
         public enum SVR_DATATYPE
         {
             /// <summary>
@@ -712,6 +733,41 @@ namespace DorveDor
             WRITE,
         }
 
+        /// <summary>
+        /// 试运行数据的序号(Data.TryRun 下标)
+        /// </summary>
+        public static class TRIAL_RUN_WORD
+        {
+            /// <summary>
+            /// 试运行模式
+            /// </summary>
+            public const int TRIAL_RUN_MODE = 0;
+            /// <summary>
+            /// 试运行方向
+            /// </summary>
+            public const int TRIAL_RUN_FUNCTION = 1;
+            /// <summary>
+            /// 同试运行方向
+            /// </summary>
+            public const int TRIAL_RUN_SERVO_STATUS = 1;
+            /// <summary>
+            /// 试运行控制(伺服使能)
+            /// </summary>
+            public const int TRIAL_RUN_EXECUTION = 31;
+        }
+
+        /// <summary>
+        /// 简易速度模式的试运行方向:序号、个数和写入值
+        /// </summary>
+        public static class TRY_RUN
+        {
+            public const int InCmdTestRun = 1;
+            public const int TestRunOn = 1;
+            public const int JogForwardON = 1;
+            public const int JogReverseON = -1;
+            public const int TestRunOFF = 0;
+        }
+
         public enum TRIAL_RUN_STATUS
         {
             [Description("正确")]
@@ -815,6 +871,9 @@ namespace DorveDor
             BYTES,
             BITS,
             OTHERS,
+            DECIMAL,
+            BINARY,
+            HEXADECIMALBIT,
         }
 
         public enum OBJ_READ
@@ -871,6 +930,30 @@ namespace DorveDor
             InterSta = 16,//内部状态
             CiA402cmd = 17,//CiA402状态机命令
             InterIO = 18,//内部IO信号
+        }
+
+        /// <summary>
+        /// 监控数据名称 Name[] 的下标
+        /// </summary>
+        public enum MONNAME
+        {
+            ORIG = 0,
+        }
+
+        /// <summary>
+        /// 监控数据描述 Description[] 的下标
+        /// </summary>
+        public enum MONDESCRIPTION
+        {
+            ORIG = 0,
+        }
+
+        /// <summary>
+        /// 监控数据刷新方式(ReadFrequency):1-实时
+        /// </summary>
+        public enum REFRESH_FREQUENCY
+        {
+            ALWAYS = 1,
         }
 
         public enum MON_TYPE
@@ -1340,6 +1423,21 @@ namespace DorveDor
             PROFINET_MACADDR,
         }
 
+        /// <summary>
+        /// ID数据在 lstIDDatabaseMap 中的序号
+        /// </summary>
+        public enum ID_PRIVATENUM
+        {
+            DEV_TYPE = 0,
+            DEVNAME = 1,
+            SN = 3,
+            DATE = 4,
+            ADDR = 5,
+            HARD_VER = 6,
+            REMARK = 15,
+            MOTOR_TYPE = 18,
+        }
+
         public enum MON_CODE
         {
             NONE = 0,
@@ -1415,6 +1513,18 @@ namespace DorveDor
             /// 保存配置失败
             /// </summary>
             CONF_SAVE_FALSE,
+        }
+
+        /// <summary>
+        /// 控制权(MainWindow.ControlRight)
+        /// </summary>
+        public enum ControlSource
+        {
+            Coil = 1,
+            DriverMotorControl = 2,
+            MotorControl = 3,
+            ProfinetControl = 4,
+            CANopenControl = 5,
         }
         #endregion
     }

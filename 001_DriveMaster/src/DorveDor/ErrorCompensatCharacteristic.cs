@@ -1,13 +1,9 @@
-using DorveDor.Extensions;
-using DorveDor.SupportClasses;
-using DriveMaster.Src.SystemCfg;
-using EngineeringTools;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.ObjectModel;
 
-namespace DriveMaster.Src.DorveDor
+namespace DorveDor
 {
     public sealed class ErrorCompensatCharacteristic
     {

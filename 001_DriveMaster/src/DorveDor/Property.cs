@@ -21,7 +21,6 @@ using System.Data;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
-using DriveMaster.Src.DorveDor;
 using System.Windows.Input;
 using Properties = DriveMaster.Properties;
 
@@ -7686,7 +7685,7 @@ namespace DorveDor
             /// <summary>
             /// Null until assigned.
             /// </summary>
-            public DriveMaster.Src.DorveDor.ErrorCompensatCharacteristic ecc = null;
+            public ErrorCompensatCharacteristic ecc = null;
 
             //======================================
             public Dictionary<string, int> dicSpecificMonitorAddr = new Dictionary<string, int>();

@@ -1,5 +1,5 @@
-using DorveDor.Enums;
-using CommunicationProtocol;
+using static DorveDor.Enums;
+using static CommunicationProtocol;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

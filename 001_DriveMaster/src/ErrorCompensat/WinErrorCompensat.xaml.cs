@@ -8,7 +8,6 @@
  * thread, and UpdataUI must run after Data.ecc is replaced so the controls follow the new object.
  */
 using DorveDor;
-using DriveMaster.Src.DorveDor;
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;

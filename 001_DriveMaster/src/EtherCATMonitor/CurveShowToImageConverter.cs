@@ -1,4 +1,4 @@
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using System;
 using System.Globalization;
 using System.Windows.Data;

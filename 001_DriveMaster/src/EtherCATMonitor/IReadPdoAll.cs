@@ -1,6 +1,4 @@
 using DriveMaster;
-using DriveMaster.Src.GetPDOData;
-using DriveMaster.Src.MachineData;
 using NLog;
 using System.Collections.Generic;
 using System.Timers;

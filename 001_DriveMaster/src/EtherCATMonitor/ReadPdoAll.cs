@@ -1,6 +1,6 @@
-using CommunicationProtocol;
-using DorveDor.Enums;
-using DorveDor.Property;
+using static CommunicationProtocol;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Properties;
 using NLog;
 using System;

@@ -9,10 +9,11 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using DorveDor.Enums;
-using DorveDor.Property;
-using CommunicationProtocol;
+using static DorveDor.Enums;
+using static DorveDor.Property;
+using static CommunicationProtocol;
 using DriveMaster.Properties;
+using Res = DriveMaster.Properties.Res;
 using NLog;
 
 namespace DriveMaster.Src.EtherCATMonitor

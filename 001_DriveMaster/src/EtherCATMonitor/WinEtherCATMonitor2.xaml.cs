@@ -1,4 +1,3 @@
-using MainLib;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;

@@ -1,9 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using DorveDor.Property;
-using DriveMaster.Src.PdoSettings;
-using DriveMaster.Src.SampleCurve;
+using static DorveDor.Property;
 using DriveMaster.Properties;
 
 namespace DriveMaster.Src.EtherCATMonitor

@@ -7,12 +7,9 @@
  * type setters raise it only when the new value compares unequal to the stored one. The eight Axis
  * flags are plain fields and raise nothing.
  */
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using DriveMaster.Src;
 using DriveMaster.Src.EtherCATMonitor;
-using DrivePro.Common;
-using MLEngineComm;
-using ModuleHelper;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -21,7 +18,6 @@ using System.Drawing;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
-using VisualizationHelper;
 
 namespace DriveMaster.Src.EtherCATMonitor
 {

@@ -1,6 +1,6 @@
 using DriveMaster.Src.FailureTrace;
-using global::DorveDor.Enums;
-using global::DorveDor.Property;
+using static global::DorveDor.Enums;
+using static global::DorveDor.Property;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
@@ -18,11 +18,10 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using DriveMaster.Src.DorveDor.Drawing;
+using DorveDor.Drawing;
 using Point = System.Windows.Point;
 using Rectangle = System.Drawing.Rectangle;
-using CommunicationProtocol;
-using DriveProUserAuthority;
+using static CommunicationProtocol;
 
 namespace DriveMaster.Src.FailureTrace
 {

@@ -3,8 +3,8 @@ using System.Linq;
 using System.Windows;
 using System.Diagnostics.CodeAnalysis;
 using NLog;
-using CommunicationProtocol;
-using DorveDor.Enums;
+using static CommunicationProtocol;
+using static DorveDor.Enums;
 
 namespace DriveMaster.Src.Help
 {

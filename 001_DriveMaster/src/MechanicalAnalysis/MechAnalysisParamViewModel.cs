@@ -2,7 +2,7 @@
  * Pairs a MechAnalysisParam with the value the user entered. It raises change notification when
  * that value is replaced and reports whether it differs from the parameter's EquipmentValue.
  */
-using DorveDor.Property;
+using static DorveDor.Property;
 using System.Runtime.CompilerServices;
 using System.ComponentModel;
 

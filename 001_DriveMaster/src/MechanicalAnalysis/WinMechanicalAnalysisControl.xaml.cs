@@ -9,10 +9,8 @@
  * Window_Initialized must bind the view models to their parameter numbers before Loaded calls
  * RefreshParam, since every later step reads them.
  */
-using DorveDor.Enums;
-using DorveDor.Interface;
-using DorveDor.Property;
-using DorveDor.Util;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 using DriveMaster.Src.MechanicalAnalysis.Res;
 using Microsoft.Win32;
 using NLog;

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using DorveDor;
 using DriveMaster;
 

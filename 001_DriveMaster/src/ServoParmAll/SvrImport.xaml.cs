@@ -1,7 +1,6 @@
 using DorveDor;
-using DorveDor.Enums;
+using static DorveDor.Enums;
 using DriveMaster.Properties.Res;
-using DriveMaster.Src.Devices;
 using Microsoft.Win32;
 using System;
 using System.IO;

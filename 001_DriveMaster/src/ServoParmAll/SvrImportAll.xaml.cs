@@ -1,7 +1,7 @@
 using DorveDor;
-using DorveDor.Enums;
-using DorveDor.Property;
-using CommunicationProtocol;
+using static DorveDor.Enums;
+using static DorveDor.Property;
+using static CommunicationProtocol;
 using DriveMaster.Properties.Res;
 using Microsoft.Win32;
 using System;

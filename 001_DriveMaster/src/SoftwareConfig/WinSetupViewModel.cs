@@ -13,7 +13,7 @@ using Microsoft.Win32;
 using System.Windows.Controls;
 
 using System.Windows.Threading;
-using GlobalToolKit;
+using MotorDatabaseLib;
 namespace DriveMaster.Src.SoftwareConfig
 {
     public class WinSetupViewModel : ViewModelBase, IDataErrorInfo

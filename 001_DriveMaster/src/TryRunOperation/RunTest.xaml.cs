@@ -1,4 +1,3 @@
-using DriveMaster.Src.Node;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using System.Windows;

@@ -1,7 +1,4 @@
-using DorveDor.Codes;
-using DorveDor.Property;
-using DriveMaster.Src.Node;
-using GlobalToolKit;
+using static DorveDor.Property;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.ObjectModel;

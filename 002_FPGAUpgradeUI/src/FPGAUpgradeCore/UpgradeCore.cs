@@ -19,8 +19,7 @@ namespace FPGAUpgradeCore
     public class UpgradeCore
     {
         /// <summary>
-        /// Sets the size of the read buffer and of the padding on the last packet, while the packet
-        /// count below divides by a literal 256.
+        /// Sets the size of the read buffer, the packet count and the padding on the last packet.
         /// </summary>
         private const int PacketSize = 256;
         /// <summary>
@@ -173,8 +172,9 @@ namespace FPGAUpgradeCore
                     fileStream.Position = 97;//文件从97开始
 
                     ushort i = 0;
-                    // For example, a length of 1000 gives 1000 / 256 + 1 = 4 packets.
-                    ushort packet = (ushort)(fileStream.Length / 256 + 1);
+                    // The packets are counted from the bytes after the header: for example, a
+                    // length of 1000 leaves 903 bytes, which gives 4 packets.
+                    ushort packet = (ushort)((fileStream.Length - 97 + PacketSize - 1) / PacketSize);
                     log($"开始下载固件文件,总包数:{packet}.");
                     //通知调用者需要发送烧录的总包数量
                     progress(FEEDBACK_KIND.INITIAL, packet);

@@ -118,7 +118,7 @@ namespace MotorDatabaseLib.MotorDatabaseManager
             Unit = $"{"V"}",
             Position = 7,
         };
-        public MetaCommbox VoltageLevel { get => _VoltageLevel; set => _VoltageLevel = value; }
+        public MetaCommbox VoltageLevel { get => _VoltageLevel; set { _VoltageLevel = value; OnPropertyChanged("VoltageLevel"); } }
 
         private MetaText _PowerRating = new MetaText
         {

@@ -16,7 +16,7 @@ namespace MotorDatabaseLib.SharedMotor
 
         private object _CurrentSelected = null;
         [DataMember]
-        public object CurrentSelected
+        public new object CurrentSelected
         {
             get
             {

@@ -324,6 +324,29 @@ namespace MotorDatabaseLib.SharedMotor
             }
         }
 
+        /// <summary>
+        /// 当前驱动器系列 (CDD5/CDMD/CDRA/CDRD/CDLD), 选择读取哪一列地址
+        /// </summary>
+        public string ProType
+        {
+            get
+            {
+                return _ProType;
+            }
+
+            set
+            {
+                _ProType = value;
+                OnPropertyChanged("ProType");
+            }
+        }
+        private string _ProType;
+
+        /// <summary>
+        /// 由驱动器参数初始化本项: (驱动器, 本项, 驱动器系列)
+        /// </summary>
+        public Func<object, object, string, Task<bool>> Init2 { get; set; }
+
         public override async Task<bool> RawDataUpdate(Nullable<uint> value = null) => await Task.FromResult(true);
     }
 

@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 
-namespace DriveMaster.Src.DorveDor.Drawing
+namespace DorveDor.Drawing
 {
     public class DrawingProg
     {

@@ -1,4 +1,4 @@
-namespace DriveMaster.Src.DorveDor.Res
+namespace DorveDor.Res
 {
     using System.CodeDom.Compiler;
     using System.ComponentModel;

@@ -15,6 +15,7 @@ using MessageBox = System.Windows.MessageBox;
 
 namespace MotorDatabaseLib.SharedMotor.Dialog
 {
+    [DataContract]
     public class MotorDialogViewModel : ViewModelBase
     {
         #region variable
@@ -175,7 +176,7 @@ namespace MotorDatabaseLib.SharedMotor.Dialog
                     //检测路径是否被有效
                     if (dir?.IndexOfAny(Path.GetInvalidPathChars()) >= 0 || !Directory.Exists(dir))
                     {
-                        MessageBox.Show("文件名不能包含以下任何字符: / : * ?  ' < > | \"", "警告", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                        MessageBox.Show("文件夹路径无效或不存在", "警告", MessageBoxButton.OK, MessageBoxImage.Exclamation);
                         e.Cancel = true;
                     }
                 };
