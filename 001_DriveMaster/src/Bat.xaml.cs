@@ -236,38 +236,7 @@ namespace DriveMaster
 
         public async Task<bool> ReadAllServoParameter(DorveDor dorveDor)
         {
-            bool sta = true;
-            // Parameters are read in batches of at most 16 indices, which are positions 0 to cun-1
-            // in the loaded list. Example: 40 parameters give batches of 16, 16 and 8. Because
-            // only n is passed, the stale entries left in addrs from the previous batch are
-            // ignored.
-            ushort[] addrs = new ushort[16];
-            int i = 0, n = 0;
-            int cun = dorveDor.Data.Svr.Count;
-            // Progress step per parameter: with 40 parameters d is 2.5. With an empty list cun is
-            // 0, d becomes Infinity without throwing, the loop is skipped and progress goes
-            // straight to 100.
-            Double d = 100.0 / cun;
-
-            for (i = 0; i <cun ; i++)
-            {
-                addrs[n++] = (ushort)i;
-                if (n == addrs.Length || i == cun -1)
-                {
-                    sta = await dorveDor.ServoParamaterRead(Enums.PRM_RD_CODE.STD_ALLINFO, n, addrs, "", CommunicationProtocol.CommandPriorityLevel.High);
-                    // A failed batch is retried up to twice more, while sta keeps the result of
-                    // the first attempt.
-                    if (!sta)
-                    {
-                        if (!await dorveDor.ServoParamaterRead(Enums.PRM_RD_CODE.STD_ALLINFO, n, addrs, "", CommunicationProtocol.CommandPriorityLevel.High))
-                            await dorveDor.ServoParamaterRead(Enums.PRM_RD_CODE.STD_ALLINFO, n, addrs, "", CommunicationProtocol.CommandPriorityLevel.High);
-                    }
-                    n = 0;
-                }
-                //更新进度
-                
-                messageAG.ValuePar = Math.Round(i * d,2);
-            }
+            bool sta = await dorveDor.ReadAllServoParameter(Enums.PRM_RD_CODE.STD_ALLINFO, v => messageAG.ValuePar = v);
             messageAG.ValuePar = 100;
 
             return sta;

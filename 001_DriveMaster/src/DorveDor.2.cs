@@ -442,6 +442,10 @@ namespace DriveMaster
                                         var priority = Data.Svr[svIndex[j]].Attribute.UserPriority;
                                         Data.Svr[svIndex[j]].Update(lsTmp, Data.SvrUnit, priority);
                                     }
+                                    else
+                                    {
+                                        indexOld += typeOffset;
+                                    }
                                 }
                             }
 

@@ -150,7 +150,7 @@ namespace DriveMaster
             byte axis, module, cmdHigh;
             if (rxd == null)
             {
-                res = (int)RXSTATUS.未接收到数据;
+                res = (int)RXSTATUS.无数据返回;
                 return res;
             }
 
@@ -163,50 +163,50 @@ namespace DriveMaster
                 rxdLength = rxd.Length;
                 if (rxdLength == 0)
                 {//未接收到数据
-                    res = (int)RXSTATUS.未接收到数据;
+                    res = (int)RXSTATUS.无数据返回;
                 }
                 else if (rxdLength < 12)
                 {//最小帧长判定
-                    res = (int)RXSTATUS.数据长度小于最小帧长;
+                    res = (int)RXSTATUS.帧长度错误;
                 }
                 else
                 {
                     if (BitConverter.ToUInt16(rxd, 0) != 0xABAB)
-                        res |= (int)RXSTATUS.帧头错误;
+                        res |= (int)RXSTATUS.起始符错误;
                     //2.判断轴号和模块号，广播响应(0xFF,0xFF)不判断
                     if (!(rxd[2] == 0xFF && rxd[3] == 0xFF))
                     {
                         if (rxd[2] != axis)
                         {
-                            res |= (int)RXSTATUS.轴号错误;
+                            res |= (int)RXSTATUS.轴地址错误;
                         }
                         if (rxd[3] != module)
                         {
-                            res |= (int)RXSTATUS.模块号错误;
+                            res |= (int)RXSTATUS.模块地址错误;
                         }
                     }
                     //3.长度判断
                     dataLength = BitConverter.ToUInt16(rxd, 4); //包括1-byte CMD+1byte的地址+4-byte状态值+数据区的总字长
                     if (dataLength * 2 + 8 != rxdLength)
                     {
-                        res |= (int)RXSTATUS.数据长度不匹配;
+                        res |= (int)RXSTATUS.数据长度错误;
                     }
                     rxdLength = dataLength * 2 + 8;
                     if (rxdLength <= rxd.Length)
                     {
                         if (rxd[6] != cmdHigh)
                         {
-                            res |= (int)RXSTATUS.命令错误;
+                            res |= (int)RXSTATUS.命令不匹配;
                         }
                         if (rxd[rxdLength - 2] != 0x55 || rxd[rxdLength - 1] != 0x55)
                         {
-                            res |= (int)RXSTATUS.帧尾错误;
+                            res |= (int)RXSTATUS.结束符错误;
                         }
                         crcc = BitConverter.ToUInt16(rxd, rxdLength - 4);
                         crc = CRC16td(rxd, 4, rxdLength - 8);
                         if (crcc != crc)
                         {
-                            res |= (int)RXSTATUS.校验和错误;
+                            res |= (int)RXSTATUS.CRC错误;
                         }
                     }
                 }
@@ -331,9 +331,9 @@ namespace DriveMaster
                 rxd[7]);
             cmd = (CMD)rxd[6];
             int currentCmdData = (int)cmd;//索引重定位
-            //收到BLOCK_DATA_READ时，currentCmdData设置为33【分段读命令】
+            //收到BLOCK_DATA_READ时，currentCmdData设置为它在listCmds中的位置【listCmds按CMD枚举的顺序排列】
             if (cmd == CMD.BLOCK_DATA_READ)
-            { currentCmdData = 33; }
+            { currentCmdData = Array.IndexOf(Enum.GetValues(typeof(CMD)), cmd); }
 
             if (staPos >= 0
                 && rspDat.Count > staPos)

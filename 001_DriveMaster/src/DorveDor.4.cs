@@ -328,14 +328,14 @@ namespace DriveMaster
                     }
                     break;
                 case "[Inc/s]=[pu]*(2^[MON173])*[MON176]/60":
-                    if (Data.Mon.Count > 173)
+                    if (Data.Mon.Count > 176)
                     {
                         factor = Math.Pow(2, Data.Mon[173].Value) * Data.Mon[176].Value / 60.0;
                         fmt = "0";
                     }
                     break;
                 case "[Inc/s]=[pu]*(2^[MON173])*[MON180]/60":
-                    if (Data.Mon.Count > 173)
+                    if (Data.Mon.Count > 180)
                     {
                         factor = Math.Pow(2, Data.Mon[173].Value) * Data.Mon[180].Value / 60.0;
                         fmt = "0";

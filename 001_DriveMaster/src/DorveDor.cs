@@ -298,7 +298,7 @@ namespace DriveMaster
             });
         }
 
-        public async Task<bool> Connect(CONNECT_ID connect_id, CONNECT_REQ connect_req, bool isRecycle, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
+        public async Task<bool> Connect(CONNECT_ID connect_id, CONNECT_REQ connect_req, bool isRecycle = false, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
         {
             return await Task.Run<bool>(() =>
             {
@@ -309,7 +309,7 @@ namespace DriveMaster
         /// <summary>
         /// Monitor requests always go out at Low priority with no comment.
         /// </summary>
-        public async Task<CommandSerialPort> Monitor(MON_CODE mon_code, int mon_len, UInt16[] Nums, bool isCycleCMD)
+        public async Task<CommandSerialPort> Monitor(MON_CODE mon_code, int mon_len, UInt16[] Nums, bool isCycleCMD = false)
         {
             // The request is sent only while GlobalToolKit.StopOperation is true. Otherwise a new,
             // empty CommandSerialPort is returned and nothing is sent.
@@ -337,7 +337,7 @@ namespace DriveMaster
             });
         }
 
-        public async Task<bool> AlarmHistoryRead(HIS_CODE his_code, bool isCycleCMD, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
+        public async Task<bool> AlarmHistoryRead(HIS_CODE his_code, bool isCycleCMD = false, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
         {
             return await Task.Run<bool>(() =>
             {
@@ -396,7 +396,7 @@ namespace DriveMaster
             return null;
         }
 
-        public async Task<CommandSerialPort> TrialRun(TRIAL_RUN_RW rw, int num, int count, int value, bool isRecycleCMD, string Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
+        public async Task<CommandSerialPort> TrialRun(TRIAL_RUN_RW rw, int num, int count, int value = 0, bool isRecycleCMD = false, string Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
         {
             return await Task.Run<CommandSerialPort>(() =>
             {
@@ -422,7 +422,7 @@ namespace DriveMaster
             });
         }
 
-        public async Task<bool> AlarmConfig(ALARM_CFG_RW rw, int ErrIndex, ALARM_CFG_RESETSTA ResetSta, UInt16 GroupNo, UInt16 IndexLen, bool isCycleCMD, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
+        public async Task<bool> AlarmConfig(ALARM_CFG_RW rw, int ErrIndex, ALARM_CFG_RESETSTA ResetSta, UInt16 GroupNo, UInt16 IndexLen, bool isCycleCMD = false, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
         {
             return await Task.Run<bool>(() =>
             {
@@ -453,7 +453,7 @@ namespace DriveMaster
             return false;
         }
 
-        public async Task<CommandSerialPort> MotorParameterEstimate(ESTIMATE_CTRL_CODE_RW rw, int index, UInt16 len, UInt32 value, bool isCycleCMD, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
+        public async Task<CommandSerialPort> MotorParameterEstimate(ESTIMATE_CTRL_CODE_RW rw, int index, UInt16 len, UInt32 value, bool isCycleCMD = false, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
         {
             return await Task.Run(() =>
             {
@@ -570,7 +570,7 @@ namespace DriveMaster
             });
         }
 
-        public async Task<bool> EepromReadOrWrite(EVM_CODE evm_code, UInt16 evm_addr, UInt16 evm_data_wr0, UInt16 wvm_data_wr1, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
+        public async Task<bool> EepromReadOrWrite(EVM_CODE evm_code, UInt16 evm_addr = 0, UInt16 evm_data_wr0 = 0, UInt16 wvm_data_wr1 = 0, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
         {
             return await Task.Run<bool>(() =>
             {
@@ -578,7 +578,7 @@ namespace DriveMaster
             });
         }
 
-        public async Task<CommandSerialPort> ParamIdentify(SYSTEM_PRM_IDENTIFY_RW rw, int index, int indexLen, UInt32 writeData, bool isCycleCMD, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
+        public async Task<CommandSerialPort> ParamIdentify(SYSTEM_PRM_IDENTIFY_RW rw, int index, int indexLen, UInt32 writeData = 0, bool isCycleCMD = false, string _Comment = "", CommunicationProtocol.CommandPriorityLevel Level = CommunicationProtocol.CommandPriorityLevel.High)
         {
             return await Task.Run(() =>
             {

@@ -581,8 +581,8 @@ namespace DriveMaster
                     sWin = nameof(Src.MechanicalAnalysis.WinMechanicalAnalysis);
                     break;
 
-                case "DriveMaster.Src.FailureTrace.WinFailureTrace": //失败跟踪
-                    sWin = nameof(Src.FailureTrace.WinFailureTrace);
+                case "DriveMaster.Src.FailureTrace.WinFaultTrace": //失败跟踪
+                    sWin = nameof(Src.FailureTrace.WinFaultTrace);
                     break;
 
                 case "DriveMaster.Src.MotorHoldingBrake.WinBandbrake": //抱闸

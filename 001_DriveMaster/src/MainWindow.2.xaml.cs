@@ -635,7 +635,7 @@ namespace DriveMaster
 					btn.Visibility = Visibility.Collapsed;
 				}
 				
-				btn.Click += Btn_Click;
+				btn.Click += MenuClick;
 				tbTools.Items.Add(btn);
 				if (i == 2 || i == 5 || i == 10 || i == 15)
 				{

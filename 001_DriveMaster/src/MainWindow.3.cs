@@ -565,7 +565,7 @@ namespace DriveMaster
             switch (e.ChangedButton)
             {
                 case MouseButton.Left:
-                    Btn_Click(source, e);
+                    MenuClick(source, e);
                     break;
                 case MouseButton.Right:
                     if (source.Name == "Device")

@@ -63,7 +63,7 @@ namespace DriveMaster
             }
 
             CheckWindowInfo();
-            gOpLock = Global.gOperLock.Check(winKey, CDX.PortNumber, CDX.Axis, lsWinInfo, out tips);
+            gOpLock = Global.gOperLock.Check(winKey, CDX.PortNumber, CDX.Axis, lsWinInfo, ref tips);
             if (gOpLock != true)
             {
                 MessageBox.Show(tips, DriveMaster.Properties.Resources.操作提示, MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -769,7 +769,7 @@ namespace DriveMaster
                     //读取产品信息
                     gOpLock = await CDX.IDRead();
                     string msg = string.Empty;
-                    gOpLock = global::DorveDor.Database.File_DevInfo(true, CDX, out msg);
+                    gOpLock = global::DorveDor.Database.File_DevInfo(true, CDX, ref msg);
                     break;
                 #endregion
 
@@ -1278,7 +1278,7 @@ namespace DriveMaster
                         var ConnectResult = await CDX.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT);
                         Logger.Info($"Connect, {CDX.LastRxStatus}");
                         var errorMessage = "";
-                        if (!Global.SetDBFile(CDX, out errorMessage))//在命令执行前同步设置设备数据库
+                        if (!Global.SetDBFile(CDX, ref errorMessage))//在命令执行前同步设置设备数据库
                         {
                             MessageBox.Show(errorMessage);
 

@@ -22,7 +22,7 @@ namespace DriveMaster
     /// <summary>
     ///     MainWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class MainWindow : Window, IComponentConnector, INotifyPropertyChanged, IStyleConnector
+    public partial class MainWindow : Window, INotifyPropertyChanged
     {
         private async Task<bool> ExecuteWriteRAM(Meta m)
         {

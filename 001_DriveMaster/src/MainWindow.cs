@@ -76,7 +76,7 @@ namespace DriveMaster
 												if (await dd.Value.OpenCOM($"COM{dd.Value.PortNumber}"))
 												{
 													sbiSerialPort.Content = DriveMaster.Properties.Resources.重新连接串口 + dd.Value.PortName;
-                                                    await win.wConn.SearchAppointPortDorveDor();
+                                                    await win.wConn.SearchAppointPortDorveDor(null, DorveDor.COM, 0);
                                                     CDX.isNeedUpdateData = true;
                                                     win.wMon.SelectGroup(CurrentSelectMonGroup);
 													break;
@@ -375,7 +375,7 @@ namespace DriveMaster
 						}
 					}
 
-                    if (gLogin.User.UserType > Global.Enums.USER.R_D)
+                    if (gLogin.User.UserType > DriveProUserAuthority.USERTYPE.R_D)
                         mnutrIDSet.Visibility = Visibility.Visible;
                     else
                         mnutrIDSet.Visibility = Visibility.Collapsed;

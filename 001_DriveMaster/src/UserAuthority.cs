@@ -6,7 +6,6 @@ using NLog;
 using System.Collections.Generic;
 using System.Linq;
 using static DorveDor.Property;
-using DriveMaster.Properties;
 using Res = DriveMaster.Properties.Res;
 using DriveProUserAuthority.Properties;
 

@@ -1,3 +1,4 @@
+using DorveDor;
 using static DorveDor.Property;
 using DriveMaster.Properties;
 using Res = DriveMaster.Properties.Res;

@@ -205,7 +205,7 @@ namespace DriveMaster
                 {
                     foreach (var o in v)
                     {
-                        if (o.Attribute.UserPriority > (SVR_PRIORITY)_cdx.Prop) continue;
+                        if (o.Attribute.UserPriority > (PRO_PRIORITY)_cdx.Prop) continue;
                         svrs.Add(o);
                         TextBlock txtp = new TextBlock() { Text = string.Format("[{0:X4}] {1}", o.Index, o.Name[0]), Margin = new Thickness(2) };
                         tviParent.Items.Add(new TreeViewItem() { Header = txtp, Tag = o });
@@ -215,7 +215,7 @@ namespace DriveMaster
                 {
                     foreach (var o in _cdx.Data.Svr)
                     {
-                        if (o.Attribute.UserPriority > (SVR_PRIORITY)_cdx.Prop) continue;
+                        if (o.Attribute.UserPriority > (PRO_PRIORITY)_cdx.Prop) continue;
                         svrs.Add(o);
                     }
                 }
@@ -251,7 +251,7 @@ namespace DriveMaster
                 foreach (var o in lstSvr)
                 {
                     svrs.Add(o);
-                    if (o.Attribute.UserPriority > (SVR_PRIORITY)_cdx.Prop) continue;
+                    if (o.Attribute.UserPriority > (PRO_PRIORITY)_cdx.Prop) continue;
                     TextBlock txtp = new TextBlock() { Text = string.Format("[{0:X4}] {1}", o.Index, o.Name[0]), Margin = new Thickness(2) };
                     tviParent.Items.Add(new TreeViewItem() { Header = txtp, Tag = o });
 
@@ -663,14 +663,14 @@ namespace DriveMaster
                 //优先筛选权限
                 for (int i = 0; i < SelectedItemSet.Count; i++)
                 {
-                    if (!(SelectedItemSet[i].Attribute.UserPriority > (SVR_PRIORITY)_cdx.Prop)) buf_servoParameter.Add(SelectedItemSet[i]);
+                    if (!(SelectedItemSet[i].Attribute.UserPriority > (PRO_PRIORITY)_cdx.Prop)) buf_servoParameter.Add(SelectedItemSet[i]);
                 }
                 dtgSvr.ItemsSource = buf_servoParameter;
 
                 if (SelectedItem != null)
                 {
                     //权限满足条件
-                    if (!(SelectedItem.Attribute.UserPriority > (SVR_PRIORITY)_cdx.Prop)) dtgSvr.SelectedItem = SelectedItem;
+                    if (!(SelectedItem.Attribute.UserPriority > (PRO_PRIORITY)_cdx.Prop)) dtgSvr.SelectedItem = SelectedItem;
 
                 }
             }
@@ -741,7 +741,7 @@ namespace DriveMaster
                             item.SetStateColorDefaultValue = sta ? Brushes.LimeGreen : Brushes.Red;
                             break;
                         default:
-                            sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMPORARY, (ushort)item.Address, (uint)set.value_ServoSetting);
+                            sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP, (ushort)item.Address, (uint)set.value_ServoSetting);
                             if (sta)
                             {
                                 await ReadCurrent();
@@ -756,7 +756,7 @@ namespace DriveMaster
                 }
                 else
                 {
-                    sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMPORARY, (ushort)item.Address, (uint)set.value_ServoSetting);
+                    sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP, (ushort)item.Address, (uint)set.value_ServoSetting);
                     if (sta)
                     {
                         await ReadCurrent();

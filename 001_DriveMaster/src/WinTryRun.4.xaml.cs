@@ -173,7 +173,7 @@ namespace DriveMaster
                             //增加范围限制
                             if (SelectedTabItem.LsTRD[0].Index < 12 || SelectedTabItem.LsTRD[0].Index > 15)
                             {
-                                if (t.Value < t.MinimumValue || t.Value > t.MaximumValue)
+                                if (t.Value < t.Vmin || t.Value > t.Vmax)
                                 {
                                     isRangOut = true;
                                 }

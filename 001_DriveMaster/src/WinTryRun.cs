@@ -41,10 +41,10 @@ namespace DriveMaster
 					{
 						bool bResult = await _cdx.ServoCommand
 						(
-							cmd: SERVO_CODE.FAULT_RESET,
-							subCmd: SERVO_SUBCODE.CLEAR_FLAG,
-							parameters: "",
-							Priority: CommunicationProtocol.CommandPriorityLevel.High
+							SERVO_CODE.FAULT_RESET,
+							SERVO_SUBCODE.CLEAR_FLAG,
+							"",
+							CommunicationProtocol.CommandPriorityLevel.High
 						);
 						if (!bResult)
 						{
@@ -341,9 +341,9 @@ namespace DriveMaster
 											ServoParameter sp = SelectedTabItem.ServoParamCollection[0];
 											bool rst = await _cdx.ServoParamaterWrite
 											(
-												cmd: PRM_WR_CODE.TEMP,
-												address: sp.Address,
-												value: (uint)value_tmp
+												PRM_WR_CODE.TEMP,
+												sp.Address,
+												(uint)value_tmp
 											);
 											Logger.Info($"ServoParamaterWrite: {sp.Address}. {sp.Name[0]}, Value:{value_tmp}, Sta:{rst}");
 											if (rst)
@@ -351,9 +351,9 @@ namespace DriveMaster
 												ushort[] temp_array = new ushort[] { (ushort)sp.Address };
 												rst = await _cdx.ServoParamaterRead
 												(
-													cmd: PRM_RD_CODE.STD_CURRENT,
-													length: 0x01,
-													address: temp_array
+													PRM_RD_CODE.STD_CURRENT,
+													0x01,
+													temp_array
 												);
 												Logger.Info($"ServoParamaterRead: {sp.Address}. {sp.Name[0]}, Value:{sp.Value}, Sta:{rst}");
 												if (rst && sp.Value == value_tmp)
@@ -567,7 +567,7 @@ namespace DriveMaster
 												await Task.Delay(250);
 
 												uint sta = _cdx.Data.Mon[22].OriginalValue;
-												uint fa = _cdx.Data.Mon[20].OriginalValue.GetBit(12);
+												int fa = DorveDor.GetBit(_cdx.Data.Mon[20].OriginalValue, 12);
 												if (sta == 6 && fa == 1)
 												{
 													SelectedTabItem.ButtonCollection.Where(b => b.Tag.Equals("cancel")).FirstOrDefault().IsEnabled = false;
@@ -817,7 +817,7 @@ namespace DriveMaster
 													MonitorData mon_18 = _cdx.Data.Mon.Find(x => x.Number == 18);
 													if (mon_18 != null && trd_36 != null && trd_42 != null)
 													{
-														uint arrived = mon_18.OriginalValue.GetBit(17);
+														int arrived = DorveDor.GetBit(mon_18.OriginalValue, 17);
 														if (arrived == 1 && trd_36.Value == 0 && trd_42.Value == 0)
 														{
 															break;

@@ -6,6 +6,7 @@ using System.Text;
 using System.Windows.Controls;
 using System.IO;
 using DorveDor;
+using DriveMaster.Src.DataTrace;
 using static DorveDor.Property;
 using static DorveDor.Enums;
 using System.Threading;
@@ -721,9 +722,9 @@ namespace DriveMaster
                 d = 0;
                 MessageBox.Show("WriteDebugInfo" + value + DriveMaster.Properties.Res.Helper.数据非法);
             }
-            DEBUG_TYPE etp = DorveDor.GetDebugTypeFromVar(VarSel.DataType);
+            DEBUG_TYPE etp = WinDataTracking.GetDebugTypeFromVar(VarSel.DataType);
             if (IsHex) etp = DEBUG_TYPE.UINT32;
-            v = DorveDor.ValueToDebugData(etp, d);
+            v = WinDataTracking.ValueToDebugData(etp, d);
             if (VarSel.BitLen > 0) v = DorveDor.SetBits(VarSel.Value, v, VarSel.BitOffset, VarSel.BitLen);
             bool sta = await _cdx.DebugWrite(VarSel.Address, v, VarSel.DataLen, CpuCore, "", CommunicationProtocol.CommandPriorityLevel.High);
             //变色
@@ -751,7 +752,7 @@ namespace DriveMaster
                 addrs[i] = lsVar[i].Address; datlen[i] = (ushort)(int)lsVar[i].DataLen;
                 if (CpuCore == CPU.CPU2) datlen[i] |= 0x10; //判断CPU
             }
-            bool sta = await _cdx.DebugReadEx(addrs, datlen);
+            bool sta = await _cdx.DebugRead(addrs, datlen);
             this.lbStatus.Content = string.Format(Properties.Resources.读取_0_次数_1_数量_2_响应时间_3_ms, _cdx.LastRxStatus, ReadCount++, qty, _cdx.LogCOM.ResponseTime);//!!!读取状态：OK，次数：1, 响应时间44mS
 
             //变色
@@ -774,7 +775,7 @@ namespace DriveMaster
                 //数据需要转义 支持16进制显示
                 else
                 {
-                    DEBUG_TYPE tp = DorveDor.GetDebugTypeFromVar(lsVar[i].DataType);
+                    DEBUG_TYPE tp = WinDataTracking.GetDebugTypeFromVar(lsVar[i].DataType);
                     v = DorveDor.DebugDataToValue(tp, lsVar[i].Bytes, lsVar[i].Value, ref format);
                     if (format.Contains('.'))
                     {

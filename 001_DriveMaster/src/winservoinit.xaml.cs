@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using static DorveDor.Enums;
+using DriveProUserAuthority;
 
 namespace DriveMaster
 {
@@ -46,7 +47,7 @@ namespace DriveMaster
 
             }
 
-            radAll.Visibility = m_main.gLogin.User.UserType >= Authority.UserTypes.高级工程师 ? Visibility.Visible : Visibility.Collapsed;
+            radAll.Visibility = m_main.gLogin.User.UserType >= DriveProUserAuthority.Authority.UserTypes.高级工程师 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
@@ -129,8 +130,8 @@ namespace DriveMaster
 
                             var cmdCmp = await _cdx.Monitor(MON_CODE.NONE, 1, Nums, false);
 
-                            byteHi = (Byte)((_cdx.Data.Mon[2].Value >> 8) & 0xFF);
-                            byteLo = (Byte)(_cdx.Data.Mon[2].Value & 0xFF);
+                            byteHi = (Byte)((_cdx.Data.Mon[2].OriginalValue >> 8) & 0xFF);
+                            byteLo = (Byte)(_cdx.Data.Mon[2].OriginalValue & 0xFF);
 
                             if (byteLo == 0x01)
                             {
@@ -207,8 +208,8 @@ namespace DriveMaster
 
                             var cmdCmp = await _cdx.Monitor(MON_CODE.NONE, 1, Nums, false);
 
-                            byteHi = (Byte)((_cdx.Data.Mon[208].Value >> 8) & 0xFF);
-                            byteLo = (Byte)(_cdx.Data.Mon[208].Value & 0xFF);
+                            byteHi = (Byte)((_cdx.Data.Mon[208].OriginalValue >> 8) & 0xFF);
+                            byteLo = (Byte)(_cdx.Data.Mon[208].OriginalValue & 0xFF);
 
                             if (byteLo == 0x01)
                             {
@@ -321,8 +322,8 @@ namespace DriveMaster
 
                         var cmdCmp = await mainWin.lsCDX[i].Monitor(MON_CODE.NONE, 1, Nums, false);
 
-                        byteHi = (Byte)((mainWin.lsCDX[i].Data.Mon[2].Value >> 8) & 0xFF);
-                        byteLo = (Byte)(mainWin.lsCDX[i].Data.Mon[2].Value & 0xFF);
+                        byteHi = (Byte)((mainWin.lsCDX[i].Data.Mon[2].OriginalValue >> 8) & 0xFF);
+                        byteLo = (Byte)(mainWin.lsCDX[i].Data.Mon[2].OriginalValue & 0xFF);
 
                         if (byteLo == 0x01)
                         {
@@ -359,8 +360,8 @@ namespace DriveMaster
 
                         var cmdCmp = await mainWin.lsCDX[i].Monitor(MON_CODE.NONE, 1, Nums, false);
 
-                        byteHi = (Byte)((mainWin.lsCDX[i].Data.Mon[208].Value >> 8) & 0xFF);
-                        byteLo = (Byte)(mainWin.lsCDX[i].Data.Mon[208].Value & 0xFF);
+                        byteHi = (Byte)((mainWin.lsCDX[i].Data.Mon[208].OriginalValue >> 8) & 0xFF);
+                        byteLo = (Byte)(mainWin.lsCDX[i].Data.Mon[208].OriginalValue & 0xFF);
 
                         if (byteLo == 0x01)
                         {

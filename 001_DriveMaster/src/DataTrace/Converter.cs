@@ -146,25 +146,25 @@ namespace DriveMaster.Src.DataTrace
             string index = "";
             switch ((TRIG_MODE)value)
             {
-                case TRIG_MODE.AUTO:
+                case TRIG_MODE.自动模式:
                     index = Resources.自动模式;
                     break;
-                case TRIG_MODE.RISE_EDGE_ENABLE:
+                case TRIG_MODE.上升沿触发:
                     index = Resources.上升沿触发;
                     break;
-                case TRIG_MODE.FALL_EDGE_ENABLE:
+                case TRIG_MODE.下降沿触发:
                     index = Resources.下降沿触发;
                     break;
-                case TRIG_MODE.DUAL_EDGE_ENABLE:
+                case TRIG_MODE.双边沿触发:
                     index = Resources.双边沿触发;
                     break;
-                case TRIG_MODE.EXCCED_ERR_WINDOWS:
+                case TRIG_MODE.超出误差带触发:
                     index = Resources.超出误差带触发;
                     break;
-                case TRIG_MODE.FALL_INTO_ERR_WINDOWS:
+                case TRIG_MODE.落入误差带触发:
                     index = Resources.落入误差带触发;
                     break;
-                case TRIG_MODE.SYNCIN_ENABLE:
+                case TRIG_MODE.外部同步输入触发:
                     index = Resources.外部同步输入触发;
                     break;
             }

@@ -2010,7 +2010,7 @@ namespace DriveMaster.Src.DataTrace
 		}
 
 		/* 数据类型转换函数 */
-		public ulong ValueToDebugData(DEBUG_TYPE type, double value)
+		public static ulong ValueToDebugData(DEBUG_TYPE type, double value)
 		{
 			string TypeName = string.Empty;
 			IntPtr bytes;

@@ -304,7 +304,7 @@ namespace DorveDor
                                     iconIndex = (item.Attribute.RW == "Y") ? ((item.Attribute.Effect == "IMMEDIATE" || item.Attribute.Effect == "立即") ? 4 : 5) : 3;
                                     break;
                                 case Enums.SVR_MASKTYPE.BITS:
-                                    iconIndex = (item.Attribute.RW == "Y") ? ((item.Attribute.Effect == "IMMEDIATE" || item.Attribute.Effect == "立即") ? 6 : 8) : 6;
+                                    iconIndex = (item.Attribute.RW == "Y") ? ((item.Attribute.Effect == "IMMEDIATE" || item.Attribute.Effect == "立即") ? 7 : 8) : 6;
                                     break;
                                 default:
                                     break;

@@ -478,9 +478,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -510,9 +510,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -538,9 +538,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -570,9 +570,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -602,9 +602,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -634,9 +634,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -666,9 +666,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -698,9 +698,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -730,9 +730,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -762,9 +762,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)
@@ -794,9 +794,9 @@ namespace DorveDor
                                     var schemaTable = reader.GetSchemaTable();
                                     var data = new IDDatabaseMap();
 
-                                    if (reader["Num"] is string)
+                                    if (reader["Num"] is long)
                                     {
-                                        data.Num_Public = (int)reader["Num"];
+                                        data.Num_Public = Convert.ToInt32(reader["Num"]);
                                     }
 
                                     if (reader["Name"] is string)

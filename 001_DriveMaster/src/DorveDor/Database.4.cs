@@ -975,8 +975,6 @@ namespace DorveDor
                             item.RWAttributes = reader["RW"] as string;
                             item.Description = reader["Desc"] as string;
                             item.Unit = reader["Unit"] as string;
-                            item.EquipmentValue = 0;
-                            item.LocalValue = 0;
                             MAParam.Add(item);
                         }
                     }
@@ -1404,7 +1402,6 @@ namespace DorveDor
                             Property.ServoParameter item = new Property.ServoParameter();
                             Enums.SVR_DATATYPE dataType;
                             Enums.SVR_MASKTYPE maskType;
-                            item.Attribute = new Property.ServoParameter.Property(0, Enums.PRO_PRIORITY.普通用户);
                             if (reader["Addr"] is long)
                                 item.Address = Convert.ToInt32(reader["Addr"]);
                             if (reader["Name"] is string)
@@ -1422,7 +1419,6 @@ namespace DorveDor
                                 item.Attribute.MaskType = maskType;
                             if (reader["RW"] is string)
                                 item.Attribute.RW = (string)reader["RW"];
-                            item.Attribute.Address = item.Address;
                             if (reader["Group"] is string)
                                 item.Group = (string)reader["Group"];
                             if (reader["DefVer"] is long)

@@ -1,4 +1,5 @@
 using DriveMaster.Src.FailureTrace;
+using DriveMaster.Src.DataTrace;
 using static global::DorveDor.Enums;
 using static global::DorveDor.Property;
 using Microsoft.Win32;
@@ -535,10 +536,10 @@ namespace DriveMaster.Src.FailureTrace
                 switch (PdoType)
                 {
                     case 0:
-                        pdoKind = OBJ_READ.READ_RPDO;
+                        pdoKind = OBJ_READ.RXPDO;
                         break;
                     default:
-                        pdoKind = OBJ_READ.READ_TPDO;
+                        pdoKind = OBJ_READ.TXPDO;
                         break;
                 }
                 bool ret = await _cdx.PDO_ObjectRead(15, pdoKind, OBJ_TYPE.READ_PDO_INDEX, objData, "", CommandPriorityLevel.Low);

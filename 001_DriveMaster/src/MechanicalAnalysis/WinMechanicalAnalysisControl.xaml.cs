@@ -523,7 +523,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 {
                     // If the read does not return exactly one item, the previous status object is
                     // kept and its last EquipmentValue is compared again.
-                    var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { status }, CommunicationProtocol.CommandPriorityLevel.High);
+                    var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { status }, "", CommunicationProtocol.CommandPriorityLevel.High);
                     if (v?.Count == 1)
                         status = v[0];
 
@@ -546,7 +546,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                     // UI thread. The continue skips the one-second delay, so the next read follows
                     // at once.
                     StartSwitch.LocalValue = (ushort)0;
-                    await _cdx.WriteAnalyzeParam(StartSwitch, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(StartSwitch, "", CommunicationProtocol.CommandPriorityLevel.High);
                     Application.Current.Dispatcher.Invoke(() => ShowExceptionPrompt(ex));
                     continue;
                 }
@@ -616,7 +616,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 case 6:     // EN_MA_PREPARE_A
                     // Re-reads the current sample count on each poll in this state. If the read
                     // does not give one item, the last value is shown.
-                    var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { CurrentSampleCount.Param }, CommunicationProtocol.CommandPriorityLevel.High);
+                    var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { CurrentSampleCount.Param }, "", CommunicationProtocol.CommandPriorityLevel.High);
                     if (v?.Count == 1)
                         CurrentSampleCount.Param = v[0];
 
@@ -706,7 +706,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
             // RotationDirection is only stored locally here, and BtnAnalysisControl_Click writes
             // it to the drive. Always returns false.
             var ret = false;
-            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { ActualOperatingPolarity }, CommunicationProtocol.CommandPriorityLevel.High);
+            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { ActualOperatingPolarity }, "", CommunicationProtocol.CommandPriorityLevel.High);
             if (v?.Count == 1)
                 ActualOperatingPolarity = v[0];
 
@@ -733,7 +733,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
         /// </summary>
         private async void ErrorCodeDeal()
         {
-            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { ErrorCode }, CommunicationProtocol.CommandPriorityLevel.High);
+            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { ErrorCode }, "", CommunicationProtocol.CommandPriorityLevel.High);
             if (v?.Count == 1)
                 ErrorCode = v[0];
 
@@ -763,7 +763,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
             // then recreates it with File.Create.
             TempFileName = Path.GetTempFileName();
 
-            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { SamplingFrequency }, CommunicationProtocol.CommandPriorityLevel.High);
+            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { SamplingFrequency }, "", CommunicationProtocol.CommandPriorityLevel.High);
             if (v?.Count == 1)
                 SamplingFrequency = v[0];
             
@@ -777,7 +777,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                       
             // The ready sign is written 0 after every read attempt, whether or not it succeeded.
             ReadySign.LocalValue = (ushort)0;
-            await _cdx.WriteAnalyzeParam(ReadySign, CommunicationProtocol.CommandPriorityLevel.High);
+            await _cdx.WriteAnalyzeParam(ReadySign, "", CommunicationProtocol.CommandPriorityLevel.High);
 
             // Dispatcher.Invoke blocks until the prompt closes, so DataCountValid is cleared only
             // after the user answers.
@@ -878,7 +878,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                                 // The buffers are passed in and the returned arrays replace them.
                                 // A null return counts as failure: it marks result 3, stops the
                                 // analysis and returns false.
-                                var ret1 = await _cdx.ReadAnalyzeData(0, i, incentiveData, CommunicationProtocol.CommandPriorityLevel.High);
+                                var ret1 = await _cdx.ReadAnalyzeData(0, i, incentiveData, "", CommunicationProtocol.CommandPriorityLevel.High);
                                 if (ret1 == null)
                                 {
                                     _completeMeasData = 3;
@@ -886,7 +886,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                                     return false;
                                 }
                                 incentiveData = ret1;
-                                var ret2 = await _cdx.ReadAnalyzeData(1, i, responseData, CommunicationProtocol.CommandPriorityLevel.High);
+                                var ret2 = await _cdx.ReadAnalyzeData(1, i, responseData, "", CommunicationProtocol.CommandPriorityLevel.High);
                                 if (ret2 == null)
                                 {
                                     _completeMeasData = 3;
@@ -902,7 +902,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                                 // shown. _completeMeasData keeps the 0 set by the caller, so no
                                 // result prompt follows.
                                 StartSwitch.LocalValue = (ushort)0;
-                                await _cdx.WriteAnalyzeParam(StartSwitch, CommunicationProtocol.CommandPriorityLevel.High);
+                                await _cdx.WriteAnalyzeParam(StartSwitch, "", CommunicationProtocol.CommandPriorityLevel.High);
                                 Dispatcher.Invoke(() =>
                                 {
                                     ShowExceptionPrompt(ex);
@@ -936,7 +936,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
             // until it is set here, UpdateParamConfig does nothing before then.
             MechFeatureAnalysisSwitch = new MechAnalysisParamViewModel() { Param = _cdx.Data.MAParam.Find(x => x.Num == 0) };
             MechFeatureAnalysisSwitch.Param.LocalValue = (ushort)1;
-            await _cdx.WriteAnalyzeParam(MechFeatureAnalysisSwitch.Param, CommunicationProtocol.CommandPriorityLevel.High);
+            await _cdx.WriteAnalyzeParam(MechFeatureAnalysisSwitch.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
             // Assigning TargetSystem runs its setter, which sets LocalValue from UserValue.
             TargetSystem = new MechAnalysisParamViewModel() { Param = _cdx.Data.MAParam.Find(x => x.Num == 4) };
             _safeModeData = _cdx.Data.MAParam.Find(x => x.Num == 26);
@@ -963,7 +963,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
             // Reads every analysis parameter from the drive and resets each view model's UserValue
             // and LocalValue to the drive values, so ParameterCheck finds nothing unsaved
             // afterwards. If the read returns null, the old list is kept.
-            var v = await _cdx.ReadAnalyzeParam(_cdx.Data.MAParam, CommunicationProtocol.CommandPriorityLevel.High);
+            var v = await _cdx.ReadAnalyzeParam(_cdx.Data.MAParam, "", CommunicationProtocol.CommandPriorityLevel.High);
             if (v != null)
                 _cdx.Data.MAParam = v;
             MechFeatureAnalysisSwitch.UserValue = MechFeatureAnalysisSwitch.Param.EquipmentValue;
@@ -1031,10 +1031,10 @@ namespace DriveMaster.Src.MechanicalAnalysis
             _exit = false;
             await Task.Delay(100);
             StartSwitch.LocalValue = (ushort)0;
-            await _cdx.WriteAnalyzeParam(StartSwitch, CommunicationProtocol.CommandPriorityLevel.High);
+            await _cdx.WriteAnalyzeParam(StartSwitch, "", CommunicationProtocol.CommandPriorityLevel.High);
 
             MechFeatureAnalysisSwitch.Param.LocalValue = (ushort)0;
-            await _cdx.WriteAnalyzeParam(MechFeatureAnalysisSwitch.Param, CommunicationProtocol.CommandPriorityLevel.High);
+            await _cdx.WriteAnalyzeParam(MechFeatureAnalysisSwitch.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
         }
 
         private async void Window_KeyUp(object sender, KeyEventArgs e)
@@ -1467,9 +1467,9 @@ namespace DriveMaster.Src.MechanicalAnalysis
             bool ret = false;
             MechAnalysisParam analysisSwitch = MechFeatureAnalysisSwitch.Param;
             analysisSwitch.LocalValue = 1;
-            ret = await _cdx.WriteAnalyzeParam(analysisSwitch, CommunicationProtocol.CommandPriorityLevel.High);
+            ret = await _cdx.WriteAnalyzeParam(analysisSwitch, "", CommunicationProtocol.CommandPriorityLevel.High);
             await Task.Delay(100);
-            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { analysisSwitch }, CommunicationProtocol.CommandPriorityLevel.High);
+            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { analysisSwitch }, "", CommunicationProtocol.CommandPriorityLevel.High);
             if (v?.Count == 1)
                 analysisSwitch = v[0];
 
@@ -1478,9 +1478,9 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 throw new Exception(Helper.AnalysisSwitchFailed);
             }
             StartSwitch.LocalValue = 1;
-            ret = await _cdx.WriteAnalyzeParam(StartSwitch, CommunicationProtocol.CommandPriorityLevel.High);
+            ret = await _cdx.WriteAnalyzeParam(StartSwitch, "", CommunicationProtocol.CommandPriorityLevel.High);
             await Task.Delay(100);
-            v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { StartSwitch }, CommunicationProtocol.CommandPriorityLevel.High);
+            v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { StartSwitch }, "", CommunicationProtocol.CommandPriorityLevel.High);
             if (v?.Count == 1)
                 StartSwitch = v[0];
 
@@ -1500,9 +1500,9 @@ namespace DriveMaster.Src.MechanicalAnalysis
             // feature switch stays on until the window closes. A value other than 0 throws and
             // Activated stays true.
             StartSwitch.LocalValue = 0;
-            ret = await _cdx.WriteAnalyzeParam(StartSwitch, CommunicationProtocol.CommandPriorityLevel.High);
+            ret = await _cdx.WriteAnalyzeParam(StartSwitch, "", CommunicationProtocol.CommandPriorityLevel.High);
             await Task.Delay(100);
-            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { StartSwitch }, CommunicationProtocol.CommandPriorityLevel.High);
+            var v = await _cdx.ReadAnalyzeParam(new List<MechAnalysisParam> { StartSwitch }, "", CommunicationProtocol.CommandPriorityLevel.High);
             if (v?.Count == 1)
                 StartSwitch = v[0];
 
@@ -1521,7 +1521,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
             {
                 // Sends the rotation direction chosen in DeterminePolarity to the drive before
                 // starting the time bar.
-                await _cdx.WriteAnalyzeParam(RotationDirection, CommunicationProtocol.CommandPriorityLevel.High);
+                await _cdx.WriteAnalyzeParam(RotationDirection, "", CommunicationProtocol.CommandPriorityLevel.High);
                 CurrentTime = 0;
                 // The bar counts local time only and reads nothing from the drive. Example: scan
                 // index 2 gives 80 steps of 100 ms, about 8 seconds.
@@ -1565,13 +1565,13 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 // Sends the fault reset command. A false result only shows a message, and the
                 // steps below still run: the error code is cleared to 0 and written, then the
                 // analysis is stopped.
-                bool ret = await _cdx.ServoCommand(SERVO_CODE.FAULT_RESET, SERVO_SUBCODE.CLEAR_FLAG, CommunicationProtocol.CommandPriorityLevel.High);
+                bool ret = await _cdx.ServoCommand(SERVO_CODE.FAULT_RESET, SERVO_SUBCODE.CLEAR_FLAG, "", CommunicationProtocol.CommandPriorityLevel.High);
                 if (!ret)
                 {
                     MessageBox.Show(Properties.Resources.故障清除失败0, Properties.Resources.操作提示, MessageBoxButton.OKCancel);
                 }
                 ErrorCode.LocalValue = 0;
-                await _cdx.WriteAnalyzeParam(ErrorCode, CommunicationProtocol.CommandPriorityLevel.High);
+                await _cdx.WriteAnalyzeParam(ErrorCode, "", CommunicationProtocol.CommandPriorityLevel.High);
                 await StopAnalysis();
             }
             catch (Exception ex)
@@ -1627,7 +1627,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
             {
                 // Enabling safe mode is written at once, with no confirmation.
                 _safeModeData.LocalValue = 1;
-                await _cdx.WriteAnalyzeParam(_safeModeData, CommunicationProtocol.CommandPriorityLevel.High);
+                await _cdx.WriteAnalyzeParam(_safeModeData, "", CommunicationProtocol.CommandPriorityLevel.High);
             }
             catch (Exception ex)
             {
@@ -1645,7 +1645,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 try
                 {
                     _safeModeData.LocalValue = 0;
-                    await _cdx.WriteAnalyzeParam(_safeModeData, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(_safeModeData, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
                 catch (Exception ex)
                 {
@@ -1729,7 +1729,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 TargetSystem.Param.LocalValue = targetSystem+1;                
                 if (Convert.ToUInt16(TargetSystem.Param.EquipmentValue) != Convert.ToUInt16(TargetSystem.Param.LocalValue))
                 {
-                    await _cdx.WriteAnalyzeParam(TargetSystem.Param, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(TargetSystem.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
 
                 // Inverse of the mapping in RefreshParam: index 0 gives 4000 and index 3 gives
@@ -1755,7 +1755,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
 
                 if (Convert.ToUInt16(ScanRange.Param.LocalValue) != Convert.ToUInt16(ScanRange.Param.EquipmentValue))
                 {
-                    await _cdx.WriteAnalyzeParam(ScanRange.Param, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(ScanRange.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
 
                 // Each remaining value is copied to LocalValue and written only when ValueChange
@@ -1763,27 +1763,27 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 if (ExcitationAmplitude.ValueChange())
                 {
                     ExcitationAmplitude.Param.LocalValue = ExcitationAmplitude.UserValue;
-                    await _cdx.WriteAnalyzeParam(ExcitationAmplitude.Param, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(ExcitationAmplitude.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
                 if (ExcitationOffset.ValueChange())
                 {
                     ExcitationOffset.Param.LocalValue = ExcitationOffset.UserValue;
-                    await _cdx.WriteAnalyzeParam(ExcitationOffset.Param, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(ExcitationOffset.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
                 if (OperatingPolarity.ValueChange())
                 {
                     OperatingPolarity.Param.LocalValue = OperatingPolarity.UserValue;
-                    await _cdx.WriteAnalyzeParam(OperatingPolarity.Param, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(OperatingPolarity.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
                 if (SampleCount.ValueChange())
                 {
                     SampleCount.Param.LocalValue = SampleCount.UserValue;
-                    await _cdx.WriteAnalyzeParam(SampleCount.Param, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(SampleCount.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
                 if (AllowableRotation.ValueChange())
                 {
                     AllowableRotation.Param.LocalValue = AllowableRotation.UserValue;
-                    await _cdx.WriteAnalyzeParam(AllowableRotation.Param, CommunicationProtocol.CommandPriorityLevel.High);
+                    await _cdx.WriteAnalyzeParam(AllowableRotation.Param, "", CommunicationProtocol.CommandPriorityLevel.High);
                 }
                 // Re-reads everything, so the screen shows the values the drive holds. An
                 // exception partway through leaves the earlier writes in place on the drive.

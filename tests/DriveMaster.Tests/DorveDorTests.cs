@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using DriveSimulator;
+using Xunit;
+using static DorveDor.Enums;
+using static DorveDor.Property;
+
+namespace DriveMaster.Tests
+{
+    /// <summary>
+    /// DorveDor's constructor opens the parameter databases and its base class takes the WPF
+    /// dispatcher, so these tests build the drive object bare and give it only the data a job reads.
+    /// </summary>
+    public static class BareDrive
+    {
+        public static DorveDor Create()
+        {
+            var dd = (DorveDor)RuntimeHelpers.GetUninitializedObject(typeof(DorveDor));
+            dd.Data = (DorveDorData)RuntimeHelpers.GetUninitializedObject(typeof(DorveDorData));
+            dd.Data.Mon = new List<MonitorData>();
+            dd.Data.Svr = new List<ServoParameter>();
+            dd.Data.FailureTrace = new TraceFault(16);
+            dd.failtTraceConfig = new FaultTraceConfig();
+            return dd;
+        }
+    }
+
+    public class DorveDorTests
+    {
+        [Fact]
+        public void FaultTraceBlock_IsSplitIntoTheChannelsTheSaverReads()
+        {
+            var dd = BareDrive.Create();
+            var mon = new MonitorData { DataType = "INT16" };
+            mon.ValueFactor.Add(0.1);
+            dd.Data.Mon.Add(mon);                                   // channels 2..15 show monitor 0
+            dd.failtTraceConfig.ChannelDataLen = 4;
+            dd.failtTraceConfig.Channels[3].IsPDO = true;
+            dd.failtTraceConfig.Channels[3].PdoDataType = "INT32";
+            for (int ch = 0; ch < 16; ch++)
+            {
+                for (int j = 0; j < 4; j++)
+                { dd.Data.FailureTrace.OriginalValue.Add(ch == 0 ? 0x00020001 + j : ch == 1 ? int.MinValue + j : -1 - j); }
+            }
+            dd.Data.FailureTrace.OriginalValue.AddRange(Enumerable.Range(100, 13));
+
+            Assert.True(dd.ConvFailtTraceData());
+
+            var cv = dd.Data.FailureTrace.ChannelValue;
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, cv[0]);            // control word: low half
+            Assert.Equal(new double[] { 2, 2, 2, 2 }, cv[1]);            // status word: high half
+            Assert.Equal(2147483649.0, cv[2][1]);                        // internal IO, unsigned
+            Assert.Equal(-0.2, cv[3][1], 9);                             // monitor INT16 times its unit factor
+            Assert.Equal(-2.0, cv[4][1]);                                // PDO INT32
+            Assert.Equal(Enumerable.Range(100, 13).Select(v => (double)v), cv[17]);
+        }
+
+        [Fact]
+        public void FaultTraceBlock_WithoutItsNonRealTimeWords_IsRefused()
+        {
+            var dd = BareDrive.Create();
+            dd.Data.FailureTrace.OriginalValue.AddRange(new int[16 * 1024]);
+
+            Assert.False(dd.ConvFailtTraceData());
+            Assert.All(dd.Data.FailureTrace.ChannelValue, c => Assert.Empty(c));
+        }
+
+        [Theory]
+        [InlineData(DEBUG_TYPE.INT16, -2.0, 0xFFFEul)]
+        [InlineData(DEBUG_TYPE.INT32, -5.0, 0xFFFFFFFBul)]
+        [InlineData(DEBUG_TYPE.IQ15, -1.0, 0xFFFF8000ul)]
+        [InlineData(DEBUG_TYPE.FLOAT32, 1.5, 0x3FC00000ul)]
+        public void DebugData_RoundTripsSignedFloatAndIqValues(DEBUG_TYPE type, double value, ulong raw)
+        {
+            string format = "";
+            Assert.Equal(raw, DorveDor.ValueToDebugData(type, value));
+            Assert.Equal(value, DorveDor.DebugDataToValue(type, 4, raw, ref format));
+            Assert.Equal(type >= DEBUG_TYPE.FLOAT32, format.Contains('.'));
+        }
+    }
+
+    /// <summary>
+    /// The whole-table read against the drive stand-in over a socat pseudo-terminal pair. The
+    /// reply handler is the test's own: DorveDor's handler names WPF types.
+    /// </summary>
+    [Collection("COM")]
+    public sealed class DorveDorCableTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("dorvedor").FullName;
+        private readonly SimulatedDrive _drive = new SimulatedDrive();
+        private readonly Process _socat;
+        private readonly DorveDor _dd = BareDrive.Create();
+        private readonly List<ushort[]> _batches = new List<ushort[]>();
+        private bool _secondBatchFails;
+
+        public DorveDorCableTests()
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
+            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
+            { Thread.Sleep(20); }
+            _drive.Start(B);
+            _dd.Data.Svr.AddRange(new ServoParameter[40]);
+            DorveDor.COM.EventData += OnData;
+        }
+
+        private string A => Path.Combine(_dir, "A");
+        private string B => Path.Combine(_dir, "B");
+
+        public void Dispose()
+        {
+            DorveDor.COM.EventData -= OnData;
+            _dd.CloseCOM().Wait();
+            _drive.Dispose();
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        {
+            if (cmd != CMD.SVPRM_RD)
+            { return; }
+            var para = (object[])request;
+            var addrs = ((ushort[])para[2]).Take((int)para[1]).ToArray();
+            lock (_batches)
+            { _batches.Add(addrs); }
+            pending.bResult = !(_secondBatchFails && addrs[0] == 16);
+            pending.AutoEvent.Set();
+        }
+
+        [Fact]
+        public async Task ReadAllServoParameter_ReadsEveryAddressInBatchesOf16()
+        {
+            Assert.True(await _dd.OpenCOM(A));
+
+            Assert.True(await _dd.ReadAllServoParameter(PRM_RD_CODE.STD_ALLINFO));
+
+            Assert.Equal(new[] { 16, 16, 8 }, _batches.Select(b => b.Length));
+            Assert.Equal(Enumerable.Range(0, 40).Select(i => (ushort)i), _batches.SelectMany(b => b));
+        }
+
+        [Fact]
+        public async Task ReadAllServoParameter_TriesAFailingBatchThreeTimes_AndReportsIt()
+        {
+            _secondBatchFails = true;
+            Assert.True(await _dd.OpenCOM(A));
+
+            Assert.False(await _dd.ReadAllServoParameter(PRM_RD_CODE.STD_ALLINFO));
+
+            Assert.Equal(new ushort[] { 0, 16, 16, 16, 32 }, _batches.Select(b => b[0]));
+        }
+    }
+}
