@@ -476,7 +476,7 @@ namespace DriveMaster
                     }
                     else
                     {
-                        new Src.EtherCATMonitor.WinEtherCATMonitorAll(readPdoAll, this, CDX).Show();
+                        LoadEtherCATMonitorWindow(true);
                     }
                     break;
                 case "mnutrResetDefaultValueAll":
@@ -768,7 +768,7 @@ namespace DriveMaster
 
         private void munConfig_Click(object sender, RoutedEventArgs e)
         {
-            Src.ServoParmAll.SysConfig Syscon = new Src.ServoParmAll.SysConfig(this);
+            Src.ServoParmAll.SvrImportExport Syscon = new Src.ServoParmAll.SvrImportExport(this);
             Syscon.Show();
         }
 

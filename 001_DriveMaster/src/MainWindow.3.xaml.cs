@@ -200,26 +200,13 @@ namespace DriveMaster
             var sp = Thread.CurrentThread.CurrentUICulture.Name;
             var svm = new MotorDatabaseLib.ViewModels.ShellViewModel()
             {
-                ShellInit = (s) =>
-                {
-                    return Task.FromResult(true);
-                },
-                WriteServeParam = (meta) =>
-                {
-                    // 判断读取电机类型
-                    var motorMeta = meta as MotorMeta;
-
-                    return InitByteMeta(meta,
-                        CDX.Data.Svr.FirstOrDefault(p => p?.Address == meta.Address),
-                        meta.Index,
-                        motorMeta?.Itemkv);
-                },
-                ReadServeParam = (meta) =>
-                {
-                    // 判断读数类型
-                    return InitMotorMeta(CDX, meta, (meta as MotorMeta).ProType);
-                },
+                ShellInit = WaitInit,
+                // 把选中的配置值写入驱动器
+                WriteServeParam = WriteMotorConfig,
+                // 从驱动器读取参数到列表项
+                ReadServeParam = ExecuteWriteRAM,
             };
+            ConfigurationViewModel = svm;
 
             _ = svm.ShellInit.Invoke(CDX);
 

@@ -27,6 +27,15 @@ namespace DriveMaster
 {
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
+        /// <summary>
+        /// 电机数据库窗口的视图模型 (munMotorDB_Click)
+        /// </summary>
+        public ShellViewModel ConfigurationViewModel { get; set; }
+
+        private ShellViewModel vm => ConfigurationViewModel;
+
+        private string lang => Thread.CurrentThread.CurrentUICulture.Name;
+
         private async Task<bool> WaitInit(object obj)
         {
             var cd = obj as DorveDor;
@@ -42,7 +51,8 @@ namespace DriveMaster
                 });
             });
 
-            ConfigurationViewModel.CurrentAxisInfo = ConfigurationViewModel.AxisInfos.Where(x => x.Context.Contains($"COM{ConfigurationViewModel.SerialPortIndex + 1}") && x.Index == cd.Axis).FirstOrDefault();
+            ConfigurationViewModel.SerialPortIndex = cd.PortNumber - 1;
+            ConfigurationViewModel.CurrentAxisInfo = ConfigurationViewModel.AxisInfos.Where(x => x.Context.Contains($"[COM{ConfigurationViewModel.SerialPortIndex + 1}]") && x.Index == cd.Axis).FirstOrDefault();
             vm.IsOnLine = cd.isDriveProOnLine;
             if (ConfigurationViewModel.IsOnLine != true)
             {
@@ -159,19 +169,20 @@ namespace DriveMaster
                             var d = prop.GetValue(item);
                             d.GetType().GetProperties().Where(_ => _.Name == "驱动器参数")?.ToList()?.ForEach(new Action<PropertyInfo>(x =>
                             {
-                                if (x.GetValue(d) is not null)
+                                if (x.GetValue(d) is object p)
                                 {
-                                    x.GetValue(d)?.GetType().GetProperties().ToList()?
+                                    p.GetType().GetProperties().ToList()?
                                     .ForEach(new Action<PropertyInfo>(x => {
                                         if (x.PropertyType.Name == "RegGroup")
                                         {
-                                            x.GetValue(prop.GetValue(item)).GetType().GetProperties()?.Where(_ => _.Name != "AreaTitle" && _.Name != "Childs")?.ToList().ForEach(new Action<PropertyInfo>(x => { 
-                                                if(x.GetValue((RotatingMotor_通用)prop.GetValue(item))is not null)
+                                            var g = x.GetValue(p);
+                                            g?.GetType().GetProperties()?.Where(_ => _.Name != "AreaTitle" && _.Name != "Childs")?.ToList().ForEach(new Action<PropertyInfo>(x => { 
+                                                if(x.GetValue(g)is not null)
                                                 ConfigurationViewModel.ItemsDriver?.Add(DriveMaster.Help.UcHelper.GetPropertiesAsMeta(x)); }));
                                         }
                                         else
                                         {
-                                            if (x.GetValue((RotatingMotor_通用)prop.GetValue(item)) is not null)
+                                            if (x.GetValue(p) is not null)
                                                 ConfigurationViewModel.ItemsDriver?.Add(DriveMaster.Help.UcHelper.GetPropertiesAsMeta(x));
                                         }
                                     }));
@@ -189,12 +200,12 @@ namespace DriveMaster
             return true;
         }
 
-        private  void LoadSingleMotor(MotorDatabaseLib.SharedMotor.Meta cd)
+        private async Task LoadSingleMotor(MotorDatabaseLib.SharedMotor.Meta cd)
         {
             var svr = lsCDX[ConfigurationViewModel.CurrentAxisInfo.Index]?.Data.Svr.Where(x => x.Address == cd.Address).FirstOrDefault();
             if (svr is not null)
             {
-               var t = lsCDX[ConfigurationViewModel.CurrentAxisInfo.Index]?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1, new ushort[] { (ushort)cd.Address.Value }, "", CommandPriorityLevel.High);
+               var t = await lsCDX[ConfigurationViewModel.CurrentAxisInfo.Index]?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1, new ushort[] { (ushort)cd.Address.Value }, "", CommandPriorityLevel.High)!;
 
                 if (cd.ThisTypeName == "ByteMeta")
                 {
@@ -205,12 +216,12 @@ namespace DriveMaster
             }
         }
 
-        private void LoadSingleEncoderMotor(MotorDatabaseLib.SharedMotor.Meta m)
+        private async Task LoadSingleEncoderMotor(MotorDatabaseLib.SharedMotor.Meta m)
         {
             var svr = lsCDX[ConfigurationViewModel.CurrentAxisInfo.Index]?.Data.Svr.Where(x => x.Address == m.Address).FirstOrDefault();
             if (svr is not null)
             {
-                var t = lsCDX[ConfigurationViewModel.CurrentAxisInfo.Index]?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1, new ushort[] { (ushort)m.Address.Value }, "", CommandPriorityLevel.High);
+                var t = await lsCDX[ConfigurationViewModel.CurrentAxisInfo.Index]?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1, new ushort[] { (ushort)m.Address.Value }, "", CommandPriorityLevel.High)!;
                 if (m.ThisTypeName == "ByteMeta")
                 {
                     var val = svr.ByteSet[m.Index];

@@ -32,7 +32,7 @@ namespace DriveMaster
                 var Address = m.Address;
                 var CurrentSelected = m.CurrentSelected;
 
-                var svr = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr.Where(i => i.Address == Address)
+                var svr = lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr.Where(i => i.Address == Address)
                     .FirstOrDefault();
 
                 if (svr != null)
@@ -40,12 +40,12 @@ namespace DriveMaster
                     //只有读取了参数 才会有参数值
 
                     //将当前读到的参数赋值到CD类对象里面
-                    var isRead = await XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1,
+                    var isRead = await lsCDX[vm.CurrentAxisInfo.Index]?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1,
                         [(ushort)m.Address], "");
 
                     if (isRead)
                     {
-                        svr = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr.Where(i => i.Address == Address)
+                        svr = lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr.Where(i => i.Address == Address)
                             .FirstOrDefault();
                         var val = new uint[4]
                         {
@@ -61,37 +61,35 @@ namespace DriveMaster
                         {
                             if (m.Child?.Count > 0)
                             {
-                                m.Child.Where(i => i.ClassStyle == "ss-ByteValue")
-                                    .ToList()
-                                    .ForEach(c =>
+                                foreach (var c in m.Child.Where(i => i.ClassStyle == "ss-ByteValue").ToList())
+                                {
+                                    //对当前几个字节参数进行赋值
+                                    var childSvr = lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr
+                                        .Where(x => x.Address == c.Address)
+                                        .FirstOrDefault();
+
+                                    if (childSvr != null)
                                     {
-                                        //对当前几个字节参数进行赋值
-                                        var svr = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]?.Data.Svr
-                                            .Where(x => x.Address == c.Address)
-                                            .FirstOrDefault();
+                                        await lsCDX[vm.CurrentAxisInfo.Index]
+                                            .ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1,
+                                            [(ushort)c.Address], "");
 
-                                        if (svr != null)
+                                        //这里需要判断下类型
+                                        if (c.ThisTypeName == "ByteMeta")
                                         {
-                                            var task = XYItemControl.lsCDX[vm.CurrentAxisInfo.Index]
-                                                ?.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 1,
-                                                [(ushort)c.Address], "");
+                                            var childVal = childSvr.ByteSet[c.Index];
 
-                                            //这里需要判断下类型
-                                            if (c.ThisTypeName == "ByteMeta")
-                                            {
-                                                var val = svr.ByteSet[c.Index];
-
-                                                if (c is ByteMeta byteMeta)
-                                                    c.CurrentSelected = byteMeta.Items?
-                                                        .Where(w => w.Item1 == val)
-                                                        .FirstOrDefault();
-                                            }
-                                            else
-                                            {
-                                                MessageBox.Show("编码器参数需要扩展");
-                                            }
+                                            if (c is ByteMeta byteMeta)
+                                                c.CurrentSelected = byteMeta.Items?
+                                                    .Where(w => w.Item1 == childVal)
+                                                    .FirstOrDefault();
                                         }
-                                    });
+                                        else
+                                        {
+                                            MessageBox.Show("编码器参数需要扩展");
+                                        }
+                                    }
+                                }
                             }
                         }
                     }
@@ -100,8 +98,8 @@ namespace DriveMaster
             else if (m.ThisTypeName == "TextMeta")
             {
                 var drive = vm.CurrentAxisInfo == null
-                    ? XYItemControl.CDX
-                    : XYItemControl.lsCDX[vm.CurrentAxisInfo.Index];
+                    ? CDX
+                    : lsCDX[vm.CurrentAxisInfo.Index];
 
                 var svr = drive?.Data.Svr.Where(i => i.Address == m.Address)
                     .FirstOrDefault();

@@ -13,11 +13,11 @@ namespace DriveMaster
 	{
 		private async void AddParameterMeta(MotorMeta m, IList<string> devicetype)
 		{
-			DorveDor CurrentDrive() => vm.CurrentAxisInfo == null ? driveHost.CDX : driveHost.lsCDX[vm.CurrentAxisInfo.Index];
+			DorveDor CurrentDrive() => vm.CurrentAxisInfo == null ? CDX : lsCDX[vm.CurrentAxisInfo.Index];
 
 			if (m.ThisTypeName == typeof(TextMeta).Name)
 			{
-				m.Init2 = InitTextMetaAsync;
+				m.Init2 = InitMotorMeta;
 				m?.Init2.Invoke(CurrentDrive(), m, devicetype[0]);
 				await m.RawDataUpdate(null);
 				var text = new TextMeta
@@ -53,7 +53,7 @@ namespace DriveMaster
 			}
 			else if (m?.ThisTypeName == typeof(ByteMeta).Name)
 			{
-				m.Init2 = InitByteMetaAsync;
+				m.Init2 = InitMotorMeta;
 				m?.Init2.Invoke(CurrentDrive(), m, devicetype[0]);
 				await m.RawDataUpdate(null);
 				var bytes = new ByteMeta
@@ -72,7 +72,7 @@ namespace DriveMaster
 					DisplayUnit = m?.Unit,
 				};
 				var svr = CurrentDrive().Data.Svr.Where(p => string.Format("{0}", p?.Address) == string.Format("{0}", m.Address)).FirstOrDefault();
-				bytes.Init = (s, parameter, index) => driveHost.InitByteMeta(s, parameter, index, m.Itemkv);
+				bytes.Init = (s, parameter, index) => InitByteMeta(s, parameter, index, m.Itemkv);
 				bytes?.Init.Invoke(bytes, svr, m.Index);
 				await bytes.RawDataUpdate(null);
 				bytes.UpdateStatus();

@@ -581,7 +581,7 @@ namespace DriveMaster
 		/// </summary>
 		private void SelectCurrentModule()
 		{
-			TreeViewItem item = (TreeViewItem)tvDrives.SelectedValue;
+			TreeViewItem item = (TreeViewItem)trvDevs.SelectedValue;
 			if (item == null)
 			{
 				return;

@@ -126,7 +126,7 @@ namespace DriveMaster
                 }
 
                 string importDeviceName = _lsDIE.Find(x => x.Name == DriveMaster.Properties.Resources.设备名称).sValue;
-                string currectDeviceName = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.WelverixDeviceName : _cdx.Data.Info.ID.DeviceName.Value;
+                string currectDeviceName = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.LafterDeviceName : _cdx.Data.Info.ID.DeviceName.Value;
                 if (importDeviceName != currectDeviceName)
                 {
                     prompt = DriveMaster.Properties.Resources.设备名称不匹配_是否继续导入备份数据;
@@ -137,7 +137,7 @@ namespace DriveMaster
                 }
 
                 string importDeviceType = _lsDIE.Find(x => x.Name == DriveMaster.Properties.Resources.产品型号).sValue;
-                string currectDeviceType = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.WelverixDeviceType : _cdx.Data.Info.Connection?.DeviceType?.Trim('\0').Trim();
+                string currectDeviceType = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.LafterDeviceType : _cdx.Data.Info.Connection?.DeviceType?.Trim('\0').Trim();
                 if (importDeviceType != currectDeviceType)
                 {
                     prompt = DriveMaster.Properties.Resources.设备类型不匹配_是否继续导入备份数据;
@@ -205,9 +205,9 @@ namespace DriveMaster
 
         private void InitUI()
         {
-            lblDeviceName.Content = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.WelverixDeviceName : _cdx.DevName;
+            lblDeviceName.Content = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.LafterDeviceName : _cdx.DevName;
             lblSerialNumber.Content = _cdx.Data.Info.ID.SerialNumber.Value;
-            lblProductNumber.Content = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.WelverixDeviceType : _cdx.Data.Info.Connection?.DeviceType?.Trim('\0').Trim();
+            lblProductNumber.Content = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.LafterDeviceType : _cdx.Data.Info.Connection?.DeviceType?.Trim('\0').Trim();
             lblRemarks.Content = _cdx.Data.Info.ID.RemarkInfo.Value;
         }
 
@@ -361,7 +361,7 @@ namespace DriveMaster
             DevInfoExport deviceName = _lsDIE.Find(x => x.Name == DriveMaster.Properties.Resources.设备名称);
             if (deviceName != null)
             {
-                deviceName.sCurrValue = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.WelverixDeviceName : _cdx.DevName;
+                deviceName.sCurrValue = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.LafterDeviceName : _cdx.DevName;
                 deviceName.NotSynchronized = deviceName.sCurrValue == deviceName.sValue ? false : true;
                 SetNotSynchronizedColor(deviceName);
             }
@@ -377,7 +377,7 @@ namespace DriveMaster
             DevInfoExport productNumber = _lsDIE.Find(x => x.Name == DriveMaster.Properties.Resources.产品型号);
             if (productNumber != null)
             {
-                productNumber.sCurrValue = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.WelverixDeviceType : _cdx.Data.Info.Connection?.DeviceType?.Trim('\0');
+                productNumber.sCurrValue = GlobalToolKit.welverix ? _cdx.Data.Info.Connection?.LafterDeviceType : _cdx.Data.Info.Connection?.DeviceType?.Trim('\0');
                 productNumber.NotSynchronized = productNumber.sCurrValue == productNumber.sValue ? false : true;
                 SetNotSynchronizedColor(productNumber);
             }

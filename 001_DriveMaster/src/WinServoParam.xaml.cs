@@ -1117,7 +1117,7 @@ namespace DriveMaster
         /// </summary>
         private void MnuImportXML_Click(object sender, RoutedEventArgs e)
         {
-            WinServoImportXML winImport_XML = new WinServoImportXML(_cdx, _mainWin);
+            WinServoParamImport2 winImport_XML = new WinServoParamImport2(_mainWin, this, _cdx, false, 1);
             double buf_ScreenHeigth = SystemParameters.FullPrimaryScreenHeight;
             double buf_ScreenWeigth = SystemParameters.FullPrimaryScreenWidth;
             winImport_XML.Top = (buf_ScreenHeigth - Height) / 2;

@@ -15,6 +15,8 @@ namespace DriveMaster
     {
         private MainWindow m_MainWin;
         private DorveDor _cdx;
+        public bool hasModifiedLeft;
+        public bool hasModifiedRight;
         public WinServoParamImport2(MainWindow mainWin, WinServoParam owner, DorveDor mcdx,
             bool isOnlyCompare, int CompareMode)
         {

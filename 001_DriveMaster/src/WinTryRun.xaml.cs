@@ -74,6 +74,7 @@ namespace DriveMaster
             _PortNum = _cdx.PortNumber;
 
             _cdx.TryRunEvent += TryRunFunction;
+            this.Closed += (sender, e) => this.Dispose();
 
 
             if (_cdx.isDriveProOnLine)
@@ -134,7 +135,7 @@ namespace DriveMaster
             {
                 Interval = new TimeSpan(0, 0, 0, 0, 600),
             };
-            this.statusTimer.Tick += this.Timer_Elapsed;
+            this.statusTimer.Tick += this.OnLoaded;
             this.statusTimer.Start();
 
             if (_cdx.dbName.Contains("CDS7F") || _cdx.dbName.Contains("CDS7S") || _cdx.dbName.Contains("CDRA") || _cdx.dbName.Contains("CDRD") || _cdx.dbName.Contains("CCR"))

@@ -135,8 +135,6 @@ namespace DriveMaster
 
         }
 
-        List<Student> students = new List<Student>();
-
         private void trv_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
 

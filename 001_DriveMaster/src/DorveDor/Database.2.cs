@@ -7,8 +7,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using DriveMaster.Properties.Res;
-using Enums;
-using Property;
+using static DorveDor.Enums;
+using static DorveDor.Property;
 
 
 namespace DorveDor

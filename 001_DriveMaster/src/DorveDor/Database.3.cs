@@ -6,7 +6,6 @@ using System.Windows;
 using Newtonsoft.Json;
 using System.Data.SQLite;
 using System.Linq;
-using System.Data.OleDb;
 
 namespace DorveDor
 {

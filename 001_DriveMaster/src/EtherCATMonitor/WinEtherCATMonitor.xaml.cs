@@ -154,7 +154,7 @@ namespace DriveMaster.Src.EtherCATMonitor
             for (int i = 0; i < lstBufDorveDor.Count; i++)
             {
                 byte sta = 0;
-                sta = lstBufDorveDor[i].Data.MonSta.ALStaReg.StaMac;
+                sta = (byte)lstBufDorveDor[i].Data.MonSta.ALStaReg.StaMac;
 
                 switch (sta)
                 {

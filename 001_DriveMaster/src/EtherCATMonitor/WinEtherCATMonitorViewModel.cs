@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Input;
 using static DorveDor.Property;
 using DriveMaster.Properties;
+using MotorDatabaseLib;
 
 namespace DriveMaster.Src.EtherCATMonitor
 {

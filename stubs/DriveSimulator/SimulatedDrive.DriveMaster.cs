@@ -1,0 +1,742 @@
+/*
+ * Stand-in for the drive's side of DriveMaster's commands. It mirrors the request table at the top of
+ * 001_DriveMaster/src/CommunicationProtocol.cs and the replies DorveDor's reply handler reads. It
+ * answers as a plain CDRD drive whose identity, versions and parameter addresses agree with the
+ * shipped parameter database (001_DriveMaster/db/drive.sql). It holds everything in memory:
+ * parameters, monitor values (MONITOR itself is answered in SimulatedDrive.Upgrade.cs), ID plate,
+ * trial-run words, alarm history, trace buffers, object dictionary, EEPROM and debug memory. Reads
+ * return what it holds, writes change it, and a bad address or code gets status 1.
+ * Reply payloads (the part after the frame's status area; "st" is the status word, "u32" a 32-bit value):
+ *   CONNECT 19     st, protocol type 0, DeviceType 32 bytes, DeviceName 16 bytes, protocol version u32, firmware branch u32
+ *   VER_RD 1D      16 u32 versions                  ID_RD 00          the ID plate fields (text padded, u32)
+ *   SVPRM_RD 12    st, 0, per address: value u32 (current codes) or value, default, min, max, attribute u32, index, subindex, unit, 0
+ *   TRIAL_RUN 1E, TEST_RD 14, MOTOR_PRM_ESTIMATE 1B, SYSTEM_PRM_IDENTIFY 20   st u32, then the words read (u32)
+ *   ALM_HIS_RD 01  16 codes, or (code 0) 16 records of 16 fault numbers and 6 u32 times
+ *   OBJECT_RD 0B   st, 2, value u32                  PDO_OBJ_RD 0C     16 u32
+ *   ADCAL_RD 17    valid mask u32, 12 floats        DEBUG_RD 07       16 u64
+ *   FAULT_TRACE_CONFIGURE 03  st, sample, 14 channel selections        SEARCH 04  DeviceType, DeviceName, protocol version
+ *   BLOCK_DATA_READ 30        frames of at most 256 u32, channel after channel (fault trace: 16 x 1024 and 13 more)
+ *   every other command       st, 0 (and read values after them)
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace DriveSimulator
+{
+    public partial class SimulatedDrive
+    {
+        /// <summary>
+        /// One servo parameter as the drive holds it.
+        /// </summary>
+        public sealed class Parameter
+        {
+            public uint Value;
+            public uint Default;
+            public uint Min;
+            public uint Max;
+            public uint Attribute;
+            public ushort Unit;
+
+            public bool Writable => (Attribute & (1u << 20)) != 0;
+        }
+
+        public string DeviceType = "CDRD-1A05-220-A1-C00";
+        public string DeviceName = "DorveDor RD";
+        public uint ProtocolVersion = 0x03000200;
+        public uint FirmwareBranch = 6;
+        /// <summary>
+        /// DriveProProtocol, then the fifteen database versions (all V1.0.0.0).
+        /// </summary>
+        public readonly uint[] Versions = new uint[] { 0x03000200 }.Concat(Enumerable.Repeat(0x01000000u, 15)).ToArray();
+        /// <summary>
+        /// ID plate fields 0..18: text as fixed-length bytes, numbers as uint. The remark (15) is
+        /// kept hex-coded, as DriveMaster reads and writes it.
+        /// </summary>
+        public readonly object[] IdPlate =
+        {
+            Text("CDRD-1A05-220-A1-C00", 32), Text("DorveDor RD", 16), 1001u, Text("RD2024000001", 32), 0x20240601u, 1u,
+            Text("H1.0", 16), Text("S1.0.0", 16), Text("S1.0.0", 16), Text("DSP-RD", 32), Text("FPGA-RD", 32),
+            0x01000000u, 0x01000000u, 0x01000000u, 0x01000000u, Text("43445244", 16), Text("ENC17", 16), Text("", 16), Text("M60-0400", 32),
+        };
+        public readonly Parameter[] Parameters = MakeParameters();
+        public readonly int[] TrialRun = new int[48];
+        public readonly uint[] Test = new uint[4];
+        public readonly uint[] MotorEstimate = new uint[11];
+        public readonly uint[] SystemIdentify = new uint[28];
+        public readonly uint[] MechParams = new uint[27];
+        public readonly float[] Adc = { 1, 0, 1, 0, 1, 0, 1, 0, 1, 0, 1, 0 };
+        /// <summary>
+        /// Fault configuration per fault number: group in bits 0..3, resettable in bit 4.
+        /// </summary>
+        public readonly ushort[] FaultConfig = { 0, 0x11, 0x11, 0x12, 0x13, 0x04 };
+        public readonly ushort[] FaultCount = { 0, 2, 0, 0, 1, 0 };
+        public readonly ushort[] HistoryFault = Sixteen(0x0101, 0x0401);
+        public readonly ushort[] HistoryAlarm = Sixteen(0x0A01);
+        public readonly ushort[] CurrentFault = new ushort[16];
+        /// <summary>
+        /// 16 detailed records of 22 values: 16 fault numbers, then 4 durations, time and date.
+        /// </summary>
+        public readonly uint[][] HistoryDetail = Enumerable.Range(0, 16).Select(_ => new uint[22]).ToArray();
+        /// <summary>
+        /// Object dictionary by (index &lt;&lt; 8) | subindex.
+        /// </summary>
+        public readonly Dictionary<uint, uint> Objects = new Dictionary<uint, uint>
+        {
+            [0x100000] = 0x00020192, [0x101800] = 4, [0x101801] = 1, [0x101802] = 1001, [0x101803] = 0x00010000, [0x101804] = 1,
+            [0x604000] = 0, [0x604100] = 0x0250, [0x606000] = 8, [0x606100] = 8,
+            [0x160000] = 2, [0x160001] = 0x60400010, [0x160002] = 0x60600008,
+            [0x1A0000] = 2, [0x1A0001] = 0x60410010, [0x1A0002] = 0x60610008,
+        };
+        public readonly ushort[] Eeprom = new ushort[2048];
+        public readonly Dictionary<uint, ulong> DebugMemory = new Dictionary<uint, ulong>();
+        public uint EncoderOriginOffset;
+        public readonly ushort[] DigitalOutputs = new ushort[5];
+        public readonly uint[] ErrTablePara = new uint[9];
+        public readonly Dictionary<ushort, float> ErrTable = new Dictionary<ushort, float>();
+        public ushort FaultTraceSample = 2;
+        public readonly ushort[] FaultTraceChannels = new ushort[14];
+        /// <summary>
+        /// Trace buffer, filled by TRACE_START from the last TRACE_CONFIGURE (channel i, sample j = i * 1000 + j).
+        /// </summary>
+        public uint[] TraceBuffer = new uint[0];
+
+        private int _traceQty;
+        private int _traceLen;
+
+        /// <summary>
+        /// Monitor values of a drive at rest (the power-on flag of id 16 is set already).
+        /// </summary>
+        private static readonly Dictionary<ushort, uint> RestMonitor = new Dictionary<ushort, uint>
+        {
+            [4] = 310, [5] = 35, [173] = 17, [174] = 131072, [176] = 3000, [177] = 1, [179] = 1, [180] = 6000,
+            [181] = 1, [182] = 3, [183] = 1, [184] = 1, [185] = 1, [215] = 63,
+        };
+
+        /// <summary>
+        /// Addresses 0..330: the named ones of drive.sql, every other one a read-only UINT16 reserve.
+        /// Columns: address, data type (0 INT32, 1 INT16, 2 UINT32, 3 UINT16), mask (0 value, 1 bytes,
+        /// 2 bits), writable, immediate, default, min, max, unit.
+        /// </summary>
+        private static Parameter[] MakeParameters()
+        {
+            long[][] named =
+            {
+                new long[] { 0, 2, 1, 1, 0, 0x100, 0, 0xFFFFFFFF, 0 },
+                new long[] { 9, 3, 0, 1, 1, 1, 1, 16, 0 },
+                new long[] { 10, 0, 0, 1, 1, 10000, -1000000, 1000000, 4 },
+                new long[] { 11, 3, 0, 1, 1, 500, 1, 6000, 1 },
+                new long[] { 12, 3, 0, 1, 1, 100, 1, 10000, 2 },
+                new long[] { 17, 2, 1, 1, 0, 0x100, 0, 0xFFFFFFFF, 0 },
+                new long[] { 18, 2, 1, 1, 0, 0, 0, 0xFFFFFFFF, 0 },
+                new long[] { 20, 2, 0, 1, 0, 10000, 1, 1000000, 4 },
+                new long[] { 25, 3, 2, 1, 1, 0, 0, 65535, 0 },
+                new long[] { 26, 3, 2, 1, 0, 0, 0, 65535, 0 },
+                new long[] { 37, 3, 0, 1, 1, 2000, 0, 10000, 3 },
+                new long[] { 47, 2, 0, 1, 0, 3000, 0, 100000, 3 },
+                new long[] { 48, 3, 0, 1, 0, 3000, 0, 5000, 5 },
+                new long[] { 103, 2, 1, 1, 1, 0x01000000, 0, 0xFFFFFFFF, 0 },
+                new long[] { 147, 3, 0, 1, 1, 300, 0, 6000, 1 },
+                new long[] { 162, 2, 0, 0, 0, 5000, 0, 100000, 3 },
+                new long[] { 310, 3, 0, 1, 0, 3000, 0, 6000, 1 },
+                new long[] { 324, 3, 0, 1, 1, 100, 1, 10000, 2 },
+            };
+            var list = new Parameter[331];
+            for (int a = 0; a < list.Length; a++)
+            {
+                long[] p = named.FirstOrDefault(n => n[0] == a) ?? new long[] { a, 3, 0, 0, 0, 0, 0, 65535, 0 };
+                list[a] = new Parameter
+                {
+                    Value = (uint)p[5], Default = (uint)p[5], Min = (uint)p[6], Max = (uint)p[7], Unit = (ushort)p[8],
+                    Attribute = 1u | ((uint)p[2] << 3) | ((uint)a << 5) | ((uint)p[1] << 16) | ((uint)p[3] << 20) | ((uint)p[4] << 22),
+                };
+            }
+            return list;
+        }
+
+        [Command(0x19)]
+        private byte[] Connect(Request request)
+        {
+            foreach (var m in RestMonitor)
+            {
+                Monitor.TryAdd(m.Key, m.Value);
+            }
+            return Bytes((ushort)0, (ushort)0, Text(DeviceType, 32), Text(DeviceName, 16), ProtocolVersion, FirmwareBranch);
+        }
+
+        [Command(0x1D)]
+        private byte[] VersionRead(Request request)
+        {
+            return Bytes(Versions);
+        }
+
+        [Command(0x04)]
+        private byte[] Search(Request request)
+        {
+            return Bytes(Text(DeviceType, 32), Text(DeviceName, 16), ProtocolVersion);
+        }
+
+        [Command(0x00)]
+        private byte[] IdRead(Request request)
+        {
+            return Bytes(IdPlate);
+        }
+
+        [Command(0x06)]
+        private byte[] IdWrite(Request request)
+        {
+            int no = request.Word(1);
+            if (no >= IdPlate.Length)
+            {
+                return Status(1);
+            }
+            if (IdPlate[no] is byte[] text)
+            {
+                Array.Clear(text);
+                Array.Copy(request.Data, 4, text, 0, Math.Min(text.Length, request.Data.Length - 4));
+            }
+            else
+            {
+                IdPlate[no] = U32(request, 2);
+            }
+            return Status(0);
+        }
+
+        [Command(0x12)]
+        private byte[] ParameterRead(Request request)
+        {
+            ushort code = request.Word(0);
+            int count = request.Word(1);
+            var reply = new List<object> { (ushort)0, (ushort)0 };
+            for (int i = 0; i < count; i++)
+            {
+                int a = request.Word(2 + i);
+                if (a >= Parameters.Length)
+                {
+                    return Status(3);
+                }
+                Parameter p = Parameters[a];
+                if (code == 0 || code == 0x100)
+                {
+                    reply.Add(p.Value);
+                }
+                else
+                {
+                    reply.AddRange(new object[] { p.Value, p.Default, p.Min, p.Max, p.Attribute, (ushort)a, (ushort)0, p.Unit, (ushort)0 });
+                }
+            }
+            return Bytes(reply.ToArray());
+        }
+
+        /// <summary>
+        /// Codes 0 (current) and 8 (temporary) set the value, 1..3 the default and limits; read-only
+        /// parameters refuse.
+        /// </summary>
+        [Command(0x13)]
+        private byte[] ParameterWrite(Request request)
+        {
+            int a = request.Word(1);
+            uint v = U32(request, 2);
+            if (a >= Parameters.Length || !Parameters[a].Writable)
+            {
+                return Status(1);
+            }
+            switch (request.Word(0))
+            {
+                case 0:
+                case 8: Parameters[a].Value = v; break;
+                case 1: Parameters[a].Default = v; break;
+                case 2: Parameters[a].Max = v; break;
+                case 3: Parameters[a].Min = v; break;
+                default: return Status(1);
+            }
+            return Status(0);
+        }
+
+        [Command(0x16)]
+        private byte[] ParameterInit(Request request)
+        {
+            foreach (Parameter p in Parameters)
+            {
+                p.Value = p.Default;
+            }
+            return Status(0);
+        }
+
+        [Command(0x1E)]
+        private byte[] TrialRunWords(Request request)
+        {
+            return ReadOrWrite(request, TrialRun.Select(v => (uint)v).ToArray(), (i, v) => TrialRun[i] = (int)v);
+        }
+
+        [Command(0x14)]
+        private byte[] TestRead(Request request)
+        {
+            int addr = request.Word(0);
+            int len = request.Word(1);
+            if (addr + len > Test.Length)
+            {
+                return Bytes(1u);
+            }
+            return Bytes(0u, Test.Skip(addr).Take(len).ToArray());
+        }
+
+        [Command(0x15)]
+        private byte[] TestWrite(Request request)
+        {
+            int addr = request.Word(0);
+            if (addr >= Test.Length)
+            {
+                return Status(1);
+            }
+            Test[addr] = U32(request, 1);
+            return Status(0);
+        }
+
+        [Command(0x1B)]
+        private byte[] MotorParameterEstimate(Request request)
+        {
+            return ReadOrWrite(request, MotorEstimate, (i, v) => MotorEstimate[i] = v);
+        }
+
+        [Command(0x20)]
+        private byte[] ParamIdentify(Request request)
+        {
+            return ReadOrWrite(request, SystemIdentify, (i, v) => SystemIdentify[i] = v);
+        }
+
+        /// <summary>
+        /// rw, index, len, value32: read (0) gives status u32 and len words; write (1) sets len words
+        /// (at least one) to value.
+        /// </summary>
+        private static byte[] ReadOrWrite(Request request, uint[] words, Action<int, uint> write)
+        {
+            int index = request.Word(1);
+            int len = request.Word(2);
+            if (index + Math.Max(len, 1) > words.Length)
+            {
+                return Bytes(1u);
+            }
+            if (request.Word(0) == 0)
+            {
+                return Bytes(0u, words.Skip(index).Take(len).ToArray());
+            }
+            for (int i = 0; i < Math.Max(len, 1); i++)
+            {
+                write(index + i, U32(request, 3));
+            }
+            return Bytes(0u);
+        }
+
+        [Command(0x01)]
+        private byte[] AlarmHistoryRead(Request request)
+        {
+            switch (request.Word(0))
+            {
+                case 0: return Bytes(HistoryDetail.SelectMany(r => r.Take(16).Select(n => (object)(ushort)n).Concat(r.Skip(16).Select(t => (object)t))).ToArray());
+                case 1: return Bytes(HistoryFault);
+                case 2: return Bytes(HistoryAlarm);
+                case 3: return Bytes(CurrentFault);
+                default: return Status(1);
+            }
+        }
+
+        [Command(0x02)]
+        private byte[] AlarmHistoryClear(Request request)
+        {
+            if (request.Word(0) == 1)
+            {
+                Array.Clear(HistoryFault);
+                Array.Clear(HistoryAlarm);
+            }
+            if (request.Word(1) == 1)
+            {
+                foreach (uint[] r in HistoryDetail)
+                {
+                    Array.Clear(r);
+                }
+            }
+            if (request.Word(2) == 1)
+            {
+                Array.Clear(FaultCount);
+            }
+            return Status(0);
+        }
+
+        [Command(0x1F)]
+        private byte[] AlarmConfig(Request request)
+        {
+            int index = request.Word(1);
+            int len = Math.Max((int)request.Word(4), 1);
+            if (index + len > FaultConfig.Length)
+            {
+                return Status(1);
+            }
+            if (request.Word(0) == 0)
+            {
+                return Bytes((ushort)0, FaultConfig.Skip(index).Take(len).ToArray());
+            }
+            for (int i = 0; i < len; i++)
+            {
+                FaultConfig[index + i] = (ushort)((request.Word(3) & 0x0F) | (request.Word(2) << 4));
+            }
+            return Status(0);
+        }
+
+        [Command(0x22)]
+        private byte[] FaultStatisticsRead(Request request)
+        {
+            int start = request.Word(0);
+            int len = request.Word(1);
+            if (start + len > FaultCount.Length)
+            {
+                return Status(1);
+            }
+            return Bytes((ushort)0, (ushort)0, FaultCount.Skip(start).Take(len).ToArray());
+        }
+
+        [Command(0x0B)]
+        private byte[] ObjectRead(Request request)
+        {
+            return Objects.TryGetValue(ObjectKey(request), out uint v) ? Bytes((ushort)0, (ushort)2, v) : Status(1);
+        }
+
+        [Command(0x1A)]
+        private byte[] ObjectWrite(Request request)
+        {
+            uint key = ObjectKey(request);
+            if (!Objects.ContainsKey(key))
+            {
+                return Status(1);
+            }
+            Objects[key] = U32(request, 3);
+            return Status(0);
+        }
+
+        /// <summary>
+        /// num, rx(0)/tx(1), type: the 16 mapping entries of PDO 0x1600/0x1A00 + num (type 1), or the
+        /// values of the mapped objects (type 0).
+        /// </summary>
+        [Command(0x0C)]
+        private byte[] PdoObjectRead(Request request)
+        {
+            uint pdo = (uint)((request.Word(1) == 0 ? 0x1600 : 0x1A00) + request.Word(0));
+            var values = new uint[16];
+            for (int i = 0; i < 16; i++)
+            {
+                Objects.TryGetValue((pdo << 8) | (uint)(i + 1), out uint entry);
+                values[i] = entry;
+                if (request.Word(2) == 0)
+                {
+                    Objects.TryGetValue(entry >> 8, out values[i]);
+                }
+            }
+            return Bytes(values);
+        }
+
+        [Command(0x17)]
+        private byte[] AdcalRead(Request request)
+        {
+            return Bytes(0xFFFu, Adc);
+        }
+
+        [Command(0x18)]
+        private byte[] AdcalWrite(Request request)
+        {
+            int sel = request.Word(0);
+            if (sel >= Adc.Length)
+            {
+                return Status(1);
+            }
+            Adc[sel] = BitConverter.ToSingle(request.Data, 2);
+            return Status(0);
+        }
+
+        [Command(0x07)]
+        private byte[] DebugRead(Request request)
+        {
+            int n = request.Word(0);
+            var values = new ulong[16];
+            for (int i = 0; i < Math.Min(n, 16); i++)
+            {
+                DebugMemory.TryGetValue(U32(request, 1 + i * 2), out values[i]);
+            }
+            return Bytes(values);
+        }
+
+        [Command(0x08)]
+        private byte[] DebugWrite(Request request)
+        {
+            int bits = 8 << request.Word(6);
+            ulong mask = bits >= 64 ? ulong.MaxValue : (1UL << bits) - 1;
+            DebugMemory[U32(request, 0)] = BitConverter.ToUInt64(request.Data, 4) & mask;
+            return Status(0);
+        }
+
+        [Command(0x0D)]
+        private byte[] EepromReadWrite(Request request)
+        {
+            int addr = request.Word(1);
+            switch (request.Word(0))
+            {
+                case 0: Array.Clear(Eeprom); return Status(0);
+                case 1: return addr + 32 <= Eeprom.Length ? Bytes((ushort)0, (ushort)0, Eeprom.Skip(addr).Take(32).ToArray()) : Status(1);
+                case 2:
+                case 3:
+                    if (addr + 2 > Eeprom.Length)
+                    {
+                        return Status(1);
+                    }
+                    Eeprom[addr] = request.Word(2);
+                    if (request.Word(0) == 3)
+                    {
+                        Eeprom[addr + 1] = request.Word(3);
+                    }
+                    return Status(0);
+                case 4:
+                case 5:
+                case 6: return Status(0);
+                case 0x0C: return Bytes((ushort)0, (ushort)0, EncoderOriginOffset);
+                case 0x0D:
+                    EncoderOriginOffset = U32(request, 2);
+                    return Bytes((ushort)0, (ushort)0, EncoderOriginOffset);
+                default: return Status(1);
+            }
+        }
+
+        [Command(0x0E)]
+        private byte[] FirmwareBurn(Request request)
+        {
+            return Status(0);
+        }
+
+        /// <summary>
+        /// ENABLE_OPERATION (5) turns the servo on, every other code off.
+        /// </summary>
+        [Command(0x0F)]
+        private byte[] ServoCommand(Request request)
+        {
+            ServoOn = request.Word(0) == 5;
+            CiA402 = (ushort)(ServoOn ? 0x0237 : 0x0250);
+            return Status(0);
+        }
+
+        [Command(0x10)]
+        private byte[] EncoderCommand(Request request)
+        {
+            return Bytes((ushort)0, (ushort)0, 0u);
+        }
+
+        [Command(0x1C)]
+        private byte[] DigitalOutput(Request request)
+        {
+            for (int i = 0; i < DigitalOutputs.Length; i++)
+            {
+                DigitalOutputs[i] = request.Word(i);
+            }
+            return Status(0);
+        }
+
+        /// <summary>
+        /// Sets the power-on flag (bit 10 of monitor 16) again.
+        /// </summary>
+        [Command(0x05)]
+        private byte[] SoftwareReset(Request request)
+        {
+            Monitor.TryGetValue(16, out uint sys);
+            Monitor[16] = sys | 0x400;
+            return Status(0);
+        }
+
+        [Command(0x09)]
+        private byte[] TraceConfigure(Request request)
+        {
+            _traceQty = request.Word(1);
+            _traceLen = request.Word(2);
+            return Status(0);
+        }
+
+        [Command(0x0A)]
+        private byte[] TraceStart(Request request)
+        {
+            if (request.Word(0) == 1)
+            {
+                TraceBuffer = Enumerable.Range(0, _traceQty * _traceLen).Select(k => (uint)(k / _traceLen * 1000 + k % _traceLen)).ToArray();
+            }
+            return Status(0);
+        }
+
+        [Command(0x03)]
+        private byte[] FaultTraceConfigure(Request request)
+        {
+            if (request.Word(0) == 1)
+            {
+                FaultTraceSample = request.Word(1);
+                for (int i = 0; i < Math.Min((int)request.Word(2), FaultTraceChannels.Length); i++)
+                {
+                    FaultTraceChannels[i] = request.Word(3 + i);
+                }
+            }
+            return Bytes((ushort)0, FaultTraceSample, FaultTraceChannels);
+        }
+
+        /// <summary>
+        /// Sends all frames but the last itself; Serve sends the last. Code 0 reads the trace
+        /// buffer, 1 the fault trace (16 channels of 1024 samples, then 13 words).
+        /// </summary>
+        [Command(0x30)]
+        private byte[] BlockDataRead(Request request)
+        {
+            uint[] data = request.Word(0) == 0 ? TraceBuffer
+                : Enumerable.Range(0, 16 * 1024 + 13).Select(k => (uint)(k / 1024 * 1000 + k % 1024)).ToArray();
+            int qty = Math.Max(1, (data.Length + 255) / 256);
+            for (int f = 0; f < qty; f++)
+            {
+                uint[] part = data.Skip(f * 256).Take(256).ToArray();
+                byte[] payload = Bytes((ushort)part.Length, (ushort)((f << 8) | (qty - 1)), part);
+                if (f == qty - 1)
+                {
+                    return payload;
+                }
+                byte[] frame = BuildReply(request, payload);
+                _port?.Write(frame, 0, frame.Length);
+            }
+            return null;
+        }
+
+        [Command(0x25)]
+        private byte[] ErrTableParaRead(Request request)
+        {
+            int sel = request.Word(0);
+            return sel < ErrTablePara.Length ? Bytes((ushort)0, (ushort)0, ErrTablePara[sel]) : Status(1);
+        }
+
+        /// <summary>
+        /// While the write protection (selector 0) is set, only it can be written.
+        /// </summary>
+        [Command(0x26)]
+        private byte[] ErrTableParaWrite(Request request)
+        {
+            int sel = request.Word(0);
+            if (sel >= ErrTablePara.Length || (sel != 0 && ErrTablePara[0] != 0))
+            {
+                return Status(1);
+            }
+            ErrTablePara[sel] = U32(request, 1);
+            return Status(0);
+        }
+
+        [Command(0x27)]
+        private byte[] ErrTableDataRead(Request request)
+        {
+            int n = request.Word(0);
+            return Bytes((ushort)0, (ushort)0, Enumerable.Range(0, n).Select(i => ErrTable.GetValueOrDefault(request.Word(1 + i))).ToArray());
+        }
+
+        [Command(0x28)]
+        private byte[] ErrTableDataWrite(Request request)
+        {
+            int n = request.Word(0);
+            if (ErrTablePara[0] != 0)
+            {
+                return Status(1);
+            }
+            for (int i = 0; i < n; i++)
+            {
+                ErrTable[request.Word(1 + i)] = BitConverter.ToSingle(request.Data, (1 + n + i * 2) * 2);
+            }
+            return Status(0);
+        }
+
+        [Command(0x29)]
+        private byte[] MechParamWrite(Request request)
+        {
+            int num = request.Word(0);
+            if (num >= MechParams.Length)
+            {
+                return Status(1);
+            }
+            MechParams[num] = U32(request, 1);
+            return Status(0);
+        }
+
+        [Command(0x2A)]
+        private byte[] MechParamRead(Request request)
+        {
+            int n = request.Word(0);
+            var nums = Enumerable.Range(0, n).Select(i => (int)request.Word(1 + i)).ToArray();
+            if (nums.Any(num => num >= MechParams.Length))
+            {
+                return Status(1);
+            }
+            return Bytes((ushort)0, (ushort)0, nums.Select(num => MechParams[num]).ToArray());
+        }
+
+        /// <summary>
+        /// type (0 excitation, 1 response), block, len: len floats, type * 1000 + block * len + i.
+        /// </summary>
+        [Command(0x2B)]
+        private byte[] MechDataRead(Request request)
+        {
+            int type = request.Word(0);
+            int block = request.Word(1);
+            int len = request.Word(2);
+            if (type > 1)
+            {
+                return Status(1);
+            }
+            return Bytes((ushort)0, (ushort)0, Enumerable.Range(0, len).Select(i => (float)(type * 1000 + block * len + i)).ToArray());
+        }
+
+        private static ushort[] Sixteen(params ushort[] first)
+        {
+            return first.Concat(new ushort[16 - first.Length]).ToArray();
+        }
+
+        private static uint ObjectKey(Request request)
+        {
+            return ((uint)request.Word(0) << 8) | (byte)request.Word(1);
+        }
+
+        private static uint U32(Request request, int word)
+        {
+            return BitConverter.ToUInt32(request.Data, word * 2);
+        }
+
+        private static byte[] Status(ushort status)
+        {
+            return Words(status, 0);
+        }
+
+        private static byte[] Text(string s, int length)
+        {
+            var b = new byte[length];
+            Encoding.ASCII.GetBytes(s, 0, Math.Min(s.Length, length), b, 0);
+            return b;
+        }
+
+        /// <summary>
+        /// Little-endian bytes of ushort, uint, int, float and ulong values, byte arrays as they are,
+        /// and the elements of other arrays.
+        /// </summary>
+        private static byte[] Bytes(params object[] items)
+        {
+            var b = new List<byte>();
+            foreach (object item in items)
+            {
+                switch (item)
+                {
+                    case byte[] raw: b.AddRange(raw); break;
+                    case Array arr: b.AddRange(Bytes(arr.Cast<object>().ToArray())); break;
+                    case ushort w: b.AddRange(BitConverter.GetBytes(w)); break;
+                    case uint u: b.AddRange(BitConverter.GetBytes(u)); break;
+                    case int i: b.AddRange(BitConverter.GetBytes(i)); break;
+                    case float f: b.AddRange(BitConverter.GetBytes(f)); break;
+                    case ulong l: b.AddRange(BitConverter.GetBytes(l)); break;
+                }
+            }
+            return b.ToArray();
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using DriveSimulator;
+using Xunit;
+using static DorveDor.Enums;
+
+namespace DriveMaster.Tests
+{
+    /// <summary>
+    /// The engine, called as DorveDor calls it, against the drive stand-in over a socat
+    /// pseudo-terminal pair: the engine opens end A, the stand-in (or the test itself) serves end B.
+    /// The reply handler is the test's own: DorveDor's handler names WPF types.
+    /// </summary>
+    public sealed class CommunicationProtocolTests : IDisposable
+    {
+        private const byte Module = 0;
+        private const byte Axis = 1;
+        private const byte Prop = 0;
+        private const CommunicationProtocol.CommandPriorityLevel High = CommunicationProtocol.CommandPriorityLevel.High;
+        private const CommunicationProtocol.CommandPriorityLevel Low = CommunicationProtocol.CommandPriorityLevel.Low;
+
+        private readonly string _dir = Directory.CreateTempSubdirectory("com").FullName;
+        private readonly Process _socat;
+        private readonly SimulatedDrive _drive = new SimulatedDrive();
+        private readonly CommunicationProtocol _com = new CommunicationProtocol();
+        private readonly List<(CMD Cmd, byte[] Reply)> _data = new List<(CMD, byte[])>();
+        private readonly List<string> _errors = new List<string>();
+        private ManualResetEventSlim _gate;
+
+        public CommunicationProtocolTests()
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
+            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
+            { Thread.Sleep(20); }
+            _com.EventData += OnData;
+            _com.ErrorEvent += (axis, message) => { lock (_errors) { _errors.Add(message); } };
+        }
+
+        private string A => Path.Combine(_dir, "A");
+        private string B => Path.Combine(_dir, "B");
+
+        public void Dispose()
+        {
+            _com.Close(false).Wait();
+            _drive.Dispose();
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        {
+            lock (_data)
+            { _data.Add((cmd, reply)); }
+            _gate?.Wait();
+            pending.bResult = true;
+            pending.AutoEvent.Set();
+        }
+
+        private List<CMD> Commands()
+        {
+            lock (_data)
+            { return _data.Select(d => d.Cmd).ToList(); }
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+            { Thread.Sleep(10); }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public async Task ConnectAndVersionRead_RaiseEventDataWithTheReplyFrame()
+        {
+            _drive.Start(B);
+            Assert.True(await _com.Open(A));
+
+            Assert.True(_com.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT, false, Module, Axis, Prop, "", High));
+            Assert.True(_com.VersionRead(Module, Axis, Prop, "", High));
+
+            Assert.Equal(new[] { CMD.CONNECT, CMD.VER_RD }, Commands());
+            byte[] connect = _data[0].Reply;
+            Assert.Equal(new byte[] { 0xAB, 0xAB, Axis, Module }, connect.Take(4));
+            Assert.Equal((byte)CMD.CONNECT, connect[6]);
+            Assert.StartsWith("CDRD-", Encoding.ASCII.GetString(connect, 16, 32));
+            Assert.Equal(0x03000200u, BitConverter.ToUInt32(_data[1].Reply, 12));
+        }
+
+        [Fact]
+        public async Task ServoParameterWritten_IsReadBack()
+        {
+            _drive.Start(B);
+            Assert.True(await _com.Open(A));
+
+            Assert.True(_com.ServoParamaterWrite(PRM_WR_CODE.CURRENT, 147, 1234, Module, Axis, 7, "", High));
+            Assert.True(_com.ServoParamaterRead(PRM_RD_CODE.EXT_CURRENT, 1, new ushort[] { 147 }, Module, Axis, Prop, "", High));
+
+            byte[] reply = _data.Last().Reply;
+            Assert.Equal(0, BitConverter.ToUInt16(reply, 12));
+            Assert.Equal(1234u, BitConverter.ToUInt32(reply, 16));
+        }
+
+        [Fact]
+        public async Task HighCommand_QueuedBehindLowOnes_GoesFirst()
+        {
+            _drive.Start(B);
+            Assert.True(await _com.Open(A));
+            _gate = new ManualResetEventSlim(false);
+            var first = Task.Run(() => _com.VersionRead(Module, Axis, Prop, "", Low));
+            WaitFor(() => Commands().Count == 1);
+
+            var lows = Enumerable.Range(0, 3).Select(_ => Task.Run(() => _com.Monitor(MON_CODE.NONE, 1, new ushort[] { 16 }, false, Module, Axis, Prop, "", Low))).ToArray();
+            WaitFor(() => _com.RemainingTotalAmount == 3);
+            var high = Task.Run(() => _com.ServoParamaterRead(PRM_RD_CODE.EXT_CURRENT, 1, new ushort[] { 0 }, Module, Axis, Prop, "", High));
+            WaitFor(() => _com.RemainingTotalAmount == 4);
+            _gate.Set();
+            await Task.WhenAll(lows);
+            await high;
+            await first;
+
+            Assert.Equal(new[] { CMD.VER_RD, CMD.SVPRM_RD, CMD.MONITOR, CMD.MONITOR, CMD.MONITOR }, Commands());
+        }
+
+        [Fact]
+        public async Task LoopingMonitor_RepeatsUntilRemoved()
+        {
+            _drive.Start(B);
+            Assert.True(await _com.Open(A));
+
+            CommandSerialPort loop = _com.Monitor(MON_CODE.NONE, 1, new ushort[] { 16 }, true, Module, Axis, Prop, "", Low);
+            WaitFor(() => Commands().Count >= 3);
+            Assert.True(_com.RemoveLoopCommand(loop));
+            Thread.Sleep(100);
+            int count = Commands().Count;
+            Thread.Sleep(200);
+
+            Assert.Equal(count, Commands().Count);
+            Assert.All(Commands(), c => Assert.Equal(CMD.MONITOR, c));
+            Assert.Equal(0x400u, BitConverter.ToUInt32(_data[0].Reply, 16));
+        }
+
+        [Fact]
+        public async Task BlockDataRead_HandsOverAllFramesOfTheBlockAtOnce()
+        {
+            _drive.Start(B);
+            Assert.True(await _com.Open(A));
+            Assert.True(_com.TraceConfigure(1, 2, 300, OUT_MODE.有效, TRIG_BITMODE.DISABLE, 0, 0, TRIG_MODE.自动模式, 0, 0, 0,
+                new ushort[2], new uint[2], Module, Axis, Prop, "", High));
+            Assert.True(_com.TraceStart(START_CODE.START, Module, Axis, Prop, "", High));
+
+            Assert.True(_com.BlockDataRead(BLOCK_CODE.TRACE, BLOCK_SUBCODE.NONE, Module, Axis, Prop, "", High));
+
+            byte[] reply = _data.Last().Reply;
+            var counts = new List<int>();
+            for (int i = 0; i < reply.Length; i += BitConverter.ToUInt16(reply, i + 4) * 2 + 8)
+            { counts.Add(BitConverter.ToUInt16(reply, i + 12)); }
+            Assert.Equal(new[] { 256, 256, 88 }, counts);
+        }
+
+        [Fact]
+        public async Task SilentDrive_SetsIsTimeOut_AndRaisesErrorEvent()
+        {
+            Assert.True(await _com.Open(A));
+            _com.SetReadTimeout(100);
+
+            Assert.False(_com.VersionRead(Module, Axis, Prop, "", High));
+
+            Assert.True(_com.IsTimeOut);
+            Assert.Contains(RXSTATUS.无数据返回.ToString(), Assert.Single(_errors));
+            Assert.Empty(_data);
+        }
+
+        [Fact]
+        public async Task ReplyWithACorruptedCrc_IsRefused()
+        {
+            _drive.Start(B);
+            Assert.True(await _com.Open(A));
+            Assert.True(_com.VersionRead(Module, Axis, Prop, "", High));
+            byte[] bad = (byte[])_data[0].Reply.Clone();
+            bad[bad.Length - 4] ^= 0xFF;
+            _drive.Dispose();
+            using (var port = new SerialPort(B, 460800) { ReadTimeout = 2000 })
+            {
+                port.Open();
+                var drive = Task.Run(() =>
+                {
+                    port.Read(new byte[64], 0, 64);
+                    port.Write(bad, 0, bad.Length);
+                });
+
+                Assert.False(_com.VersionRead(Module, Axis, Prop, "", High));
+                await drive;
+            }
+
+            Assert.Single(_data);
+            Assert.Contains(RXSTATUS.CRC错误.ToString(), Assert.Single(_errors));
+            Assert.False(_com.IsTimeOut);
+        }
+    }
+}
