@@ -147,6 +147,17 @@ namespace DriveMaster
                     // Fills the values in dorveDor.Data.Svr for the current axis, which the loop
                     // below copies into a BackData entry.
                     sta = await this.ReadAllServoParameter(dorveDor);
+                    if (!sta)
+                    {
+                        // A failed read leaves the previous axis's values in Data.Svr, so the axis
+                        // is marked failed and, like a failed connection, adds no column.
+                        axis1[i].DisplayName = string.Format("轴{0}失败", i + 1);
+                        axis1[i].IsSelected = Visibility.Visible;
+                        axis1[i].solidColorBrush = Brushes.Red;
+                        Console.WriteLine(String.Format("It is error: 轴{0}读取失败", i + 1));
+                        Console.Error.WriteLine(String.Format("Random Error: 轴{0}读取失败", i + 1));
+                        continue;
+                    }
                     this.axis1[i].DisplayName = $"轴{i + 1}完成";
                     this.axis1[i].IsSelected = Visibility.Visible;
                     this.axis1[i].solidColorBrush = Brushes.Green;
@@ -284,11 +295,11 @@ namespace DriveMaster
                     List<SvrData> listArr = new List<SvrData>();
                     for (int j = 0; j < arr.Count; j++)
                     {
-                        // Num is the row index j, not the address in the first column; the values
-                        // are parsed as Int64, and non-numeric text throws into the catch block.
+                        // Num is the address in the first column; the values are parsed as
+                        // Int64, and non-numeric text throws into the catch block.
                         listArr.Add(new SvrData()
                         {
-                            Num = j,
+                            Num = Convert.ToInt32(arr[j].Split(',')[0]),
                             AxisNum = i,
                             ValueText = Convert.ToInt64(arr[j].Split(',')[i+1])
                         });
@@ -318,9 +329,9 @@ namespace DriveMaster
                     // list[i] must exist for every axis up to the requested count, so a file with
                     // fewer value columns than axes throws here.
                     sta = await this.WriteAllServoParameter(dorveDor, list[i].list);
-                    this.axis1[i].DisplayName = $"轴{i + 1}完成";
+                    this.axis1[i].DisplayName = sta ? $"轴{i + 1}完成" : $"轴{i + 1}失败";
                     this.axis1[i].IsSelected = Visibility.Visible;
-                    this.axis1[i].solidColorBrush = Brushes.Green;
+                    this.axis1[i].solidColorBrush = sta ? Brushes.Green : Brushes.Red;
                 }
 
                 Console.WriteLine(String.Format("It is ok"));
@@ -346,8 +357,8 @@ namespace DriveMaster
             foreach (var item in list)
             {
                 // The Int64 value is cast to UInt32 unchecked, so -1 becomes 4294967295. Writes
-                // run one at a time, and sta reflects only the last one.
-                sta =  await dorveDor.ServoParamaterWrite(Enums.PRM_WR_CODE.CURRENT, item.Num, (UInt32)item.ValueText, "", CommunicationProtocol.CommandPriorityLevel.High);
+                // run one at a time, and sta is false if any of them failed.
+                sta &=  await dorveDor.ServoParamaterWrite(Enums.PRM_WR_CODE.CURRENT, item.Num, (UInt32)item.ValueText, "", CommunicationProtocol.CommandPriorityLevel.High);
                 i++;
                 //更新进度
                 messageAG.ValuePar = Math.Round(i * d,2);
@@ -370,7 +381,7 @@ namespace DriveMaster
     public class SvrData
     {
         /// <summary>
-        /// Holds the parameter address on backup and the row index on restore; AxisNum is the
+        /// Holds the parameter address (the first CSV column); AxisNum is the
         /// zero-based axis.
         /// </summary>
         public int Num { set; get; }

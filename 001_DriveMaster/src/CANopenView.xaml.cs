@@ -1,5 +1,5 @@
 /*
- * Holds the device-status panel, which keeps the latest bus status on its canvas, and the
+ * Holds the device-status panel, which lights the latest CANopen NMT state, and the
  * fault-trace recording settings that the user interface binds to. FaultTraceConfig carries the
  * capture-wide values: channel count, sample interval, its text form, and data length per channel.
  * It also holds lists of per-channel and per-bit settings, and every setter raises PropertyChanged
@@ -15,6 +15,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Controls;
+using System.Windows.Media;
 namespace DriveMaster
 {
     /// <summary>
@@ -22,17 +23,36 @@ namespace DriveMaster
     /// </summary>
     public partial class CANopenView : UserControl
     {
+        private Border[] lsBrSta;
+
         public CANopenView()
         {
-            // InitializeComponent must run first because it creates _Canvas and the text blocks
-            // from the markup; without it, Refresh would throw on a null _Canvas.
+            // InitializeComponent must run first because it creates the state boxes and the text
+            // blocks from the markup.
             InitializeComponent();
+            lsBrSta = new Border[] { brSta0, brSta1, brSta2, brSta3 };
+            foreach (var item in lsBrSta)
+            {
+                item.Tag = item.Background;
+                item.Background = Brushes.WhiteSmoke;
+            }
         }
         public void Refresh(int? status)
         {
-            // The status is stored boxed on the canvas Tag, and null is stored as is. Nothing else
-            // in the control changes here, so any display of the status depends on what reads Tag.
-            _Canvas.Tag = status;
+            // NMT state code (CiA 301, toggle bit masked): 0 Init, 0x7F Pre-Op, 5 Op, 4 Stopped.
+            // The box of the current state takes its colour, the others turn grey.
+            int index = -1;
+            switch (status & 0x7F)
+            {
+                case 0x00: index = 0; break;
+                case 0x7F: index = 1; break;
+                case 0x05: index = 2; break;
+                case 0x04: index = 3; break;
+            }
+            for (int i = 0; i < lsBrSta.Length; i++)
+            {
+                lsBrSta[i].Background = i == index ? (Brush)lsBrSta[i].Tag : Brushes.WhiteSmoke;
+            }
         }
     }
     /// <summary>

@@ -790,6 +790,16 @@ public class CommunicationProtocol
     /// <summary>
     /// 读到的数据填入data并放在Tag中
     /// </summary>
+    public CommandSerialPort ReadAnalyzeParam(List<DorveDor.Property.MechAnalysisParam> analysisParams, byte module, byte axis, byte prop, string comment, CommandPriorityLevel level)
+    {
+        return Send(CMD.MECH_ANALYSIS_PARA_RD, analysisParams, W(analysisParams.Count, analysisParams.Select(p => p.Num).ToArray()), module, axis, prop, comment, level);
+    }
+
+    public bool WriteAnalyzeParam(DorveDor.Property.MechAnalysisParam analysisParam, byte module, byte axis, byte prop, string comment, CommandPriorityLevel level)
+    {
+        return Send(CMD.MECH_ANALYSIS_PARA_WR, analysisParam, W(analysisParam.Num, (uint)Convert.ToInt64(analysisParam.LocalValue)), module, axis, prop, comment, level).bResult;
+    }
+
     public CommandSerialPort ReadAnalyzeData(ushort type, ushort block, float[] data, byte module, byte axis, byte prop, string comment, CommandPriorityLevel level)
     {
         return Send(CMD.MECH_ANALYSIS_DATA_RD, data, W(type, block, data.Length), module, axis, prop, comment, level);

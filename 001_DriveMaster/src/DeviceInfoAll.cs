@@ -236,9 +236,9 @@ namespace DriveMaster
         /// field only records the last value pushed in.
         /// </summary>
         public string DeviceDataBaseVerion1 { get { return IDInfoAxis1.DeviceDataBaseVerion;}
-            // Raises PropertyChanged with the name "_DeviceDataBaseVerion1". The axis setter
-            // separately raises "DeviceDataBaseVerion1" when the item is replaced.
-            set { if (_DeviceDataBaseVerion1 != value) { _DeviceDataBaseVerion1 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion1")); } }
+            // Raises PropertyChanged with the property name "DeviceDataBaseVerion1", which the
+            // grid column binds to; the axis setter raises it as well when the item is replaced.
+            set { if (_DeviceDataBaseVerion1 != value) { _DeviceDataBaseVerion1 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion1")); } }
         }
         /// <summary>
         /// Same pattern as DeviceDataBaseVerion1, for axis 2; axes 3 to 8 follow the same pattern.
@@ -246,37 +246,37 @@ namespace DriveMaster
         public string DeviceDataBaseVerion2
         {
             get { return IDInfoAxis2.DeviceDataBaseVerion; }
-            set { if (_DeviceDataBaseVerion2 != value) { _DeviceDataBaseVerion2 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion2")); } }
+            set { if (_DeviceDataBaseVerion2 != value) { _DeviceDataBaseVerion2 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion2")); } }
         }
         public string DeviceDataBaseVerion3
         {
             get { return IDInfoAxis3.DeviceDataBaseVerion; }
-            set { if (_DeviceDataBaseVerion3 != value) { _DeviceDataBaseVerion3 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion3")); } }
+            set { if (_DeviceDataBaseVerion3 != value) { _DeviceDataBaseVerion3 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion3")); } }
         }
         public string DeviceDataBaseVerion4
         {
             get { return IDInfoAxis4.DeviceDataBaseVerion; }
-            set { if (_DeviceDataBaseVerion4 != value) { _DeviceDataBaseVerion4 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion4")); } }
+            set { if (_DeviceDataBaseVerion4 != value) { _DeviceDataBaseVerion4 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion4")); } }
         }
         public string DeviceDataBaseVerion5
         {
             get { return IDInfoAxis5.DeviceDataBaseVerion; }
-            set { if (_DeviceDataBaseVerion5 != value) { _DeviceDataBaseVerion5 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion5")); } }
+            set { if (_DeviceDataBaseVerion5 != value) { _DeviceDataBaseVerion5 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion5")); } }
         }
         public string DeviceDataBaseVerion6
         {
             get { return IDInfoAxis6.DeviceDataBaseVerion; }
-            set { if (_DeviceDataBaseVerion6 != value) { _DeviceDataBaseVerion6 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion6")); } }
+            set { if (_DeviceDataBaseVerion6 != value) { _DeviceDataBaseVerion6 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion6")); } }
         }
         public string DeviceDataBaseVerion7
         {
             get { return IDInfoAxis7.DeviceDataBaseVerion; }
-            set { if (_DeviceDataBaseVerion7 != value) { _DeviceDataBaseVerion7 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion7")); } }
+            set { if (_DeviceDataBaseVerion7 != value) { _DeviceDataBaseVerion7 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion7")); } }
         }
         public string DeviceDataBaseVerion8
         {
             get { return IDInfoAxis8.DeviceDataBaseVerion; }
-            set { if (_DeviceDataBaseVerion8 != value) { _DeviceDataBaseVerion8 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_DeviceDataBaseVerion8")); } }
+            set { if (_DeviceDataBaseVerion8 != value) { _DeviceDataBaseVerion8 = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DeviceDataBaseVerion8")); } }
         }
 
         /// <summary>
@@ -307,10 +307,10 @@ namespace DriveMaster
                 else
                     return IDInfoAxisCur.DeviceDataBaseVerion;
             }
-            // Stores the value and raises PropertyChanged with the name "_LocalDataBaseVerion",
+            // Stores the value and raises PropertyChanged with the name "LocalDataBaseVerion",
             // but the getter above is computed from IDInfoAxisCur, so assigning here does not
             // change what is read.
-            set { if (_LocalDataBaseVerion != value) { _LocalDataBaseVerion = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("_LocalDataBaseVerion")); } }
+            set { if (_LocalDataBaseVerion != value) { _LocalDataBaseVerion = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("LocalDataBaseVerion")); } }
         }
         
     }

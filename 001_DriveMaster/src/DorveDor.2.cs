@@ -1421,6 +1421,15 @@ namespace DriveMaster
                                 }
 
                                 nRet1 = ConvertRespsonData(arg, ref rspPara, 0);
+                                if (nRet1)
+                                {
+                                    //读到的一页(32字)按低字节在前存入Data.EEPROM，供EEPROM窗口显示
+                                    Data.EEPROM.Clear();
+                                    for (int i = 2; i < rspPara.Count; i++)
+                                    {
+                                        Data.EEPROM.AddRange(BitConverter.GetBytes((ushort)rspPara[i]));
+                                    }
+                                }
                                 break;
                             case EVM_CODE.Read_encoder_origin_offset:
                                 rspPara.Add((ushort)0);

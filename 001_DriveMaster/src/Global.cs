@@ -340,7 +340,10 @@ namespace DriveMaster
             }
         }
 
-        public static bool SoftResetOK = false;
+        /// <summary>
+        /// 软复位等待期间（MainWindow.SoftReset）监视线程暂停
+        /// </summary>
+        public static bool SoftResetOK => Main?.SoftReset == true;
 
         /// <summary>
         /// 产品初始化相关,初始化读取参数只是为了值的传承，无实际意义

@@ -437,6 +437,7 @@ namespace DriveMaster
                                 break;
                             }
                         }
+                        isSetAll = false;
                     }
                     break;
                 case "mnutrSetControlPriorityAll":
@@ -471,7 +472,7 @@ namespace DriveMaster
                 case "mnutrEtherCATMonitorValueAll":
                     if (CDX?.dbName.Contains("CCR_C") ?? false)
                     {
-                        LoadCANopenMonitorWindow(false);//打开CANopen监控窗口
+                        LoadCANopenMonitorWindow(true);//打开CANopen监控窗口（所有轴）
 
                     }
                     else
@@ -482,7 +483,6 @@ namespace DriveMaster
                 case "mnutrResetDefaultValueAll":
                     {
 
-                        isSetAll = true;
                         bool isServEnable = false;
                         for (int i = 0; i < lsCDX.Count; i++)
                         {
@@ -497,8 +497,11 @@ namespace DriveMaster
                         }
                         if (isServEnable)
                             break;
+                        // 仅在全部恢复期间置位；否则之后的单轴恢复会软复位端口上的所有轴
+                        isSetAll = true;
                         WinServoInit servinit = new WinServoInit(this, true);
                         servinit.ShowDialog();
+                        isSetAll = false;
                     }
                     break;
                 case "mnutrProductInfoAll":

@@ -765,10 +765,24 @@ namespace DriveMaster
             }
         }
 
+        private bool isCloseChecked = false;
         private async void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            bool flag= await WantCloseThisWindow();
-            e.Cancel = flag;
+            if (isCloseChecked) return;
+            Task<bool> want = WantCloseThisWindow();
+            if (want.IsCompleted)
+            {
+                e.Cancel = want.Result;
+                return;
+            }
+            //await之后再设置e.Cancel无效：先取消关闭，确认可以关闭后再关闭窗口
+            e.Cancel = true;
+            bool flag= await want;
+            if (!flag)
+            {
+                isCloseChecked = true;
+                Close();
+            }
         }
         private async Task<bool> WantCloseThisWindow()
         {
@@ -800,7 +814,7 @@ namespace DriveMaster
                        DriveMaster.Properties.Resources.操作提示, MessageBoxButton.YesNo, MessageBoxImage.Warning);
                         if (result == MessageBoxResult.No)
                         {
-                            return false;
+                            return true;
                         }
                         return false;
                     }
@@ -816,7 +830,7 @@ namespace DriveMaster
                        DriveMaster.Properties.Resources.操作提示, MessageBoxButton.YesNo, MessageBoxImage.Warning);
                         if (result == MessageBoxResult.No)
                         {
-                            return false;
+                            return true;
                         }
                         return false;
                     }
@@ -832,7 +846,7 @@ namespace DriveMaster
                        DriveMaster.Properties.Resources.操作提示, MessageBoxButton.YesNo, MessageBoxImage.Warning);
                         if (result == MessageBoxResult.No)
                         {
-                            return false;
+                            return true;
                         }
                         return false;
                     }

@@ -136,7 +136,9 @@ namespace DriveMaster
                 "Sine Wave Velocity Mode",
                 "Programming torque Mode",
                 "Sine wave torque Mode",
-                "Point-to-point position Mode"
+                "Point-to-point position Mode",
+                "Error compensation measurement Mode",
+                "Homing Mode"
             };
             if (GlobalToolKit.Language.Contains("en"))
                 this.Header = headerName[index];

@@ -96,6 +96,7 @@ namespace DriveMaster
                 List<AlarmCode> lalarm = new List<AlarmCode>();
                 foreach (AlarmCode ac in _cdx.Data.Alarm)
                 {
+                    b = c = d = false;   // 每行重新判断，不沿用上一行的匹配结果
                     if (ac.Number != 0)
                     {
                         b = ac.Number.ToString().Contains(find);

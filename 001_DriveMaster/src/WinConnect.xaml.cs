@@ -109,6 +109,9 @@ namespace DriveMaster
         /// rebound the list, so a rebind happens only when new data has arrived.
         /// </summary>
         private bool hasDataFinished = false;
+        /// <summary>
+        /// The ports SearchDorveDor could open, in the order it probes them; only PortNumber is set.
+        /// </summary>
         private List<Class_XCOMM> _lsbuf_COMM = new List<Class_XCOMM>();
         /// <summary>
         /// Counts ports whose scan has finished. The timer treats the search as done when this
@@ -683,10 +686,11 @@ namespace DriveMaster
                 Main.sbiUser.Content = Main.SwitchUser2Disp(Global.FunUser);
             }
             // An EtherCAT master controller, together with a database name containing "CCR_C",
-            // gives control right 4. In every other case the controller enum value itself is used.
+            // gives control right 5 (CANopen, as MainWindow and ucDeviceStatus take it). In every
+            // other case the controller enum value itself is used.
             if (_cdx != null && _cdx.Data?.MonSta?.SysInter?.Controler == Monitor_SysInterSta.CONTROLER.EtherCAT_Master && _cdx?.dbName?.Contains("CCR_C") == true)
             {
-                Main.ControlRight = 4;//ECAT
+                Main.ControlRight = 5;//CANopen
             }
             else
             {
@@ -752,11 +756,20 @@ namespace DriveMaster
             {
                 if (_lsDevInfo[i].Selected)
                 {
-                    if (Main.CDX == null)
+                    // The first selected row becomes the current drive: after a search Main.CDX
+                    // still holds the drive from before it.
+                    if (Main.lsCDX.Count == 0)
                     {
                         Main.CDX = _lsDevInfo[i].Cdx;
                     }
                     DorveDor dorveDor = _lsDevInfo[i].Cdx;
+                    // DorveDor.COM is left on the last port searched, and the search dropped the
+                    // row's subscription.
+                    if (dorveDor.PortNumber != int.Parse(_lsDevInfo[i].ComPort.Substring(3)))
+                    {
+                        await dorveDor.OpenCOM("COM" + int.Parse(_lsDevInfo[i].ComPort.Substring(3)));
+                    }
+                    dorveDor.Subscription();
                     dorveDor.isNeedUpdateData = true;
                     hasConnectSuccess = true;
                     await Global.DorveDor_InitAsync(dorveDor, 1);
@@ -774,7 +787,8 @@ namespace DriveMaster
                 }
                 else
                 {
-                    await _lsDevInfo[i].Cdx.CloseCOM();
+                    // No CloseCOM here: the port is the one DorveDor.COM shares with the rows
+                    // being connected.
                     _lsDevInfo[i].Cdx.UnSubscription();
                 }
             }
@@ -789,7 +803,7 @@ namespace DriveMaster
 
                 if (Main?.CDX?.Data?.MonSta?.SysInter?.Controler == Monitor_SysInterSta.CONTROLER.EtherCAT_Master && Main?.CDX?.dbName?.Contains("CCR_C") == true)
                 {
-                    Main.ControlRight = 4;//ECAT
+                    Main.ControlRight = 5;//CANopen
                 }
                 else
                 {
@@ -999,9 +1013,11 @@ namespace DriveMaster
             for (int i_PortNumber = _lsPorts.Count - 1; i_PortNumber >= 0; i_PortNumber--)
             {
                 DorveDor _cdxTmpbuf = new DorveDor(Main, 0, 0);
+                // Every drive object shares the one port of DorveDor.COM, so a port that opens is
+                // only listed here and is opened again when its turn comes below.
                 if (await _cdxTmpbuf.OpenCOM(string.Format("COM{0}", _lsPorts[i_PortNumber])))//COM口打开
                 {
-                    _cdxTmpbuf.Subscription();
+                    _lsbuf_COMM.Add(new Class_XCOMM() { PortNumber = _lsPorts[i_PortNumber] });
                 }
             }
             _lsDevInfo.Clear();
@@ -1013,6 +1029,7 @@ namespace DriveMaster
             for (int i = 0; i < _lsbuf_COMM.Count; i++)
             {
                 int buf_num = i;
+                await DorveDor.COM.Open("COM" + _lsbuf_COMM[buf_num].PortNumber);
                 tbCom.Dispatcher.Invoke(() => tbCom.Text = "COM" + _lsbuf_COMM[buf_num].PortNumber.ToString());
                 pb.Dispatcher.Invoke(() => pb.Value = 1);
                 tbPercent.Dispatcher.Invoke(() => { return tbPercent.Text = pb.Value + "%"; });
@@ -1024,14 +1041,17 @@ namespace DriveMaster
                 {
                     DorveDor _cdxTmp = new DorveDor(Main, 0, i_Axsi);
                     _cdxTmp.Axis = i_Axsi;
+                    // A reply reaches a drive object only through its own subscription. The probe
+                    // holds it while it runs; BtnConnectAll_Click subscribes the rows it connects.
+                    _cdxTmp.Subscription();
                     bool ret = await _cdxTmp.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT);
                     Logger.Info("Connect, " + _cdxTmp.LastRxStatus);
                     #region 检测DataBaseFile
                     string msg = "";
-                    // This check runs before the connect result is looked at. A failure returns
-                    // from the whole scan, so the finished count stays below the port count and
-                    // the timer does not report completion.
-                    if (!Global.SetDBFile(_cdxTmp, ref msg))
+                    // Only an axis that answered is checked. A failure returns from the whole
+                    // scan, so the finished count stays below the port count and the timer does
+                    // not report completion.
+                    if (ret && !Global.SetDBFile(_cdxTmp, ref msg))
                     {
                         System.Windows.MessageBox.Show(msg);
                         return;
@@ -1042,6 +1062,7 @@ namespace DriveMaster
                     // axis raises it by one, so the scan continues past non-responding addresses.
                     if (!ret)
                     {
+                        _cdxTmp.UnSubscription();
                         pb.Dispatcher.Invoke(() => pb.Value = 13 + 12 * i_Axsi);
                         tbPercent.Dispatcher.Invoke(() => { return tbPercent.Text = pb.Value + "%"; });
                         if (hasSetNum)
@@ -1106,6 +1127,7 @@ namespace DriveMaster
                     // Set after every probed axis, whether or not it answered, so the timer
                     // rebinds as the scan advances.
                     hasDataFinished = true;
+                    _cdxTmp.UnSubscription();
                     if (isNeedBreak)
                     {
                         break;

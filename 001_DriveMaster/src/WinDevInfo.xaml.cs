@@ -87,6 +87,9 @@ namespace DriveMaster
             {
                 this.dtgID.ItemsSource = null;
                 this.dtgVer.ItemsSource = null;
+                //再次刷新时先清除上次的行
+                lst_IDdia.Clear();
+                lst_Verdia.Clear();
 
                 if (m_isDispAll)
                 {

@@ -129,7 +129,7 @@ namespace DriveMaster
                 if (subType[0]?.Contains(enc.Series) != true)
                     continue;
                 //判断编码器类型
-                if (!enc.Series.Contains("CDR") || !enc.Series.Contains("CCR"))
+                if (!enc.Series.Contains("CDR") && !enc.Series.Contains("CCR"))
                 {
                     if (enc.DevEncoder1 != subType[3])
                         continue;

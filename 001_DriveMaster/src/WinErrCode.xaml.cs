@@ -301,6 +301,7 @@ namespace DriveMaster
                 List<ErrorCode> lalarm = new List<ErrorCode>();
                 foreach (ErrorCode ac in _cdx.Data.Error)
                 {
+                    b = c = d = false;   // 每行重新判断，不沿用上一行的匹配结果
                     if (ac.Number != 0)
                     {
                         b = ac.Number.ToString().Contains(find);

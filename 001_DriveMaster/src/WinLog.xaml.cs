@@ -27,7 +27,7 @@ namespace DriveMaster
             this.Main = win;
             this.Owner = win;
             Title = Helper.日志;
-            lsbLog.ItemsSource = null;
+            lsbLog.ItemsSource = Main.lsLog;
 
             timer = new System.Windows.Threading.DispatcherTimer(System.Windows.Threading.DispatcherPriority.Normal);
             timer.Interval = new TimeSpan(0, 0, 0, 0, 500);

@@ -439,7 +439,7 @@ namespace DriveMaster
                     {
                         if (!_mainWin.win.wServoInit.IsLoaded)
                         {
-                            WinServoInit servinit = new WinServoInit(_mainWin, false);
+                            WinServoInit servinit = new WinServoInit(_mainWin, false, _cdx);
                             Global.gUser.SetControlAuthority(servinit, _cdx, ((int)_mainWin.gLogin.User.UserType));
                             servinit.ShowDialog();
                         }
@@ -776,7 +776,7 @@ namespace DriveMaster
                     MessageBox.Show(DriveMaster.Properties.Resources.伺服参数修改失败, DriveMaster.Properties.Resources.操作提示, MessageBoxButton.OK, MessageBoxImage.Warning);
                 }
             }
-            else
+            else if (sortMemberPath == "ValueText")//离线时上下限和默认值的修改不写入当前值
             {
                 if (buf_servoParameterFile.Count <= item.Address) return;
                 buf_servoParameterFile[item.Address].Value = (uint)set.value_ServoSetting;

@@ -714,7 +714,8 @@ namespace DriveMaster
             {
 
                 value_ServoSetting = ExFunctions.GetStringValue(sValue, 10);
-                _servoParam.Value = (uint)value_ServoSetting;
+                //只有修改当前值时才更新参数的当前值，上下限和默认值由调用者写入
+                if (sType == "ValueText") _servoParam.Value = (uint)value_ServoSetting;
 
                 DialogResult = true;
                 Close();
@@ -792,7 +793,8 @@ namespace DriveMaster
             {
 
                 value_ServoSetting = ExFunctions.GetStringValue(sValue, 10);
-                _servoParam.Value = (uint)value_ServoSetting;
+                //只有修改当前值时才更新参数的当前值，上下限和默认值由调用者写入
+                if (sType == "ValueText") _servoParam.Value = (uint)value_ServoSetting;
 
                 DialogResult = true;
                 Close();

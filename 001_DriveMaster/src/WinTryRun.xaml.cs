@@ -286,6 +286,7 @@ namespace DriveMaster
                 }
                 btnSub = sender as Button;
                 (sender as Button).Tag = (--Value).ToString();
+                trd.Value--;
             }
             if (SelectedTabItem.ButtonCollection.Where(b => b.Tag.Equals("continuerun")).FirstOrDefault().IsEnabled == true)
             {

@@ -76,30 +76,31 @@ namespace DriveMaster
         {
             bool ret = false;
             uint CtrlVal = 0;
+            int right = mw.ControlRight;//写入成功后才设置控制权
             if (Rad1.IsChecked == true)
             {
                 CtrlVal = 1;
-                mw.ControlRight = (int)Enums.ControlSource.Coil;
+                right = (int)Enums.ControlSource.Coil;
             }
             else if (Rad2.IsChecked == true)
             {
                 CtrlVal = 2;
-                mw.ControlRight = (int)Enums.ControlSource.DriverMotorControl;
+                right = (int)Enums.ControlSource.DriverMotorControl;
             }
             else if (Rad3.IsChecked == true)
             {
                 CtrlVal = 3;
-                mw.ControlRight = (int)Enums.ControlSource.MotorControl;
+                right = (int)Enums.ControlSource.MotorControl;
             }
             else if (_Profinet.IsChecked == true)
             {
                 CtrlVal = 2;
-                mw.ControlRight = (int)Enums.ControlSource.ProfinetControl;
+                right = (int)Enums.ControlSource.ProfinetControl;
             }
             else if (_CANopen.IsChecked == true)
             {
                 CtrlVal = 2;
-                mw.ControlRight = (int)Enums.ControlSource.CANopenControl;
+                right = (int)Enums.ControlSource.CANopenControl;
             }
 
             await _cdx.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, new ushort[] { 103 });
@@ -120,6 +121,7 @@ namespace DriveMaster
                                 ret = await item2.Value.ServoParamaterWrite(PRM_WR_CODE.CURRENT, 103, tempVal);
                                 if (ret)
                                 {
+                                    mw.ControlRight = right;
                                     item2.Value.CmdFlag = CMD_FLAG.SOFT_RESET;
                                     item2.Value.IsSoftReset = true;
                                     item2.Value.IsSoftResetFinish = false;
@@ -154,6 +156,7 @@ namespace DriveMaster
                 ret = await _cdx.ServoParamaterWrite(PRM_WR_CODE.CURRENT, 103, tempVal);
                 if (ret)
                 {
+                    mw.ControlRight = right;
                     MessageBoxResult messageBoxResult = MessageBox.Show(Properties.Resources.控制权已切换_需要重新上电才有效 + Properties.Resources.需要软复位请按_Y, Properties.Resources.操作提示, MessageBoxButton.YesNo);
                     if (messageBoxResult == MessageBoxResult.Yes)
                     {

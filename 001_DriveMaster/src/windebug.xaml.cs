@@ -515,9 +515,9 @@ namespace DriveMaster
             int chNo = Convert.ToInt32(((MenuItem)sender).Tag.ToString());
             if (chNo < 0 || chNo > 7) return;
             if (VarSel == null) return;
-            if (Main.CDX.wTrace != null)
+            if (_cdx.wTrace != null)
             {
-                await Main.CDX.wTrace.SelectVariable(chNo, VarSel.Name, VarSel.Address, VarSel.DataType, CpuCore);
+                await _cdx.wTrace.SelectVariable(chNo, VarSel.Name, VarSel.Address, VarSel.DataType, CpuCore);
             }
         }
 
@@ -526,14 +526,14 @@ namespace DriveMaster
         /// </summary>
         private void UpdateTraceMenuItem()
         {
-            if (Main.CDX.wTrace != null) //已经打开示波器了
+            if (_cdx.wTrace != null) //已经打开示波器了
             {
-                mnuSendTrace.IsEnabled = Main.CDX.wTrace.IsLoaded;
+                mnuSendTrace.IsEnabled = _cdx.wTrace.IsLoaded;
                 MenuItem[] mnus = new MenuItem[] { this.mnuCH1, this.mnuCH2, this.mnuCH3, this.mnuCH4, this.mnuCH5, this.mnuCH6, this.mnuCH7, this.mnuCH8 };
-                var ls = Main.CDX.wTrace.GetChannelParam();
+                var ls = _cdx.wTrace.GetChannelParam();
                 for (int i = 0; i < ls.Count; i++)
                 {
-                    if (i <= Main.CDX.wTrace.VM.CurrentSelectedConfig.ChannelQty-1) //通道数数量以内
+                    if (i <= _cdx.wTrace.VM.CurrentSelectedConfig.ChannelQty-1) //通道数数量以内
                     {
                         if (ls[i].Substring(0, 2) != "CH")
                         {
@@ -553,7 +553,7 @@ namespace DriveMaster
                         if (ls[i].Substring(0, 2) != "CH") mnus[i].Header = ls[i];
                         else mnus[i].Header = "To Trace CH" + (i + 1).ToString();
                     }
-                    mnus[i].IsEnabled = Main.CDX.wTrace.VM.CurrentSelectedConfig.ChannelQty >= i ? true : false;
+                    mnus[i].IsEnabled = _cdx.wTrace.VM.CurrentSelectedConfig.ChannelQty >= i ? true : false;
                 }
             }
             else this.mnuSendTrace.IsEnabled = false;

@@ -2,6 +2,7 @@ using static CommunicationProtocol;
 using static DorveDor.Enums;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,10 +14,14 @@ namespace DriveMaster
 {
     public partial class WinEEPROM : Window
     {
+        private DorveDor _cdx;
+        private ObservableCollection<EepromPage> lsPage = new ObservableCollection<EepromPage>();
+
         public WinEEPROM(MainWindow win)
         {
             InitializeComponent();
             Owner = win;
+            _cdx = win.CDX;
             if (win.CDX.isDriveProOnLine)
             {
                 Title = Properties.Resources.EEPROM数据 + " [" + win.CDX.Data.Info.ID.RemarkInfo.Value + "] [" + Properties.Res.Helper.轴号 + (win.CDX.Axis + 1).ToString() + "]";
@@ -45,14 +50,15 @@ namespace DriveMaster
                 TmpFEFSP.SetValue(StackPanel.OrientationProperty, Orientation.Vertical);
 
                 FrameworkElementFactory TmpFEFTxb = new(typeof(TextBox));
-                Binding TmpBind = new("sValue0[i]");
+                Binding TmpBind = new("sValue0[" + i + "]");
 
                 TmpFEFTxb.SetBinding(TextBox.TextProperty, TmpBind);
                 TmpFEFTxb.AddHandler(PreviewKeyDownEvent, new KeyEventHandler(txbValue_PreviewKeyDown));
                 TmpFEFTxb.SetValue(Grid.RowProperty, 0);
 
                 FrameworkElementFactory TmpFEFLab = new(typeof(Label));
-                TmpBind = new Binding("sValue1[i]");
+                TmpBind = new Binding("sValue1[" + i + "]");
+                TmpFEFLab.SetBinding(Label.ContentProperty, TmpBind);
                 TmpFEFLab.SetValue(Grid.RowProperty, 1);
 
                 TmpFEFSP.AppendChild(TmpFEFTxb);
@@ -119,9 +125,27 @@ namespace DriveMaster
             }
         }
 
-        private void Window_Loaded(object sender, RoutedEventArgs e)
+        private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            //逐页读取(每页32字，命令地址按字计，最多2048页)，直到驱动器不再应答或窗口关闭；表中地址按字节，与列头0~62一致
+            dataGrid.ItemsSource = lsPage;
+            for (int page = 0; page < 2048 && IsLoaded; page++)
+            {
+                if (!await _cdx.EepromReadOrWrite(EVM_CODE.READ_PAGE, (ushort)(page * 32)))
+                {
+                    break;
+                }
 
+                EepromPage row = new() { Page = page, Address = string.Format("0x{0:X4}", page * 64) };
+                byte[] buf = _cdx.Data.EEPROM.ToArray();
+                for (int i = 0; i < buf.Length / 2; i++)
+                {
+                    ushort value = BitConverter.ToUInt16(buf, i * 2);
+                    row.sValue0[i] = value.ToString("X4");
+                    row.sValue1[i] = value.ToString();
+                }
+                lsPage.Add(row);
+            }
         }
 
         private void MenuBtn_Click(object sender, RoutedEventArgs e)
@@ -143,5 +167,16 @@ namespace DriveMaster
         {
             Owner.Activate();
         }
+    }
+
+    /// <summary>
+    /// EEPROM的一页：页号、起始字节地址，以及32个字的十六进制和十进制显示
+    /// </summary>
+    public class EepromPage
+    {
+        public int Page { get; set; }
+        public string Address { get; set; }
+        public string[] sValue0 { get; set; } = new string[32];
+        public string[] sValue1 { get; set; } = new string[32];
     }
 }

@@ -737,12 +737,13 @@ namespace DriveMaster
                             {
                                 foreach (var item in key.Value)
                                 {
+                                    //全部设置时各轴保留自己的轴地址，只设置模块地址
+                                    objVal = Convert.ToUInt32((mtype << 16) + (module << 8) + (byte)item.Value.Axis);
                                     isOn = await item.Value.IDWrite(ID_WR_CODE.ADDR, item.Value.Data.lstIDDatabaseMap[5].Num_Private, objVal);
                                     if (isOn)
                                     {
                                         strResult = Properties.Resources.成功;
                                         item.Value.Module = int.Parse(txbModuleAddr.Text);
-                                        item.Value.Axis = int.Parse(txbAxisAddr.Text);
                                     }
                                     else
                                         strResult = Properties.Resources.失败;

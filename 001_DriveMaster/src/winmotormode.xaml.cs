@@ -28,7 +28,15 @@ namespace DriveMaster
                 this.Title = Properties.Resources.电机运行模式 + " [" + Properties.Res.Helper.轴号 + "???]";
             }
 
-            var TmpTask = _cdx.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, new ushort[] { 103 });
+            ReadMode();
+        }
+
+        /// <summary>
+        /// 读取完成后再显示当前的电机运行模式
+        /// </summary>
+        private async void ReadMode()
+        {
+            await _cdx.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, new ushort[] { 103 });
 
             var TmpValH = (((uint)_cdx.Data.Svr[103].Value) >> 24) & 0xff;
             if (TmpValH == 0x00) { Rad1.IsChecked = true; }

@@ -32,25 +32,7 @@ namespace DriveMaster
             m_mainWin = mainWin;
             _axisNum = m_mainWin.CDX.Axis;
             _PortNum = m_mainWin.CDX.PortNumber;
-            Task<bool> result = mainWin.CDX.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, new UInt16[] { 103 }, "", CommunicationProtocol.CommandPriorityLevel.High);
-            uint _motor = (((uint)mainWin.CDX.Data.Svr[103].Value) >> 24) & 0xff;
-            if (_motor == 0)
-            {
-                Rad1.IsChecked = true;
-            }
-            else if (_motor == 1)
-            {
-                Rad2.IsChecked = true;
-            }
-            Task<bool> resultEncoder = mainWin.CDX.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, new UInt16[] { 17 }, "", CommunicationProtocol.CommandPriorityLevel.High);
-            if (mainWin.CDX.Data.Svr[17].ByteSet[3] == 0)
-            {
-                radEncoderActual.IsChecked = true;
-            }
-            else
-            {
-                radEncoderVirtual.IsChecked = true;
-            }
+            ReadMode(mainWin.CDX);
 
             if (GlobalToolKit.Language.Contains("en"))
             {
@@ -67,6 +49,32 @@ namespace DriveMaster
                 nnm.Header = "编码器运行模式";
                 radEncoderActual.Content = "实际编码器";
                 radEncoderVirtual.Content = "虚拟编码器";
+            }
+        }
+
+        /// <summary>
+        /// 读取完成后再显示电机和编码器运行模式；编码器模式取自写入时所用的参数（Svr[17]或Svr[18]）
+        /// </summary>
+        private async void ReadMode(DorveDor cdx)
+        {
+            await cdx.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, new UInt16[] { 103 }, "", CommunicationProtocol.CommandPriorityLevel.High);
+            uint _motor = (((uint)cdx.Data.Svr[103].Value) >> 24) & 0xff;
+            if (_motor == 0)
+            {
+                Rad1.IsChecked = true;
+            }
+            else if (_motor == 1)
+            {
+                Rad2.IsChecked = true;
+            }
+            await cdx.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 2, new UInt16[] { 17, 18 }, "", CommunicationProtocol.CommandPriorityLevel.High);
+            if (cdx.Data.Svr[EncoderTypeAddr(cdx)].ByteSet[3] == 0)
+            {
+                radEncoderActual.IsChecked = true;
+            }
+            else
+            {
+                radEncoderVirtual.IsChecked = true;
             }
         }
 
@@ -121,46 +129,7 @@ namespace DriveMaster
 
                     //伺服编码器
 
-                    int buf_addrEncodeType = 17;
-                    string[] sub = new string[8];
-                    ConverToArray(item.Value.Data.Info.Connection.DeviceType, ref sub);
-                    string encoder1 = CheckByteDesc(item.Value.Data.Svr[17].ByteDescription[1], item.Value.Data.Svr[17].Attribute.MaskType, item.Value.Data.Svr[17].ByteSet[1]);
-                    string encoder2 = CheckByteDesc(item.Value.Data.Svr[18].ByteDescription[1], item.Value.Data.Svr[18].Attribute.MaskType, item.Value.Data.Svr[18].ByteSet[1]);
-                    foreach (EncoderControl encoder in item.Value.Data.EnoderCtl)
-                    {
-                        if (!sub[0].Contains(encoder.Series))
-                        {
-                            continue;
-                        }
-                        if (encoder.Series.Contains("CDR") && encoder.Series.Contains("CCR"))
-                        {
-                            if (encoder.DevEncoder1 != sub[4])
-                            {
-                                continue;
-                            }
-                        }
-                        else
-                        {
-                            if (encoder.DevEncoder1 != sub[3])
-                            {
-                                continue;
-                            }
-                            if (encoder.DevEncoder2 != sub[4])
-                            {
-                                continue;
-                            }
-                        }
-                        if (encoder.IndexEncoder1 == encoder1 && encoder.IndexEncoder2 == "0xFF")
-                        {
-                            buf_addrEncodeType = 17;
-                            break;
-                        }
-                        if (encoder.IndexEncoder1 == "0xFF" && encoder.IndexEncoder2 == encoder2)
-                        {
-                            buf_addrEncodeType = 18;
-                            break;
-                        }
-                    }
+                    int buf_addrEncodeType = EncoderTypeAddr(item.Value);
 
                     uint[] valEncodeType = new uint[4];
                     uint valueEncodeType = 0x00;
@@ -239,6 +208,54 @@ namespace DriveMaster
                 m_mainWin.IsDisplayLoadingDialog = false;
             });
             MessageBox.Show(Helper.所有轴操作完成, DriveMaster.Properties.Resources.操作提示, MessageBoxButton.OK);
+        }
+
+        /// <summary>
+        /// 编码器运行模式所在的伺服参数地址（17或18），由编码器控制表决定
+        /// </summary>
+        private int EncoderTypeAddr(DorveDor cdx)
+        {
+            int buf_addrEncodeType = 17;
+            string[] sub = new string[8];
+            ConverToArray(cdx.Data.Info.Connection.DeviceType, ref sub);
+            string encoder1 = CheckByteDesc(cdx.Data.Svr[17].ByteDescription[1], cdx.Data.Svr[17].Attribute.MaskType, cdx.Data.Svr[17].ByteSet[1]);
+            string encoder2 = CheckByteDesc(cdx.Data.Svr[18].ByteDescription[1], cdx.Data.Svr[18].Attribute.MaskType, cdx.Data.Svr[18].ByteSet[1]);
+            foreach (EncoderControl encoder in cdx.Data.EnoderCtl)
+            {
+                if (!sub[0].Contains(encoder.Series))
+                {
+                    continue;
+                }
+                if (encoder.Series.Contains("CDR") || encoder.Series.Contains("CCR"))
+                {
+                    if (encoder.DevEncoder1 != sub[4])
+                    {
+                        continue;
+                    }
+                }
+                else
+                {
+                    if (encoder.DevEncoder1 != sub[3])
+                    {
+                        continue;
+                    }
+                    if (encoder.DevEncoder2 != sub[4])
+                    {
+                        continue;
+                    }
+                }
+                if (encoder.IndexEncoder1 == encoder1 && encoder.IndexEncoder2 == "0xFF")
+                {
+                    buf_addrEncodeType = 17;
+                    break;
+                }
+                if (encoder.IndexEncoder1 == "0xFF" && encoder.IndexEncoder2 == encoder2)
+                {
+                    buf_addrEncodeType = 18;
+                    break;
+                }
+            }
+            return buf_addrEncodeType;
         }
 
         private void ConverToArray(string sdevType, ref string[] subType)

@@ -223,6 +223,10 @@ namespace DriveMaster
 
 
                     Global.Main.lsCDX.Add(cdx_tmp);
+                    if (Global.Main.lsCDX.Count == 1)
+                    {
+                        Global.Main.CDX = cdx_tmp;
+                    }
 
 
                 }
@@ -235,7 +239,7 @@ namespace DriveMaster
                 Global.Main.IsDriveProOnLine = true;
                 if (Global.Main?.CDX?.Data?.MonSta?.SysInter?.Controler == Monitor_SysInterSta.CONTROLER.EtherCAT_Master && Global.Main?.CDX?.dbName?.Contains("CCR_C") == true)
                 {
-                    Global.Main.ControlRight = 4;    
+                    Global.Main.ControlRight = 5;//CANopen
                 }
                 else
                 {

@@ -27,12 +27,13 @@ namespace DriveMaster
         public readonly int _axisNum = 0;
         public readonly int _PortNum = 0;
 
-        public WinServoInit(MainWindow m_main, bool m_isAllSet)
+        /// <param name="m_cdx">要恢复的轴；为null时取主窗口当前轴</param>
+        public WinServoInit(MainWindow m_main, bool m_isAllSet, DorveDor m_cdx = null)
         {
             InitializeComponent();
 
             mainWin = m_main;
-            _cdx = m_main.CDX;
+            _cdx = m_cdx ?? m_main.CDX;
             _axisNum = _cdx.Axis;
             _PortNum = _cdx.PortNumber;
             isAllSet = m_isAllSet;

@@ -202,7 +202,7 @@ namespace DriveMaster.Src.CANopenMonitor
             }
             else if (name == "dtgPdoMon" && _currentSelectPdoObjDict != null )
             {
-                _mainWin.CDX.wTrace.SelectPdoData(wtId, _currentSelectPdoObjDict.PdoKind == OBJ_READ.TXPDO ? 0 : 1, _currentSelectPdoObjDict.Number, _currentSelectPdoObjDict.Description, (_currentSelectPdoObjDict.PdoObjDict as ObjectData).DataType);
+                _mainWin.CDX.wTrace.SelectPdoData(wtId, _currentSelectPdoObjDict.PdoKind == OBJ_READ.RXPDO ? 0 : 1, _currentSelectPdoObjDict.Number, _currentSelectPdoObjDict.Description, (_currentSelectPdoObjDict.PdoObjDict as ObjectData).DataType);
             }
         }
 
@@ -693,6 +693,7 @@ namespace DriveMaster.Src.CANopenMonitor
                         pdo.Index = (ushort)((obj & 0xFFFF0000) >> 16);
                         pdo.SubIndex = (byte)((obj & 0x0000FF00) >> 8);
                         pdo.Size = (byte)(obj & 0x0000007F);
+                        pdo.AxisPDO = buf_cd.Axis;
                         ObjectData objDict = buf_cd.Data.Obj.Find(x => x.Index == pdo.Index && x.subIndex == pdo.SubIndex);
                         if (objDict != null)
                         {
@@ -701,7 +702,6 @@ namespace DriveMaster.Src.CANopenMonitor
                             pdo.PdoDataType = objDict.DataType;
                             pdo.PdoObjDict = objDict;
                             pdo.MaskType = objDict.MaskType;
-                            pdo.AxisPDO = buf_cd.Axis;
                         }
                         else
                         {

@@ -100,7 +100,7 @@ namespace DriveMaster.Src.DataTrace
 		#region 公开方法（Public Methods）
 		public async void SelectMonitor(int chNO, string monName, int monMumber)
 		{
-			if (chNO < 0 || chNO > 8)
+			if (chNO < 0 || chNO > 7)
 				return;
 
 			VM.CurrentSelectedConfig.Channels[chNO].ChSelectMode = 0;
@@ -122,7 +122,7 @@ namespace DriveMaster.Src.DataTrace
 		}
 		public async void SelectPdoData(int chNO, int pdoMode, int pdoNumber, string pdoName, string pdoDataType)
 		{
-			if (chNO < 0 || chNO > 8)
+			if (chNO < 0 || chNO > 7)
 				return;
 
 			VM.CurrentSelectedConfig.Channels[chNO].ChSelectMode = 1;
@@ -200,7 +200,7 @@ namespace DriveMaster.Src.DataTrace
 		}
         public void RefreshChannelUnit(int monNum, bool isLoadInit)
         {
-            if (monNum < 0 && monNum > _cdx.Data.Mon.Count) { monNum = -1; }
+            if (monNum < 0 || monNum >= _cdx.Data.Mon.Count) { monNum = -1; }
 
             for (int index = 0; index < VM?.CurrentSelectedConfig?.ChannelQty; index++)
             {
@@ -210,10 +210,10 @@ namespace DriveMaster.Src.DataTrace
                 if (VM.CurrentSelectedConfig.Channels[index].MonName == null)
                     continue;
 
+                int monNumber = VM.CurrentSelectedConfig.Channels[index].MonNumber;
                 if (monNum == -1)
                 {
                     //change only local config, and not changed for other config in memory, until save current config to file
-                    int monNumber = VM.CurrentSelectedConfig.Channels[index].MonNumber;
                     if (VM.CurrentSelectedConfig.Channels[index].MonUnit !=
                         _cdx.Data.Mon[monNumber].Unit.TrimEnd('.'))
                     {
@@ -246,12 +246,12 @@ namespace DriveMaster.Src.DataTrace
                             lbBitLevel.Content = "";
                         else
                         {
-                            lbBitLevel.Content = string.Format("[{0}]", _cdx.Data.Mon[monNum].Unit.TrimEnd(_unitEndSign));
+                            lbBitLevel.Content = string.Format("[{0}]", _cdx.Data.Mon[monNumber].Unit.TrimEnd(_unitEndSign));
 
-                            double value = IntToMonValue(_cdx.Data.Mon[monNum].DataType, (uint)VM.CurrentSelectedConfig.TrigLevel); //取出原始内存值
-                            VM.CurrentSelectedConfig.TrigLevelSet = value * _cdx.Data.Mon[monNum].ValueFactor[_cdx.Data.Mon[monNum].UnitSelect];
-                            double dataValue = value * _cdx.Data.Mon[monNum].ValueFactor[_cdx.Data.Mon[monNum].UnitSelect];
-                            VM.CurrentSelectedConfig.TrigLevelSet = Convert.ToDouble(dataValue.ToString(_cdx.Data.Mon[monNum].DisplayFormat[_cdx.Data.Mon[monNum].UnitSelect]));      //给下拉框的输入用
+                            double value = IntToMonValue(_cdx.Data.Mon[monNumber].DataType, (uint)VM.CurrentSelectedConfig.TrigLevel); //取出原始内存值
+                            VM.CurrentSelectedConfig.TrigLevelSet = value * _cdx.Data.Mon[monNumber].ValueFactor[_cdx.Data.Mon[monNumber].UnitSelect];
+                            double dataValue = value * _cdx.Data.Mon[monNumber].ValueFactor[_cdx.Data.Mon[monNumber].UnitSelect];
+                            VM.CurrentSelectedConfig.TrigLevelSet = Convert.ToDouble(dataValue.ToString(_cdx.Data.Mon[monNumber].DisplayFormat[_cdx.Data.Mon[monNumber].UnitSelect]));      //给下拉框的输入用
                         }
                     }
                 }
@@ -260,9 +260,9 @@ namespace DriveMaster.Src.DataTrace
 
 		public void RefreshTrigLevlUnit(int monNum, int curModifyChan)
 		{
-			if (monNum < 0 && monNum > _cdx.Data.Mon.Count) { monNum = -1; }
+			if (monNum < 0 || monNum >= _cdx.Data.Mon.Count) { monNum = -1; }
 
-			if (!VM.CurrentSelectedConfig.IsBitTrig && curModifyChan == VM.CurrentSelectedConfig.TrigChannel)
+			if (monNum != -1 && !VM.CurrentSelectedConfig.IsBitTrig && curModifyChan == VM.CurrentSelectedConfig.TrigChannel)
 			{
 				lbBitLevel.Content = string.Format("[{0}]", _cdx.Data.Mon[monNum].Unit.TrimEnd(_unitEndSign));
 			}
@@ -835,6 +835,7 @@ namespace DriveMaster.Src.DataTrace
 				bitMode = true;
 				VM.CurrentSelectedConfig.TrigBitMode = TRIG_BITMODE.ENABLE;
 			}
+			VM.CurrentSelectedConfig.IsBitTrig = bitMode;
 			SetTrigShowUI(bitMode);
 		}
 
@@ -1273,8 +1274,7 @@ namespace DriveMaster.Src.DataTrace
 					 VM.ConfigCollection.Add(new DataTraceConfig(true) { Name = Properties.Resources.配置7, VerInfo = _cdx.Data.lsVer[5]?.DeviceDataBaseVerion }); VM.ConfigCollection.Add(new DataTraceConfig(true) { Name = Properties.Resources.配置8, VerInfo = _cdx.Data.lsVer[5]?.DeviceDataBaseVerion });
 					 VM.CurrentSelectedConfig = VM.ConfigCollection[0];
 					 var json = JsonConvert.SerializeObject(VM.ConfigCollection, Newtonsoft.Json.Formatting.Indented);
-					 if (File.Exists(filename))
-						 File.WriteAllText(filename, json);
+					 File.WriteAllText(filename, json);
 
 			}
 			else
@@ -1328,6 +1328,7 @@ namespace DriveMaster.Src.DataTrace
 			VM.CurrentSelectedConfig.IsSaveAuto = false;
 			VM.CurrentSelectedConfig.IsSaveSysTime = false;
 			VM.CurrentSelectedConfig.TrigBitMode = TRIG_BITMODE.DISABLE;
+			VM.CurrentSelectedConfig.IsBitTrig = false;
 
 			/* 下拉触发通道列表的内容恢复默认 */
 			VM.CurrentSelectedConfig.TrigerChannel.Clear();

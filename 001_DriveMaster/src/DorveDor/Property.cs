@@ -7649,7 +7649,7 @@ namespace DorveDor
             public List<AdcParameter> Adc = new List<AdcParameter>();
             public List<DevInfoExport> DIE = new List<DevInfoExport>();
             /// <summary>
-            /// Raw byte buffer, empty until filled.
+            /// Raw byte buffer: the last EEPROM page read (READ_PAGE), 32 words, low byte first.
             /// </summary>
             public System.Collections.Generic.List<byte> EEPROM = new System.Collections.Generic.List<byte>();
             public List<DBDevType> DType = new List<Property.DBDevType>();

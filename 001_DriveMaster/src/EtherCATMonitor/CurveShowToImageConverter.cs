@@ -2,6 +2,7 @@ using static DorveDor.Enums;
 using System;
 using System.Globalization;
 using System.Windows.Data;
+using System.Windows.Media.Imaging;
 
 namespace DriveMaster.Src.EtherCATMonitor
 {
@@ -15,11 +16,11 @@ namespace DriveMaster.Src.EtherCATMonitor
             OBJ_READ showType = (OBJ_READ)value;
             if (showType == OBJ_READ.RXPDO)
             {
-                return "Img/Receive.png";
+                return new BitmapImage(new Uri("pack://application:,,,/Src/EtherCATMonitor/Img/Receive.png"));
             }
             else
             {
-                return "Img/Transmit.png";
+                return new BitmapImage(new Uri("pack://application:,,,/Src/EtherCATMonitor/Img/Transmit.png"));
             }
         }
 

@@ -142,11 +142,24 @@ namespace DriveMaster.Src.EtherCATMonitor
                 int index = 0;
                 foreach (PdoData pdo in buf_lstpdo)
                 {
+                    string text;
                     if (pdo.MaskType == OBJ_MASKTYPE.BYTES)
-                        pdo.ValueText1 = IntToHexValue(pdo.PdoDataType, objData[index]);
+                        text = IntToHexValue(pdo.PdoDataType, objData[index]);
                     else
                     {
-                        pdo.ValueText1 = IntToValue(pdo.PdoDataType, objData[index]).ToString();
+                        text = IntToValue(pdo.PdoDataType, objData[index]).ToString();
+                    }
+                    //写入本轴的数值列
+                    switch (buf_cd.Axis)
+                    {
+                        case 0: pdo.ValueText1 = text; break;
+                        case 1: pdo.ValueText2 = text; break;
+                        case 2: pdo.ValueText3 = text; break;
+                        case 3: pdo.ValueText4 = text; break;
+                        case 4: pdo.ValueText5 = text; break;
+                        case 5: pdo.ValueText6 = text; break;
+                        case 6: pdo.ValueText7 = text; break;
+                        case 7: pdo.ValueText8 = text; break;
                     }
                     index += 1;
                 }

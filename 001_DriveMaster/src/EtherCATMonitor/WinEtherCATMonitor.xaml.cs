@@ -813,6 +813,7 @@ namespace DriveMaster.Src.EtherCATMonitor
                         pdo.Index = (ushort)((obj & 0xffff0000) >> 16);
                         pdo.SubIndex = (byte)((obj & 0xff00) >> 8);
                         pdo.Size = (byte)((obj & 127) >> 0);
+                        pdo.AxisPDO = buf_cd.Axis;
 
                         ObjectData objDict = buf_cd.Data.Obj.Find(x => x.Index == pdo.Index && x.subIndex == pdo.SubIndex);
 
@@ -823,7 +824,6 @@ namespace DriveMaster.Src.EtherCATMonitor
                             pdo.PdoDataType = objDict.DataType;
                             pdo.PdoObjDict = objDict;
                             pdo.MaskType = objDict.MaskType;
-                            pdo.AxisPDO = buf_cd.Axis;
                         }
                         else
                         {

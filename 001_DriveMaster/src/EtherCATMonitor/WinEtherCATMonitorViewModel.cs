@@ -104,7 +104,7 @@ namespace DriveMaster.Src.EtherCATMonitor
         {
             IreadPdo.Start(this._cdx);
 
-            if (IreadPdo.allAttributes.KeyValuePairs.Count > _cdx.Axis)
+            if (IreadPdo.allAttributes.KeyValuePairs.ContainsKey(_cdx.Axis))
             {
                 if (IreadPdo.allAttributes.KeyValuePairs[_cdx.Axis].RxPdoDataList.Count > 0 || IreadPdo.allAttributes.KeyValuePairs[_cdx.Axis].TxPdoDataList.Count > 0)
                 {

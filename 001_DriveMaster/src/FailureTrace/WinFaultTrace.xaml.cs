@@ -133,6 +133,7 @@ namespace DriveMaster.Src.FailureTrace
         {
 
             CfgLayout.DataContext = _cfg;  //有关配置的数据均为_cfg
+            _cfg.PropertyChanged += (s, e) => { if (e.PropertyName == "SampleTime") SampleTimeChangedCalc(); };  //采样间隔改变时重算采样周期
             CH0.DataContext = _cfg.Channels[0];
             CH1.DataContext = _cfg.Channels[1];
             CH2.DataContext = _cfg.Channels[2];
@@ -293,7 +294,7 @@ namespace DriveMaster.Src.FailureTrace
             //读取故障跟踪配置数据            
             if (IsChnSel[0] == 0)
             {
-                cboSampleTime.Text = IsChnSel[1].ToString();  //故障跟踪采样间隔
+                _cfg.SampleTime = IsChnSel[1];  //故障跟踪采样间隔
                 //故障跟踪16通道配置信息
                 for (int i = 2; i < 16; i++)
                 {

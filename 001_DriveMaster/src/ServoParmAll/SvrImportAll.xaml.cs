@@ -85,7 +85,7 @@ namespace DriveMaster.Src.ServoParmAll
             var tables = new List<string>();
             string directorypah = "";
             RegistryKey? key = Registry.CurrentUser;
-            RegistryKey? currentuser = key.OpenSubKey(@"Software\SOLNOZO\DrivePro\Path");
+            RegistryKey? currentuser = key.OpenSubKey(@"Software\TD\DrivePro\Path");
             if (currentuser != null)
             {
                 var d = currentuser.GetValue("ServoParameter");

@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DriveSimulator;
+using Xunit;
+using static DorveDor.Enums;
+
+namespace DriveMaster.Tests
+{
+    /// <summary>
+    /// The EEPROM window's page read: EepromReadOrWrite(READ_PAGE) through the engine against the drive
+    /// stand-in, the reply taken apart with the placeholders DorveDor's handler gives it (status, 0, 32 words).
+    /// The handler itself names WPF types, so the test's own handler does the same parse.
+    /// </summary>
+    [Collection("COM")]
+    public sealed class EepromPageTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("eeprom").FullName;
+        private readonly Process _socat;
+        private readonly SimulatedDrive _drive = new SimulatedDrive();
+        private readonly CommunicationProtocol _com = new CommunicationProtocol();
+        private List<object> _page;
+
+        public EepromPageTests()
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
+            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
+            { Thread.Sleep(20); }
+            _com.EventData += OnData;
+        }
+
+        private string A => Path.Combine(_dir, "A");
+        private string B => Path.Combine(_dir, "B");
+
+        public void Dispose()
+        {
+            _com.Close(false).Wait();
+            _drive.Dispose();
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        {
+            var rspPara = new List<object> { (ushort)0, (ushort)0 };
+            rspPara.AddRange(Enumerable.Repeat<object>((ushort)0, 32));
+            ListConvert.BytesToList(reply, ref rspPara, 12);
+            _page = rspPara;
+            pending.bResult = (ushort)rspPara[0] == 0;
+            pending.AutoEvent.Set();
+        }
+
+        [Fact]
+        public async Task ReadPage_GivesTheThirtyTwoWordsAtTheAddress_AndPastTheEndIsRefused()
+        {
+            for (int i = 0; i < 64; i++)
+            { _drive.Eeprom[i] = (ushort)(0x1000 + i); }
+            _drive.Start(B);
+            Assert.True(await _com.Open(A));
+
+            Assert.True(_com.EepromReadOrWrite(EVM_CODE.READ_PAGE, 32, 0, 0, 0, 1, 0, "", CommunicationProtocol.CommandPriorityLevel.High));
+            Assert.Equal(Enumerable.Range(0x1020, 32).Select(v => (ushort)v), _page.Skip(2).Cast<ushort>());
+
+            Assert.False(_com.EepromReadOrWrite(EVM_CODE.READ_PAGE, (ushort)_drive.Eeprom.Length, 0, 0, 0, 1, 0, "", CommunicationProtocol.CommandPriorityLevel.High));
+        }
+    }
+}
