@@ -391,7 +391,7 @@ namespace DriveMaster
                         if ((cmdPara != null) && (3 == cmdPara.Length))
                         {
                             var rspPara = new List<object>();
-                            rspPara.Add((ushort)0);
+                            rspPara.Add(BitConverter.ToUInt16(arg, 12));
                             if ((ushort)rspPara[0] != 0)
                             {
                                 var message = "";
@@ -938,6 +938,10 @@ namespace DriveMaster
                             }
 
                             nRet1 = ConvertRespsonData(arg, ref rspPara, 0);
+                            if (rspPara.Count > 2 && rspPara[2] is ushort word)
+                            {
+                                rspPara[2] = (uint)word;
+                            }
                             if (nRet1)
                             {
                                 foreach (var obje in Data.Obj)
@@ -1380,12 +1384,12 @@ namespace DriveMaster
                                 {
                                     if (encoderId == ENCODER_ID.ENCODER1)
                                     {
-                                        Data.EncErr1 = (ENCODER_ERR_CODE)rspPara[2];
+                                        Data.EncErr1 = (ENCODER_ERR_CODE)(uint)rspPara[2];
                                     }
 
                                     if (encoderId == ENCODER_ID.ENCODER2)
                                     {
-                                        Data.EncErr2 = (ENCODER_ERR_CODE)rspPara[2];
+                                        Data.EncErr2 = (ENCODER_ERR_CODE)(uint)rspPara[2];
                                     }
                                 }
                             }
@@ -1739,7 +1743,7 @@ namespace DriveMaster
                                 lsDebugReadValue.Clear();
                             }
 
-                            for (int i = 0; i < Math.Min(16, rspPara.Count); i++)
+                            for (int i = 0; i < Math.Min(dataSize.Length, rspPara.Count); i++)
                             {
                                 switch (dataSize[i] & 0x0F)
                                 {

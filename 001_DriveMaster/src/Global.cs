@@ -1073,7 +1073,7 @@ namespace DriveMaster
             }
 
             /// 编码器控制参数
-            if (Database_TableExists(_cdx, tableName))
+            if (Database_TableExists(_cdx, "V1.0.0.0_Prop_EncoderCtrl"))
             {
                 Database_GetEncoderCtlParameter(_cdx, "V1.0.0.0_Prop_EncoderCtrl", ref _cdx.Data.EnoderCtl);
             }

@@ -52,7 +52,8 @@ namespace DriveMaster
 
         private void linkLabel2TDNet_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start(linkLabel2TDNet.Content.ToString());
+            //网址须经外壳打开（.NET 下 UseShellExecute 默认为 false）
+            Process.Start(new ProcessStartInfo(linkLabel2TDNet.Content.ToString()) { UseShellExecute = true });
         }
     }
 }

@@ -89,7 +89,7 @@ namespace DriveMaster
             AdcParameter adc = (AdcParameter)txt.DataContext;
             if (adc == null)
                 return;
-            if (adc.Foreground == Brushes.Red)
+            if (txt.Foreground == Brushes.Red)//TxbValue_TextChanged 把非法输入的文本框标红
                 return;
             try
             {

@@ -95,6 +95,10 @@ namespace DriveMaster
         /// </summary>
         public DorveDor _cdx;
         /// <summary>
+        /// The drive object the USB handlers are attached to.
+        /// </summary>
+        private DorveDor _cdxUsb;
+        /// <summary>
         /// Numeric part of each port name, sorted ascending by SearchPort. SearchDorveDor walks it
         /// from the end.
         /// </summary>
@@ -152,8 +156,9 @@ namespace DriveMaster
                 CurrentSelectedSerialPort = SerialPortNames[0];
             }
 
-            // The handlers are attached to the main window's drive object and detached in
-            // Window_Closed.
+            // The handlers are attached to the main window's drive object and detached from that
+            // same object in Window_Closed (_cdx is reassigned by the probes).
+            _cdxUsb = _cdx;
             _cdx.USBInsertEvent += USBInsertEventHandle;
             _cdx.USBRemoveEvent += USBRemoveEventHandle;
             Title = Properties.Resources.res2;
@@ -1104,6 +1109,9 @@ namespace DriveMaster
                             }
                         }
 
+                        // The row's remark box writes through entry 15 of this map
+                        // (TextBox_TextChanged), so it is read before the row is listed.
+                        global::DorveDor.Database.Database_IdDataBaseMap(_cdxTmp, "V1.0.0.0_Prop_IdDataBaseMap", _cdxTmp.Data.lstIDDatabaseMap);
                         SearchDevInfo buf_sdi = new SearchDevInfo();
                         // ToString("00") pads the number, so port 5 becomes "COM05".
                         // BtnConnectAll_Click parses it back with Substring(3).
@@ -1149,8 +1157,8 @@ namespace DriveMaster
         /// </summary>
         private void Window_Closed(object sender, System.EventArgs e)
         {
-            _cdx.USBInsertEvent -= USBInsertEventHandle;
-            _cdx.USBRemoveEvent -= USBRemoveEventHandle;
+            _cdxUsb.USBInsertEvent -= USBInsertEventHandle;
+            _cdxUsb.USBRemoveEvent -= USBRemoveEventHandle;
 
             if (Main.win.wMain != null && _isReSearch == false)
             {

@@ -164,7 +164,20 @@ namespace DriveMaster
 
         private async Task<bool> TabControlView_SelectionChangedAsync(object sender, SelectionChangedEventArgs e)
         {
-            return true;
+            //页内下拉框的SelectionChanged也冒泡到这里；离线时不切换模式
+            if (e.OriginalSource != tabTryRun || SelectedTabItem == null || !_cdx.isDriveProOnLine)
+            {
+                return true;
+            }
+            return await TryRunStartStop(0);
+        }
+
+        /// <summary>
+        /// 切换页面：切换试运行模式（TryRunStartStop）
+        /// </summary>
+        private async void TabControlView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            await TabControlView_SelectionChangedAsync(sender, e);
         }
 
     }

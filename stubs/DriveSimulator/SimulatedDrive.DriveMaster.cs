@@ -62,7 +62,10 @@ namespace DriveSimulator
         };
         public readonly Parameter[] Parameters = MakeParameters();
         public readonly int[] TrialRun = new int[48];
-        public readonly uint[] Test = new uint[4];
+        /// <summary>
+        /// Test words: the production-test rows 0..3 and word 5, which the production-test menu sets to 2 first.
+        /// </summary>
+        public readonly uint[] Test = new uint[6];
         public readonly uint[] MotorEstimate = new uint[11];
         public readonly uint[] SystemIdentify = new uint[28];
         public readonly uint[] MechParams = new uint[27];
@@ -254,6 +257,10 @@ namespace DriveSimulator
             return Status(0);
         }
 
+        /// <summary>
+        /// Done at once: the window polls monitor 2 (code 0, defaults) or 208 (code 1, full init) for
+        /// 0x0102, low byte 2 = finished, high byte 1 = succeeded.
+        /// </summary>
         [Command(0x16)]
         private byte[] ParameterInit(Request request)
         {
@@ -261,6 +268,7 @@ namespace DriveSimulator
             {
                 p.Value = p.Default;
             }
+            Monitor[request.Word(0) == 0 ? (ushort)2 : (ushort)208] = 0x0102;
             return Status(0);
         }
 
@@ -415,13 +423,13 @@ namespace DriveSimulator
         }
 
         /// <summary>
-        /// num, rx(0)/tx(1), type: the 16 mapping entries of PDO 0x1600/0x1A00 + num (type 1), or the
-        /// values of the mapped objects (type 0).
+        /// num (15 from every caller: entries 0..15), rx(0)/tx(1), type: the 16 mapping entries of PDO
+        /// 0x1600/0x1A00 (type 1), or the values of the mapped objects (type 0).
         /// </summary>
         [Command(0x0C)]
         private byte[] PdoObjectRead(Request request)
         {
-            uint pdo = (uint)((request.Word(1) == 0 ? 0x1600 : 0x1A00) + request.Word(0));
+            uint pdo = request.Word(1) == 0 ? 0x1600u : 0x1A00u;
             var values = new uint[16];
             for (int i = 0; i < 16; i++)
             {
@@ -563,6 +571,8 @@ namespace DriveSimulator
             if (request.Word(0) == 1)
             {
                 TraceBuffer = Enumerable.Range(0, _traceQty * _traceLen).Select(k => (uint)(k / _traceLen * 1000 + k % _traceLen)).ToArray();
+                Monitor.TryGetValue(16, out uint sys);
+                Monitor[16] = sys | 0x4;    // bit 2 of the system status: trace stored, as the trace window polls for
             }
             return Status(0);
         }
@@ -613,13 +623,14 @@ namespace DriveSimulator
         }
 
         /// <summary>
-        /// While the write protection (selector 0) is set, only it can be written.
+        /// The other parameters are written only while selector 0 (write protection) is 1, as
+        /// DriveMaster sets it around them; the table only while it is 0.
         /// </summary>
         [Command(0x26)]
         private byte[] ErrTableParaWrite(Request request)
         {
             int sel = request.Word(0);
-            if (sel >= ErrTablePara.Length || (sel != 0 && ErrTablePara[0] != 0))
+            if (sel >= ErrTablePara.Length || (sel != 0 && ErrTablePara[0] == 0))
             {
                 return Status(1);
             }

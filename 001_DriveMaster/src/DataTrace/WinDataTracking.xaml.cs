@@ -1503,7 +1503,7 @@ namespace DriveMaster.Src.DataTrace
 				for (int i = 0, n = VM.CurrentSelectedConfig.ChannelQty; i < n; i++)
 				{
 					string txt = VM.CurrentSelectedConfig.Channels[i].DebugDataType.ToString();
-					var debugType = GetDebugTypeFromVar(txt);
+					var debugType = VM.CurrentSelectedConfig.Channels[i].DebugDataType;
 					_cdx.Data.Trace.ChannelDataType[i] = debugType;
 					_cdx.Data.Trace.DataSize[i] = GetDebugTypeSize(txt);
 				}

@@ -2374,9 +2374,8 @@ namespace DorveDor
                     int iconIndex = 0;
                     // Icons index into Database.lsSvrProp. VALUE uses 0 for read-only, 1 for
                     // writable with Effect equal to the first resource text or 'IMMEDIATE', and 2
-                    // for other writable ones. BYTES uses 3, 4 and 5 the same way. BITS uses 6 for
-                    // read-only and for that Effect, and 8 otherwise. Example: a writable BITS
-                    // parameter with the other Effect gets icon 8.
+                    // for other writable ones. BYTES uses 3, 4 and 5 and BITS uses 6, 7 and 8 the
+                    // same way. Example: a writable BITS parameter with the other Effect gets icon 8.
                     switch (Attribute.MaskType)
                     {
                         case Enums.SVR_MASKTYPE.VALUE:
@@ -2399,7 +2398,7 @@ namespace DorveDor
                             iconIndex = Attribute.RW == "RW" || Attribute.RW == "Y"
                                              ? (Attribute.Effect == Properties.Res.Helper.立即 ||
                                                 Attribute.Effect == "IMMEDIATE"
-                                                    ? 6
+                                                    ? 7
                                                     : 8)
                                              : 6;
                             break;

@@ -839,7 +839,7 @@ namespace DriveMaster.Src.FailureTrace
                 {
                     ch.SwitchTitle = "P";
                     ch.Items.Clear();
-                    ch.Items.Add(ch.MonName);  //根据改变之后的值改变
+                    ch.Items.Add(ch.PdoName);  //根据改变之后的值改变
                     ch.CHTitle = ch.PdoName;
                 }
             }

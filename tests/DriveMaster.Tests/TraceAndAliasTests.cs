@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using DriveSimulator;
+using Xunit;
+using static DorveDor.Enums;
+using static DorveDor.Property;
+
+namespace DriveMaster.Tests
+{
+    /// <summary>
+    /// The data-trace job as the trace window drives it (configure, start, poll the system status
+    /// for "trace stored", read the block) and the device-alias job, against the drive stand-in.
+    /// DataTraceConfig and DorveDor's reply handler name WPF types, so the test configures through
+    /// the plain overload, answers the replies itself and parses them with DorveDor's own private
+    /// splitter and decoder.
+    /// </summary>
+    [Collection("COM")]
+    public sealed class TraceAndAliasTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("trace").FullName;
+        private readonly SimulatedDrive _drive = new SimulatedDrive();
+        private readonly Process _socat;
+        private readonly DorveDor _dd = BareDrive.Create();
+        private readonly Dictionary<CMD, byte[]> _replies = new Dictionary<CMD, byte[]>();
+
+        public TraceAndAliasTests()
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
+            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
+            { Thread.Sleep(20); }
+            _drive.Start(B);
+            DorveDor.COM.EventData += OnData;
+        }
+
+        private string A => Path.Combine(_dir, "A");
+        private string B => Path.Combine(_dir, "B");
+
+        public void Dispose()
+        {
+            DorveDor.COM.EventData -= OnData;
+            _dd.CloseCOM().Wait();
+            _drive.Dispose();
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        {
+            _replies[cmd] = reply;
+            pending.bResult = true;
+            pending.AutoEvent.Set();
+        }
+
+        private object CallPrivate(string name, object arg)
+        {
+            return typeof(DorveDor).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_dd, new[] { arg });
+        }
+
+        private uint[] SplitBlock(byte[] reply)
+        {
+            var frames = (List<DorveDor.CommandFrame>)CallPrivate("SpliteBlockData", reply);
+            return frames.SelectMany(f => f.BlockValue).ToArray();
+        }
+
+        [Fact]
+        public async Task StartedTrace_IsReportedStored_AndItsBlockComesChannelAfterChannel()
+        {
+            Assert.True(await _dd.OpenCOM(A));
+            Assert.True(await _dd.TraceConfigure(1, 3, 1024, OUT_MODE.有效, TRIG_BITMODE.DISABLE, 0, 0, TRIG_MODE.自动模式, 0, 0, 0,
+                new ushort[3], new uint[3]));
+            Assert.True(await _dd.TraceStart(START_CODE.START));
+
+            await _dd.Monitor(MON_CODE.NONE, 1, new ushort[] { 16 });
+            var sysInter = new Monitor_SysInterSta { Value = BitConverter.ToUInt32(_replies[CMD.MONITOR], 16) };
+            Assert.Equal(Monitor_SysInterSta.TRACESAVE.数据跟踪存储完成, sysInter.TraceSave);
+
+            Assert.True(await _dd.BlockDataRead(BLOCK_CODE.TRACE, BLOCK_SUBCODE.NONE));
+            uint[] words = SplitBlock(_replies[CMD.BLOCK_DATA_READ]);
+            Assert.Equal(3 * 1024, words.Length);
+            Assert.Equal(2000u + 5, words[2 * 1024 + 5]);               // ConvTraceData reads channel i, sample j at i * len + j
+        }
+
+        [Fact]
+        public async Task BeforeAnyStart_NothingIsStored_AndTheBlockIsEmpty()
+        {
+            Assert.True(await _dd.OpenCOM(A));
+
+            await _dd.Monitor(MON_CODE.NONE, 1, new ushort[] { 16 });
+            Assert.True(await _dd.BlockDataRead(BLOCK_CODE.TRACE, BLOCK_SUBCODE.NONE));
+
+            var sysInter = new Monitor_SysInterSta { Value = BitConverter.ToUInt32(_replies[CMD.MONITOR], 16) };
+            Assert.Equal(Monitor_SysInterSta.TRACESAVE.数据跟踪存储未完成, sysInter.TraceSave);
+            Assert.Empty(SplitBlock(_replies[CMD.BLOCK_DATA_READ]));
+        }
+    
+        [Fact]
+        public async Task DeviceAlias_IsWrittenAsHexText_AndDecodedOnRead()
+        {
+            Assert.True(await _dd.OpenCOM(A));
+
+            Assert.True(await _dd.IDWrite(ID_WR_CODE.REMARK, 15, "Axis1"));
+            Assert.True(await _dd.IDRead());
+
+            string remark = Encoding.ASCII.GetString(_replies[CMD.ID_RD], 12 + 220, 16);  // field 15, after 220 bytes of fields 0..14
+            Assert.Equal("Axis1", CallPrivate("DecodingSMS", remark.TrimEnd()));
+        }
+    
+        [Fact]
+        public async Task CanopenPdoLists_ReadTheRxAndTxMappings_ThenTheMappedValues()
+        {
+            Assert.True(await _dd.OpenCOM(A));
+            var words = new List<uint>();
+            foreach (OBJ_TYPE type in new[] { OBJ_TYPE.READ_PDO_INDEX, OBJ_TYPE.READ_MON_VAL })
+            {
+                foreach (OBJ_READ kind in new[] { OBJ_READ.RXPDO, OBJ_READ.TXPDO })
+                {
+                    Assert.True(await _dd.PDO_ObjectRead(15, kind, type, new uint[18]));
+                    words.Add(BitConverter.ToUInt32(_replies[CMD.PDO_OBJ_RD], 12));   // first mapping entry
+                }
+            }
+
+            // ReadPdoInfo: index in the high half, subindex and size below; RxPDO 0x6040 control word, TxPDO 0x6041 status word
+            Assert.Equal(new uint[] { 0x60400010, 0x60410010, 0, 0x0250 }, words);
+        }
+    }
+}

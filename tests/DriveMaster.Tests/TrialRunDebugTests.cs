@@ -1,0 +1,189 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using DriveSimulator;
+using Xunit;
+using static DorveDor.Enums;
+
+namespace DriveMaster.Tests
+{
+    /// <summary>
+    /// The trial-run, production-test, rotor-angle, object-dictionary, advanced-debug and servo-control
+    /// windows' requests, through the drive class as they call it, against the drive stand-in over a socat
+    /// pseudo-terminal pair. DorveDor's reply handler names WPF types, so the test's own handler takes each
+    /// reply apart with the placeholders and request casts DorveDor's handler uses.
+    /// </summary>
+    [Collection("COM")]
+    public sealed class TrialRunDebugTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("tryrun").FullName;
+        private readonly SimulatedDrive _drive = new SimulatedDrive();
+        private readonly Process _socat;
+        private readonly DorveDor _dd = BareDrive.Create();
+        private readonly Dictionary<CMD, List<object>> _replies = new Dictionary<CMD, List<object>>();
+        private ushort _cia402;
+
+        public TrialRunDebugTests()
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
+            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
+            { Thread.Sleep(20); }
+            _drive.Start(B);
+            DorveDor.COM.EventData += OnData;
+            Assert.True(_dd.OpenCOM(A).Result);
+        }
+
+        private string A => Path.Combine(_dir, "A");
+        private string B => Path.Combine(_dir, "B");
+
+        public void Dispose()
+        {
+            DorveDor.COM.EventData -= OnData;
+            _dd.CloseCOM().Wait();
+            _drive.Dispose();
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        {
+            var rsp = new List<object>();
+            object[] para = request as object[];
+            switch (cmd)
+            {
+                case CMD.TRIAL_RUN:
+                    rsp.Add(0u);
+                    if ((TRIAL_RUN_RW)para[0] == TRIAL_RUN_RW.READ)
+                    { rsp.AddRange(Enumerable.Repeat<object>(0, Math.Min((int)para[2], 60))); }
+                    break;
+                case CMD.TEST_RD:
+                    rsp.Add(0u);
+                    rsp.AddRange(Enumerable.Repeat<object>(0u, Math.Min((int)para[1], 60)));
+                    break;
+                case CMD.MOTOR_PRM_ESTIMATE:
+                    rsp.Add(0u);
+                    if ((ESTIMATE_CTRL_CODE_RW)para[0] == ESTIMATE_CTRL_CODE_RW.READ)
+                    { rsp.AddRange(Enumerable.Repeat<object>(0u, Math.Min((ushort)para[2], (ushort)60))); }
+                    break;
+                case CMD.OBJECT_RD:
+                case CMD.MONITOR:
+                    rsp.AddRange(new object[] { (ushort)0, (ushort)0, 0u });
+                    break;
+                case CMD.DEBUG_RD:
+                    rsp.AddRange(Enumerable.Repeat<object>(0UL, 16));
+                    break;
+                default:
+                    rsp.AddRange(new object[] { (ushort)0, (ushort)0 });
+                    break;
+            }
+            ListConvert.BytesToList(reply, ref rsp, 12);
+            if (cmd == CMD.DEBUG_RD)
+            {
+                // as DorveDor's handler: one value per requested size, masked to its width
+                var sizes = (ushort[])para[1];
+                rsp = rsp.Take(sizes.Length).Select((v, i) => (object)((ulong)v & (ulong.MaxValue >> (64 - (8 << (sizes[i] & 0x0F)))))).ToList();
+            }
+            _replies[cmd] = rsp;
+            _cia402 = BitConverter.ToUInt16(reply, 8);
+            pending.bResult = cmd == CMD.DEBUG_RD || Convert.ToUInt32(rsp[0]) == 0;
+            pending.AutoEvent.Set();
+        }
+
+        [Fact]
+        public async Task TrialRun_EnableAndJogWordsAreReadBackWithTheWholeTable_AndAWordPastItIsRefused()
+        {
+            Assert.True((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, 31, 1, 1)).bResult);
+            Assert.True((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, 1, 1, -1)).bResult);
+
+            Assert.True((await _dd.TrialRun(TRIAL_RUN_RW.READ, 0, 48)).bResult);
+            Assert.Equal(49, _replies[CMD.TRIAL_RUN].Count);
+            Assert.Equal(-1, _replies[CMD.TRIAL_RUN][1 + 1]);
+            Assert.Equal(1, _replies[CMD.TRIAL_RUN][1 + 31]);
+
+            Assert.False((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, 48, 1, 0)).bResult);
+        }
+
+        [Fact]
+        public async Task ProductionTest_MenuWordAndWrittenItemAreReadBack_AndAReadPastTheWordsIsRefused()
+        {
+            Assert.True(await _dd.TestWrite(5, 2u));                  // the production-test menu's first write
+            Assert.True(await _dd.TestWrite(3, 600));
+
+            Assert.True(await _dd.TestRead(3, 2));                    // a text row's readback reads two words
+            Assert.Equal(new object[] { 0u, 600u, 0u }, _replies[CMD.TEST_RD]);
+            Assert.False(await _dd.TestRead(5, 2));
+        }
+
+        [Fact]
+        public async Task RotorAngle_FloatThresholdIsKeptAsItsBits()
+        {
+            uint bits = BitConverter.SingleToUInt32Bits(0.5f);
+            Assert.True((await _dd.MotorParameterEstimate(ESTIMATE_CTRL_CODE_RW.WRITE, 9, 1, bits)).bResult);
+
+            Assert.True((await _dd.MotorParameterEstimate(ESTIMATE_CTRL_CODE_RW.READ, 9, 2, 0)).bResult);
+            Assert.Equal(bits, _replies[CMD.MOTOR_PRM_ESTIMATE][1]);
+        }
+
+        [Fact]
+        public async Task ObjectDictionary_ReadGivesTheDataTypeAndValue_AndAnUnknownIndexIsRefused()
+        {
+            Assert.True(await _dd.ObjectReadEx(0x6041, 0, 0, 1));
+            Assert.Equal(new object[] { (ushort)0, (ushort)2, 0x0250u }, _replies[CMD.OBJECT_RD]);
+
+            Assert.False(await _dd.ObjectReadEx(0x6042, 0, 0, 2));
+        }
+
+        [Fact]
+        public async Task Debug_VariableWrittenOnCpu2IsReadBackAtItsWidth()
+        {
+            Assert.True(await _dd.DebugWrite(0x8000, 0x12345, DEBUG_DATA_TYPE.BIT32, CPU.CPU2));
+            Assert.True(await _dd.DebugWrite(0x8002, 0xABCD, DEBUG_DATA_TYPE.BIT16, CPU.CPU2));
+
+            Assert.True(await _dd.DebugRead(new uint[] { 0x8000, 0x8002 }, new ushort[] { 0x10 | 1, 0x10 | 2 }));
+            Assert.Equal(new object[] { 0x2345UL, 0xABCDUL }, _replies[CMD.DEBUG_RD]);
+        }
+
+        [Theory]
+        [InlineData(0, 2)]                                          // defaults: monitor 2; full initialisation: 208
+        [InlineData(1, 208)]
+        public async Task ServoInit_ResetsToDefaults_AndReportsFinishedOnTheMonitorTheWindowPolls(int code, ushort mon)
+        {
+            _drive.Parameters[9].Value = 5;
+
+            Assert.True(await _dd.ServoParameterInit((CTRL_CODE)code));
+            Assert.Equal(_drive.Parameters[9].Default, _drive.Parameters[9].Value);
+
+            Assert.True((await _dd.Monitor(MON_CODE.NONE, 1, new[] { mon })).bResult);
+            Assert.Equal(0x0102u, _replies[CMD.MONITOR][2]);      // low byte 2: finished, high byte 1: succeeded
+        }
+
+        [Fact]
+        public async Task IdSet_TextRemarkAndDateReachThePlate_AndAFieldPastItIsRefused()
+        {
+            Assert.True(await _dd.IDWrite(ID_WR_CODE.DEVNAME, 1, "Axis A"));
+            Assert.True(await _dd.IDWrite(ID_WR_CODE.REMARK, 15, "RD"));
+            Assert.True(await _dd.IDWrite(ID_WR_CODE.DATE, 4, (uint)(2025 << 16 | 3 << 8 | 9)));
+
+            Assert.Equal("Axis A", Encoding.ASCII.GetString((byte[])_drive.IdPlate[1]).TrimEnd('\0'));
+            Assert.Equal("5244", Encoding.ASCII.GetString((byte[])_drive.IdPlate[15]).TrimEnd('\0'));   // hex-coded, as it is read
+            Assert.Equal(0x07E90309u, _drive.IdPlate[4]);
+            Assert.False(await _dd.IDWrite(ID_WR_CODE.SN, _drive.IdPlate.Length, "X"));
+        }
+
+        [Fact]
+        public async Task ServoControl_EnableOperationTurnsTheStatusWordToOperationEnabled()
+        {
+            Assert.True(await _dd.ServoCommand(SERVO_CODE.ENABLE_OPERATION, SERVO_SUBCODE.CLEAR_FLAG));
+            Assert.Equal(0x0237, _cia402);
+
+            Assert.True(await _dd.ServoCommand(SERVO_CODE.DISABLE_OPERATION, SERVO_SUBCODE.CLEAR_FLAG));
+            Assert.Equal(0x0250, _cia402);
+        }
+    }
+}

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using DriveSimulator;
+using Xunit;
+using static DorveDor.Enums;
+using static DorveDor.Property;
+
+namespace DriveMaster.Tests
+{
+    /// <summary>
+    /// The holding-brake, fault-trace and mechanical-analysis windows' requests, sent through the drive
+    /// class as the windows send them, to the drive stand-in over a socat pseudo-terminal pair. The reply
+    /// handler is the test's own (DorveDor's names WPF types); it takes the request and the reply apart
+    /// as DorveDor.2.cs does for these commands.
+    /// </summary>
+    [Collection("COM")]
+    public sealed class WindowJobsCableTests : IDisposable
+    {
+        private const CommunicationProtocol.CommandPriorityLevel High = CommunicationProtocol.CommandPriorityLevel.High;
+
+        private readonly string _dir = Directory.CreateTempSubdirectory("jobs").FullName;
+        private readonly SimulatedDrive _drive = new SimulatedDrive();
+        private readonly Process _socat;
+        private readonly DorveDor _dd = BareDrive.Create();
+
+        public WindowJobsCableTests()
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
+            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
+            { Thread.Sleep(20); }
+            _drive.Start(B);
+            DorveDor.COM.EventData += OnData;
+            Assert.True(_dd.OpenCOM(A).Result);
+        }
+
+        private string A => Path.Combine(_dir, "A");
+        private string B => Path.Combine(_dir, "B");
+
+        public void Dispose()
+        {
+            DorveDor.COM.EventData -= OnData;
+            _dd.CloseCOM().Wait();
+            _drive.Dispose();
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        private static List<object> Parse(byte[] reply, params object[] shape)
+        {
+            var list = shape.ToList();
+            ListConvert.BytesToList(reply, ref list, 12);
+            return list;
+        }
+
+        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        {
+            switch (cmd)
+            {
+                case CMD.TRIAL_RUN:
+                    var trial = (object[])request;
+                    Assert.IsType<TRIAL_RUN_RW>(trial[0]);
+                    Assert.IsType<int>(trial[1]);
+                    pending.bResult = (uint)Parse(reply, (uint)0)[0] == 0;
+                    break;
+                case CMD.DO_CTRL:
+                    pending.bResult = (ushort)Parse(reply, (ushort)0, (ushort)0)[0] == 0;
+                    break;
+                case CMD.FAULT_TRACE_CONFIGURE:
+                    var cfg = (object[])request;
+                    var rw = (CFG_RW)cfg[0];
+                    Assert.IsType<ushort>(cfg[1]);
+                    var words = Parse(reply, Enumerable.Repeat((object)(ushort)0, 16).ToArray());
+                    pending.Tag = rw == CFG_RW.READ ? words.Select(w => (ushort)w).ToArray() : (ushort[])cfg[2];
+                    pending.bResult = true;
+                    break;
+                case CMD.MECH_ANALYSIS_PARA_WR:
+                    pending.bResult = (ushort)Parse(reply, (ushort)0, (ushort)0)[0] == 0;
+                    break;
+                case CMD.MECH_ANALYSIS_PARA_RD:
+                    var ps = (List<MechAnalysisParam>)request;
+                    var values = Parse(reply, new object[] { (ushort)0, (ushort)0 }.Concat(ps.Select(p => (object)(uint)0)).ToArray());
+                    pending.bResult = (ushort)values[0] == 0;
+                    for (int i = 0; pending.bResult && i < ps.Count; i++)
+                    { ps[i].EquipmentValue = (uint)values[2 + i]; }
+                    pending.Tag = ps;
+                    break;
+                case CMD.MECH_ANALYSIS_DATA_RD:
+                    var data = (float[])request;
+                    var floats = Parse(reply, new object[] { (ushort)0, (ushort)0 }.Concat(data.Select(f => (object)0f)).ToArray());
+                    pending.bResult = (ushort)floats[0] == 0;
+                    for (int i = 0; pending.bResult && i < data.Length; i++)
+                    { data[i] = (float)floats[2 + i]; }
+                    pending.Tag = data;
+                    break;
+                default:
+                    return;
+            }
+            pending.AutoEvent.Set();
+        }
+
+        [Fact]
+        public async Task HoldingBrake_OpenServoOnAndManualRelease_ReachTheDrive()
+        {
+            // WinBandbrake: on open mode 6, then servo ON (execution 1), then the manual release button
+            Assert.True((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, TRIAL_RUN_WORD.TRIAL_RUN_MODE, 1, 6)).bResult);
+            Assert.True((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, TRIAL_RUN_WORD.TRIAL_RUN_EXECUTION, 1, 1)).bResult);
+            Assert.True(await _dd.DO_CTRL(DO_SEL_MOTOR_BRAKE.RELEASE));
+
+            Assert.Equal(6, _drive.TrialRun[TRIAL_RUN_WORD.TRIAL_RUN_MODE]);
+            Assert.Equal(1, _drive.TrialRun[TRIAL_RUN_WORD.TRIAL_RUN_EXECUTION]);
+            Assert.Equal((ushort)DO_SEL_MOTOR_BRAKE.RELEASE, _drive.DigitalOutputs[0]);
+
+            Assert.True(await _dd.DO_CTRL(DO_SEL_MOTOR_BRAKE.BRAKE));
+            Assert.Equal((ushort)DO_SEL_MOTOR_BRAKE.BRAKE, _drive.DigitalOutputs[0]);
+        }
+
+        [Fact]
+        public async Task FaultTraceConfiguration_Written_IsReadBackInTheLayoutTheWindowReads()
+        {
+            ushort[] chans = Enumerable.Range(0, 14).Select(i => (ushort)(i == 3 ? 0x6005 : 10 + i)).ToArray();
+            object[] written = await _dd.FaultTraceConfiguer(CFG_RW.WRITE, 5, chans, new uint[14], "", High);
+            Assert.True((bool)written[0]);
+
+            // WinFaultTrace.ReadConfig: [0] status, [1] sample time, [2..15] channels 2..15
+            object[] read = await _dd.FaultTraceConfiguer(CFG_RW.READ, 2, new ushort[16], new uint[14], "", High);
+            Assert.True((bool)read[0]);
+            var cfg = (ushort[])read[1];
+            Assert.Equal(new ushort[] { 0, 5 }.Concat(chans), cfg);
+        }
+
+        [Fact]
+        public async Task MechanicalAnalysis_ParameterAndDataBlock_ComeBackAsTheDialogReadsThem()
+        {
+            var amplitude = new MechAnalysisParam { Num = 7, DataType = "UINT32", LocalValue = 300 };
+            Assert.True(await _dd.WriteAnalyzeParam(amplitude));
+
+            var read = await _dd.ReadAnalyzeParam(new List<MechAnalysisParam> { new MechAnalysisParam { Num = 7, DataType = "UINT32" } });
+            Assert.Equal(300u, read.Single().EquipmentValue);
+
+            // the dialog reads blocks of 256 excitation (type 0) and response (type 1) floats
+            float[] response = await _dd.ReadAnalyzeData(1, 2, new float[256]);
+            Assert.Equal(1000f + 2 * 256, response[0]);
+            Assert.Equal(1000f + 2 * 256 + 255, response[255]);
+        }
+
+        [Fact]
+        public async Task MechanicalAnalysis_ParameterNumberPastTheDrivesTable_IsRefused()
+        {
+            Assert.True(await _dd.WriteAnalyzeParam(new MechAnalysisParam { Num = 26, LocalValue = 1 }));
+            Assert.False(await _dd.WriteAnalyzeParam(new MechAnalysisParam { Num = 27, LocalValue = 1 }));
+            Assert.Equal(1u, _drive.MechParams.Sum(v => (long)v));
+        }
+    }
+}
