@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 
@@ -18,7 +15,7 @@ namespace DriveMaster.Tests
     /// pseudo-terminal pair: the engine opens end A, the stand-in (or the test itself) serves end B.
     /// The reply handler is the test's own: DorveDor's handler names WPF types.
     /// </summary>
-    public sealed class CommunicationProtocolTests : IDisposable
+    public sealed class CommunicationProtocolTests : DriveCable
     {
         private const byte Module = 0;
         private const byte Axis = 1;
@@ -26,36 +23,16 @@ namespace DriveMaster.Tests
         private const CommunicationProtocol.CommandPriorityLevel High = CommunicationProtocol.CommandPriorityLevel.High;
         private const CommunicationProtocol.CommandPriorityLevel Low = CommunicationProtocol.CommandPriorityLevel.Low;
 
-        private readonly string _dir = Directory.CreateTempSubdirectory("com").FullName;
-        private readonly Process _socat;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly CommunicationProtocol _com = new CommunicationProtocol();
         private readonly List<(CMD Cmd, byte[] Reply)> _data = new List<(CMD, byte[])>();
         private readonly List<string> _errors = new List<string>();
         private ManualResetEventSlim _gate;
 
-        public CommunicationProtocolTests()
+        public CommunicationProtocolTests() : base(new CommunicationProtocol())
         {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _com.EventData += OnData;
             _com.ErrorEvent += (axis, message) => { lock (_errors) { _errors.Add(message); } };
         }
 
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            _com.Close(false).Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
-        }
-
-        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        protected override void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
         {
             lock (_data)
             { _data.Add((cmd, reply)); }

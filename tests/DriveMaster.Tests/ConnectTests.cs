@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 
@@ -20,43 +17,12 @@ namespace DriveMaster.Tests
     /// by the table rows LoadDatabase reads from the file Global.SetDBFile picks for the identity.
     /// </summary>
     [Collection("COM")]
-    public sealed class ConnectTests : IDisposable
+    public sealed class ConnectTests : DriveCable
     {
         private const CommunicationProtocol.CommandPriorityLevel High = CommunicationProtocol.CommandPriorityLevel.High;
 
-        private readonly string _dir = Directory.CreateTempSubdirectory("connect").FullName;
-        private readonly Process _socat;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly CommunicationProtocol _com = new CommunicationProtocol();
-        private readonly Dictionary<CMD, byte[]> _replies = new Dictionary<CMD, byte[]>();
-
-        public ConnectTests()
-        {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _com.EventData += OnData;
-        }
-
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            _com.Close(false).Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
-        }
-
-        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
-        {
-            lock (_replies)
-            { _replies[cmd] = reply; }
-            pending.bResult = true;
-            pending.AutoEvent.Set();
-        }
+        public ConnectTests() : base(new CommunicationProtocol())
+        { }
 
         [Fact]
         public async Task Connect_GivesTheCDRDIdentity_WhoseDatabaseLaysOutTheIdPlate()

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 using static DorveDor.Property;
@@ -90,39 +86,17 @@ namespace DriveMaster.Tests
     /// reply handler is the test's own: DorveDor's handler names WPF types.
     /// </summary>
     [Collection("COM")]
-    public sealed class DorveDorCableTests : IDisposable
+    public sealed class DorveDorCableTests : DriveCable
     {
-        private readonly string _dir = Directory.CreateTempSubdirectory("dorvedor").FullName;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly Process _socat;
-        private readonly DorveDor _dd = BareDrive.Create();
         private readonly List<ushort[]> _batches = new List<ushort[]>();
         private bool _secondBatchFails;
 
         public DorveDorCableTests()
         {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _drive.Start(B);
             _dd.Data.Svr.AddRange(new ServoParameter[40]);
-            DorveDor.COM.EventData += OnData;
         }
 
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            DorveDor.COM.EventData -= OnData;
-            _dd.CloseCOM().Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
-        }
-
-        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        protected override void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
         {
             if (cmd != CMD.SVPRM_RD)
             { return; }

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 
@@ -17,35 +13,14 @@ namespace DriveMaster.Tests
     /// The handler itself names WPF types, so the test's own handler does the same parse.
     /// </summary>
     [Collection("COM")]
-    public sealed class EepromPageTests : IDisposable
+    public sealed class EepromPageTests : DriveCable
     {
-        private readonly string _dir = Directory.CreateTempSubdirectory("eeprom").FullName;
-        private readonly Process _socat;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly CommunicationProtocol _com = new CommunicationProtocol();
         private List<object> _page;
 
-        public EepromPageTests()
-        {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _com.EventData += OnData;
-        }
+        public EepromPageTests() : base(new CommunicationProtocol())
+        { }
 
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            _com.Close(false).Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
-        }
-
-        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        protected override void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
         {
             var rspPara = new List<object> { (ushort)0, (ushort)0 };
             rspPara.AddRange(Enumerable.Repeat<object>((ushort)0, 32));

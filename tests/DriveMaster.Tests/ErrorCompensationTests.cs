@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
-using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 
@@ -15,36 +11,9 @@ namespace DriveMaster.Tests
     /// types); it hands over what DorveDor's hands over.
     /// </summary>
     [Collection("COM")]
-    public sealed class ErrorCompensationTests : IDisposable
+    public sealed class ErrorCompensationTests : DriveCable
     {
-        private readonly string _dir = Directory.CreateTempSubdirectory("errtable").FullName;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly Process _socat;
-        private readonly DorveDor _dd = BareDrive.Create();
-
-        public ErrorCompensationTests()
-        {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _drive.Start(B);
-            DorveDor.COM.EventData += OnData;
-        }
-
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            DorveDor.COM.EventData -= OnData;
-            _dd.CloseCOM().Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
-        }
-
-        private static void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        protected override void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
         {
             bool ok = BitConverter.ToUInt16(reply, 12) == 0;
             switch (cmd)

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 using static DorveDor.Property;
@@ -22,43 +18,8 @@ namespace DriveMaster.Tests
     /// splitter and decoder.
     /// </summary>
     [Collection("COM")]
-    public sealed class TraceAndAliasTests : IDisposable
+    public sealed class TraceAndAliasTests : DriveCable
     {
-        private readonly string _dir = Directory.CreateTempSubdirectory("trace").FullName;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly Process _socat;
-        private readonly DorveDor _dd = BareDrive.Create();
-        private readonly Dictionary<CMD, byte[]> _replies = new Dictionary<CMD, byte[]>();
-
-        public TraceAndAliasTests()
-        {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _drive.Start(B);
-            DorveDor.COM.EventData += OnData;
-        }
-
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            DorveDor.COM.EventData -= OnData;
-            _dd.CloseCOM().Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
-        }
-
-        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
-        {
-            _replies[cmd] = reply;
-            pending.bResult = true;
-            pending.AutoEvent.Set();
-        }
-
         private object CallPrivate(string name, object arg)
         {
             return typeof(DorveDor).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_dd, new[] { arg });

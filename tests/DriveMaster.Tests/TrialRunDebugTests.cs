@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 
@@ -19,39 +15,17 @@ namespace DriveMaster.Tests
     /// reply apart with the placeholders and request casts DorveDor's handler uses.
     /// </summary>
     [Collection("COM")]
-    public sealed class TrialRunDebugTests : IDisposable
+    public sealed class TrialRunDebugTests : DriveCable
     {
-        private readonly string _dir = Directory.CreateTempSubdirectory("tryrun").FullName;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly Process _socat;
-        private readonly DorveDor _dd = BareDrive.Create();
-        private readonly Dictionary<CMD, List<object>> _replies = new Dictionary<CMD, List<object>>();
+        private new readonly Dictionary<CMD, List<object>> _replies = new Dictionary<CMD, List<object>>();
         private ushort _cia402;
 
         public TrialRunDebugTests()
         {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _drive.Start(B);
-            DorveDor.COM.EventData += OnData;
             Assert.True(_dd.OpenCOM(A).Result);
         }
 
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            DorveDor.COM.EventData -= OnData;
-            _dd.CloseCOM().Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
-        }
-
-        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        protected override void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
         {
             var rsp = new List<object>();
             object[] para = request as object[];

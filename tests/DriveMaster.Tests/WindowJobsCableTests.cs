@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
-using DriveSimulator;
 using Xunit;
 using static DorveDor.Enums;
 using static DorveDor.Property;
@@ -19,36 +15,14 @@ namespace DriveMaster.Tests
     /// as DorveDor.2.cs does for these commands.
     /// </summary>
     [Collection("COM")]
-    public sealed class WindowJobsCableTests : IDisposable
+    public sealed class WindowJobsCableTests : DriveCable
     {
         private const CommunicationProtocol.CommandPriorityLevel High = CommunicationProtocol.CommandPriorityLevel.High;
 
-        private readonly string _dir = Directory.CreateTempSubdirectory("jobs").FullName;
-        private readonly SimulatedDrive _drive = new SimulatedDrive();
-        private readonly Process _socat;
-        private readonly DorveDor _dd = BareDrive.Create();
 
         public WindowJobsCableTests()
         {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
-            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
-            { Thread.Sleep(20); }
-            _drive.Start(B);
-            DorveDor.COM.EventData += OnData;
             Assert.True(_dd.OpenCOM(A).Result);
-        }
-
-        private string A => Path.Combine(_dir, "A");
-        private string B => Path.Combine(_dir, "B");
-
-        public void Dispose()
-        {
-            DorveDor.COM.EventData -= OnData;
-            _dd.CloseCOM().Wait();
-            _drive.Dispose();
-            _socat.Kill();
-            _socat.WaitForExit();
-            Directory.Delete(_dir, true);
         }
 
         private static List<object> Parse(byte[] reply, params object[] shape)
@@ -58,7 +32,7 @@ namespace DriveMaster.Tests
             return list;
         }
 
-        private void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        protected override void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
         {
             switch (cmd)
             {

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using DriveSimulator;
+using static DorveDor.Enums;
+
+namespace DriveMaster.Tests
+{
+    /// <summary>
+    /// What the cable tests share: a socat pseudo-terminal pair, the program opening end A and the drive
+    /// stand-in serving end B, and the engine's replies going to the test's own handler (DorveDor's names
+    /// WPF types). Unless a test overrides it, the handler keeps each command's last reply and passes it.
+    /// </summary>
+    public abstract class DriveCable : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("cable").FullName;
+        private readonly Process _socat;
+        protected readonly SimulatedDrive _drive = new SimulatedDrive();
+        protected readonly CommunicationProtocol _com;
+        protected readonly DorveDor _dd;
+        protected readonly Dictionary<CMD, byte[]> _replies = new Dictionary<CMD, byte[]>();
+
+        /// <summary>Through a bare drive object and its engine DorveDor.COM, the stand-in started at once.</summary>
+        protected DriveCable() : this(DorveDor.COM)
+        {
+            _dd = BareDrive.Create();
+            _drive.Start(B);
+        }
+
+        /// <summary>Through the test's own engine; the test starts the stand-in.</summary>
+        protected DriveCable(CommunicationProtocol com)
+        {
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={A} pty,raw,echo=0,link={B}");
+            for (int i = 0; i < 100 && !(File.Exists(A) && File.Exists(B)); i++)
+            { Thread.Sleep(20); }
+            _com = com;
+            _com.EventData += OnData;
+        }
+
+        protected string A => Path.Combine(_dir, "A");
+        protected string B => Path.Combine(_dir, "B");
+
+        public void Dispose()
+        {
+            _com.EventData -= OnData;
+            _com.Close(false).Wait();
+            _drive.Dispose();
+            _socat.Kill();
+            _socat.WaitForExit();
+            Directory.Delete(_dir, true);
+        }
+
+        protected virtual void OnData(CMD cmd, object request, byte[] reply, ref CommandSerialPort pending)
+        {
+            lock (_replies)
+            { _replies[cmd] = reply; }
+            pending.bResult = true;
+            pending.AutoEvent.Set();
+        }
+    }
+}
