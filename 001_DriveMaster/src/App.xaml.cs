@@ -28,9 +28,6 @@ namespace DriveMaster
             AddLogFile(logConfig, "Error", LogLevel.Error);
             LogManager.Configuration = logConfig;
 
-            // 系统配置（Config\SystemConfig.json）
-            GlobalToolKit.SysConfig = GlobalToolKit.LoadConfig();
-
             // 带参数启动：DriveMaster.exe b|r COM口 轴数 [文件名]，批量备份(b)或恢复参数，不打开主窗口
             if (e.Args.Length >= 3)
             {
