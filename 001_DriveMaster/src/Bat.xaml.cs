@@ -357,8 +357,11 @@ namespace DriveMaster
             foreach (var item in list)
             {
                 // The Int64 value is cast to UInt32 unchecked, so -1 becomes 4294967295. Writes
-                // run one at a time, and sta is false if any of them failed.
-                sta &=  await dorveDor.ServoParamaterWrite(Enums.PRM_WR_CODE.CURRENT, item.Num, (UInt32)item.ValueText, "", CommunicationProtocol.CommandPriorityLevel.High);
+                // run one at a time. The file holds every address and the drive refuses the
+                // read-only and reserved ones, so sta is false only if a write failed to a
+                // parameter that the database the constructor loaded marks writable (RW "Y").
+                bool ok = await dorveDor.ServoParamaterWrite(Enums.PRM_WR_CODE.CURRENT, item.Num, (UInt32)item.ValueText, "", CommunicationProtocol.CommandPriorityLevel.High);
+                sta &= ok || dorveDor.Data.Svr[item.Num].Attribute.RW != "Y";
                 i++;
                 //更新进度
                 messageAG.ValuePar = Math.Round(i * d,2);
