@@ -1311,19 +1311,24 @@ namespace DriveMaster
         }
         private bool _isReSearch = false;
         /// <summary>
-        /// Every keystroke writes the remark to the drive of the selected row, using entry 15 of
-        /// lstIDDatabaseMap. The right row is chosen because TextBox_GotFocus selects it first.
+        /// Every keystroke writes the remark to the drive of the text box's own row, using entry 15
+        /// of lstIDDatabaseMap. Text set by the timer's rebind or its default remark changes a box
+        /// that does not have the keyboard focus, and is not written.
         /// </summary>
         private async void TextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox tb = (TextBox)sender;
             DataRowView drv = spDevs.SelectedItem as DataRowView;
-            await _lsDevInfo[spDevs.SelectedIndex].Cdx.IDWrite(ID_WR_CODE.REMARK, _lsDevInfo[spDevs.SelectedIndex].Cdx.Data.lstIDDatabaseMap[15].Num_Private, tb.Text);
+            if (!tb.IsKeyboardFocused)
+            {
+                return;
+            }
+            SearchDevInfo sdi = (SearchDevInfo)tb.DataContext;
+            await sdi.Cdx.IDWrite(ID_WR_CODE.REMARK, sdi.Cdx.Data.lstIDDatabaseMap[15].Num_Private, tb.Text);
         }
 
         /// <summary>
-        /// Selecting the row whose data the text box shows means TextBox_TextChanged writes to that
-        /// row's drive.
+        /// Selects the row whose data the text box shows.
         /// </summary>
         private void TextBox_GotFocus(object sender, RoutedEventArgs e)
         {
