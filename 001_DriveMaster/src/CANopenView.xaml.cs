@@ -39,7 +39,8 @@ namespace DriveMaster
         }
         public void Refresh(int? status)
         {
-            // NMT state code (CiA 301, toggle bit masked): 0 Init, 0x7F Pre-Op, 5 Op, 4 Stopped.
+            // NMT state code, monitor 162 (CiA 301, toggle bit masked): 0 Init, 0x7F Pre-Op, 5 Op,
+            // 4 Stopped.
             // The box of the current state takes its colour, the others turn grey.
             int index = -1;
             switch (status & 0x7F)

@@ -457,9 +457,9 @@ namespace DriveMaster.Src.CANopenMonitor
 
         private void TimerEtherCATSta_Tick(object sender, EventArgs e)
         {
-        if(_cdx?.Data?.Mon?.Count > 156)
+        if(_cdx?.Data?.Mon?.Count > 162)
         {
-            _CANopenView.Refresh((int)_cdx.Data.Mon[156].Value);
+            _CANopenView.Refresh((int)_cdx.Data.Mon[162].Value);
         }
 
             if (isNeedShowPdoData)
