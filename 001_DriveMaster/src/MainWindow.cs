@@ -143,11 +143,11 @@ namespace DriveMaster
                     ucServoSta.Refresh((int)CDX.Data.MonSta.CIA402.Sta);
                     if (CDX?.BusWay == "C") // CANopen伺服硬件信息展示
                     {
-                        if (CDX?.dbName.Contains("CCR_C") == true && CDX?.Data?.Mon?.Count > 156)
+                        if (CDX?.dbName.Contains("CCR_C") == true && CDX?.Data?.Mon?.Count > 162)
                         {
                             _CANopenView.Refresh(
-                                (int)CDX?.Data.Mon[156].Value);
-                            Debug.WriteLine($"{CDX?.Data.Mon[156].Value}");
+                                (int)CDX?.Data.Mon[162].Value);
+                            Debug.WriteLine($"{CDX?.Data.Mon[162].Value}");
                         }
                     }
                     else if (CDX?.BusWay == "E") // EtherCAT伺服硬件信息展示
