@@ -4,7 +4,8 @@
  * to a file's or folder's ACL. Derived view models call OnPropertyChanged from their setters,
  * which passes the property name to any subscribers. Each ACL helper reads the existing security
  * descriptor, appends its rules and writes the descriptor back, and catches every exception so
- * callers never see a failure. An instance method exposes the folder helper.
+ * callers never see a failure. An instance method exposes the folder helper, and each instance
+ * keeps the Dispatcher of the thread that created it.
  */
 using Newtonsoft.Json;
 using System;
@@ -189,6 +190,14 @@ namespace MotorDatabaseLib
         {
             AddSecurityControll2Folder(dirPath);
         }
+
+        /// <summary>
+        /// Set when the object is constructed, so it holds the dispatcher of the constructing
+        /// thread; JsonIgnore keeps it out of Json.NET output.
+        /// </summary>
+        [JsonIgnore]
+        public System.Windows.Threading.Dispatcher Dispatcher { get; set; } = 
+            System.Windows.Threading.Dispatcher.CurrentDispatcher;
     }
 
 }
