@@ -135,6 +135,9 @@ namespace DriveMaster
                 }
             if (ConfigurationViewModel.MapTable?.CurrentDriveType == "直驱型")
             {
+                ConfigurationViewModel.ItemsDriver?.Clear();
+                ConfigurationViewModel.ItemsCfg?.Clear();
+                ConfigurationViewModel.MapTable?.RotatingMotorParam?.ToList().ForEach(item => AddParameterMeta(item, devicetype));
             }
             else if (ConfigurationViewModel.MapTable?.CurrentDriveType == "通用型")
             {
