@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -54,6 +55,7 @@ namespace DriveMaster
 
                 TmpFEFTxb.SetBinding(TextBox.TextProperty, TmpBind);
                 TmpFEFTxb.AddHandler(PreviewKeyDownEvent, new KeyEventHandler(txbValue_PreviewKeyDown));
+                TmpFEFTxb.SetValue(TagProperty, i);
                 TmpFEFTxb.SetValue(Grid.RowProperty, 0);
 
                 FrameworkElementFactory TmpFEFLab = new(typeof(Label));
@@ -70,10 +72,19 @@ namespace DriveMaster
             }
         }
 
-        private void txbValue_PreviewKeyDown(object sender, KeyEventArgs e)
+        private async void txbValue_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             if (sender is TextBox)
             {
+                //回车写入该格的字(十六进制；命令地址按字计，页起始地址加列号)，再重读此页
+                TextBox txb = (TextBox)sender;
+                if (e.Key == Key.Enter && txb.DataContext is EepromPage row
+                    && ushort.TryParse(txb.Text, NumberStyles.HexNumber, null, out ushort value)
+                    && await _cdx.EepromReadOrWrite(EVM_CODE.WRITE_WORD, (ushort)(row.Page * 32 + (int)txb.Tag), value)
+                    && await _cdx.EepromReadOrWrite(EVM_CODE.READ_PAGE, (ushort)(row.Page * 32)))
+                {
+                    lsPage[lsPage.IndexOf(row)] = PageRow(row.Page);
+                }
             }
         }
 
@@ -136,16 +147,24 @@ namespace DriveMaster
                     break;
                 }
 
-                EepromPage row = new() { Page = page, Address = string.Format("0x{0:X4}", page * 64) };
-                byte[] buf = _cdx.Data.EEPROM.ToArray();
-                for (int i = 0; i < buf.Length / 2; i++)
-                {
-                    ushort value = BitConverter.ToUInt16(buf, i * 2);
-                    row.sValue0[i] = value.ToString("X4");
-                    row.sValue1[i] = value.ToString();
-                }
-                lsPage.Add(row);
+                lsPage.Add(PageRow(page));
             }
+        }
+
+        /// <summary>
+        /// 由刚读到的一页(Data.EEPROM)生成表中的一行
+        /// </summary>
+        private EepromPage PageRow(int page)
+        {
+            EepromPage row = new() { Page = page, Address = string.Format("0x{0:X4}", page * 64) };
+            byte[] buf = _cdx.Data.EEPROM.ToArray();
+            for (int i = 0; i < buf.Length / 2; i++)
+            {
+                ushort value = BitConverter.ToUInt16(buf, i * 2);
+                row.sValue0[i] = value.ToString("X4");
+                row.sValue1[i] = value.ToString();
+            }
+            return row;
         }
 
         private void MenuBtn_Click(object sender, RoutedEventArgs e)
