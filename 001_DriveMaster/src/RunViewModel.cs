@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using DorveDor;
+using static DorveDor.Enums;
 using static DorveDor.Property;
 
 namespace DriveMaster
@@ -33,8 +34,11 @@ namespace DriveMaster
         }
 
 
+        private DorveDor _cdx;
+
         public RunViewModel(DorveDor mcdx)
         {
+            _cdx = mcdx;
             {
                 var arrOrder = new[] { 6, 3, 4, 1, 2, 5 };
                 RunContentList = new ObservableCollection<RunContent>();
@@ -90,8 +94,24 @@ namespace DriveMaster
         /// 写参数
         /// </summary>
         /// <param name="obj"></param>
-        private void ExecuteWritePara(object obj)
+        private async void ExecuteWritePara(object obj)
         {
+            //所示模式中可写的试运行数据逐项写入驱动器（选项取冒号前的值），某项失败时提示并停止
+            try
+            {
+                foreach (var item in RunContentList[Convert.ToInt32(obj)].RunList.Where(x => x.RW))
+                {
+                    var data = await _cdx.TrialRun(TRIAL_RUN_RW.WRITE, item.Index, 0x01, (int)item.sValueSet.Split(':')[0].GetStringValue(10));
+                    if (data?.bResult != true)
+                    {
+                        throw new Exception($"{item.Name[0]}{Properties.Resources.设置失败}");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, Properties.Resources.操作提示, MessageBoxButton.OK);
+            }
         }
 
         public string GetEnumDescription(Enum enumValue)
