@@ -26,6 +26,8 @@ namespace DriveMaster
             AddLogFile(logConfig, "debug", LogLevel.Debug);
             AddLogFile(logConfig, "info", LogLevel.Info);
             AddLogFile(logConfig, "Error", LogLevel.Error);
+            // 同时进入主窗口的日志列表（日志窗口显示、导出）
+            logConfig.AddRule(LogLevel.Debug, LogLevel.Fatal, new MethodCallTarget("window", (logEvent, parms) => Global.Main?.Log(logEvent.FormattedMessage)));
             LogManager.Configuration = logConfig;
 
             // 带参数启动：DriveMaster.exe b|r COM口 轴数 [文件名]，批量备份(b)或恢复参数，不打开主窗口

@@ -755,7 +755,7 @@ namespace DriveMaster
 
 		public void Log(string desc)
 		{            
-			this.Dispatcher.Invoke(() =>
+			this.Dispatcher.BeginInvoke(() =>
 			{
 				if (lsLog.Count > 10000) lsLog.RemoveAt(0);
 				lsLog.Add(DateTime.Now.ToString("HH:mm:ss.fff") + " " + desc);
