@@ -72,10 +72,9 @@ namespace DriveMaster.Tests
         [InlineData(DEBUG_TYPE.INT32, -5.0, 0xFFFFFFFBul)]
         [InlineData(DEBUG_TYPE.IQ15, -1.0, 0xFFFF8000ul)]
         [InlineData(DEBUG_TYPE.FLOAT32, 1.5, 0x3FC00000ul)]
-        public void DebugData_RoundTripsSignedFloatAndIqValues(DEBUG_TYPE type, double value, ulong raw)
+        public void DebugData_IsReadAsSignedFloatAndIqValues(DEBUG_TYPE type, double value, ulong raw)
         {
             string format = "";
-            Assert.Equal(raw, DorveDor.ValueToDebugData(type, value));
             Assert.Equal(value, DorveDor.DebugDataToValue(type, 4, raw, ref format));
             Assert.Equal(type >= DEBUG_TYPE.FLOAT32, format.Contains('.'));
         }

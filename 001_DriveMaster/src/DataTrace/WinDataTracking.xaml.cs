@@ -1027,7 +1027,7 @@ namespace DriveMaster.Src.DataTrace
 						try
 						{
 							fileFullPath = "\"" + fileFullPath + "\"";
-							Process.Start(fileFullPath);
+							Process.Start(new ProcessStartInfo(fileFullPath) { UseShellExecute = true });
 						}
 						catch (Exception)
 						{
@@ -1070,7 +1070,7 @@ namespace DriveMaster.Src.DataTrace
                   try
                   {
                      fileFullPath = "\"" + fileFullPath + "\"";
-                     Process.Start(fileFullPath);
+                     Process.Start(new ProcessStartInfo(fileFullPath) { UseShellExecute = true });
                   }
                   catch (Exception)
                   {
@@ -2029,13 +2029,13 @@ namespace DriveMaster.Src.DataTrace
 					tmp = (UInt16)value;
 					break;
 				case DEBUG_TYPE.INT32:
-					tmp = (UInt32)value;
+					tmp = (UInt32)(Int32)value;
 					break;
 				case DEBUG_TYPE.UINT32:
 					tmp = (UInt32)value;
 					break;
 				case DEBUG_TYPE.INT64:
-					tmp = (UInt64)value;
+					tmp = (UInt64)(Int64)value;
 					break;
 				case DEBUG_TYPE.UINT64:
 					tmp = (UInt64)value;
@@ -2076,7 +2076,7 @@ namespace DriveMaster.Src.DataTrace
 					if (type >= DEBUG_TYPE.IQ0 && type <= DEBUG_TYPE.IQ31)
 					{
 						tmpIQ = (int)(type - DEBUG_TYPE.IQ0);
-						tmp = (UInt64)(value * Math.Pow(2, tmpIQ));
+						tmp = (UInt32)(Int64)(value * Math.Pow(2, tmpIQ));
 					}
 					break;
 			}
