@@ -567,7 +567,7 @@ namespace DriveMaster
 												await Task.Delay(250);
 
 												uint sta = _cdx.Data.Mon[22].OriginalValue;
-												int fa = DorveDor.GetBit(_cdx.Data.Mon[20].OriginalValue, 12);
+												uint fa = _cdx.Data.Mon[20].OriginalValue.GetBit(12);
 												if (sta == 6 && fa == 1)
 												{
 													SelectedTabItem.ButtonCollection.Where(b => b.Tag.Equals("cancel")).FirstOrDefault().IsEnabled = false;
@@ -817,7 +817,7 @@ namespace DriveMaster
 													MonitorData mon_18 = _cdx.Data.Mon.Find(x => x.Number == 18);
 													if (mon_18 != null && trd_36 != null && trd_42 != null)
 													{
-														int arrived = DorveDor.GetBit(mon_18.OriginalValue, 17);
+														uint arrived = mon_18.OriginalValue.GetBit(17);
 														if (arrived == 1 && trd_36.Value == 0 && trd_42.Value == 0)
 														{
 															break;
