@@ -173,7 +173,7 @@ namespace DriveMaster
                 {
                     try
                     {
-                        System.Diagnostics.Process.Start(dlg.FileName);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(dlg.FileName) { UseShellExecute = true });
                     }
                     catch (Exception)
                     {
