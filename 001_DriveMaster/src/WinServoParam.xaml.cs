@@ -844,6 +844,8 @@ namespace DriveMaster
 
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            //离线时只处理打开的参数文件，不读驱动器
+            if (!b_isOnline) return;
 
             //一致性显示数据
             sbiServoParamVersion.Content = _cdx.Data.Info.DbVersion.StandardServoParameter;
