@@ -22,8 +22,27 @@ namespace DriveMaster
         {
             InitializeComponent();
             Owner = owner;
-            DataContext = new WinServoParamImport2VewModel(mainWin, mcdx);
+            m_MainWin = mainWin;
+            DataContext = new WinServoParamImport2VewModel(mainWin, mcdx, isOnlyCompare);
             Title = Properties.Resources.参数导入 + "[" + Res.Helper.离线在线 + "]";
+            if (isOnlyCompare)
+            {
+                //仅对比：0离线离线(两个文件)，1离线在线(驱动器和文件)，2在线在线(两个轴)
+                string[] modes = { Res.Helper.离线离线, Res.Helper.离线在线, Res.Helper.在线在线 };
+                Title = Res.Helper.伺服参数对比 + "[" + modes[CompareMode] + "]";
+                btnApplyRight2Left.Visibility = Visibility.Collapsed;
+            }
+            if (CompareMode == 0)
+            {
+                lb_ProductNumLeft.Visibility = cb_ProductNumLeft2.Visibility = Visibility.Collapsed;
+                btnImportLeft.Visibility = Visibility.Visible;
+            }
+            else if (CompareMode == 2)
+            {
+                lb_ProductNumRight.Content = lb_ProductNumLeft.Content;
+                lb_ProductNumRight2.Visibility = btnImport.Visibility = Visibility.Collapsed;
+                cb_ProductNumRight2.Visibility = Visibility.Visible;
+            }
         }
 
         ScrollViewer currentView;
@@ -84,7 +103,7 @@ namespace DriveMaster
         }
         private void Window_Closed(object sender, EventArgs e)
         {
-            Owner.Activate();
+            (Owner ?? m_MainWin).Activate();
         }
     }
 }

@@ -71,6 +71,19 @@ namespace DriveMaster
             }
         }
         /// <summary>
+        /// 在线在线对比时右边的轴号
+        /// </summary>
+        private int _currentAxisRight = -1;
+        public int CurrentAxisRight
+        {
+            get { return _currentAxisRight; }
+            set
+            {
+                this._currentAxisRight = value;
+                OnPropertyChanged("CurrentAxisRight");
+            }
+        }
+        /// <summary>
         /// 导入文件路径
         /// </summary>
         private string _svrFileName;
@@ -81,6 +94,20 @@ namespace DriveMaster
             {
                 this._svrFileName = value;
                 OnPropertyChanged("SvrFileName");
+            }
+        }
+
+        /// <summary>
+        /// 离线离线对比时左边的文件路径
+        /// </summary>
+        private string _svrFileNameLeft;
+        public string SvrFileNameLeft
+        {
+            get { return _svrFileNameLeft; }
+            set
+            {
+                this._svrFileNameLeft = value;
+                OnPropertyChanged("SvrFileNameLeft");
             }
         }
 
@@ -171,6 +198,7 @@ namespace DriveMaster
         }
 
         public ICommand cbmSelectionChangedCommand { get; set; }//切换轴号
+        public ICommand cbmRightSelectionChangedCommand { get; set; }//切换右边轴号
         public ICommand btnImportSvrCommand { get; set; }//导入参数
         public ICommand SbiPath2_ClickCommand { get; set; }//打开地址
         public ICommand CheckBoxCommand { get; set; }//绑定筛选
@@ -181,10 +209,13 @@ namespace DriveMaster
         private MainWindow m_MainWin;
         private DorveDor _cdx;
         private List<ServoParameter> buf_servoParameterSet = new List<ServoParameter>();
+        private List<ServoParameter> buf_servoParameterLeft = new List<ServoParameter>();//没有驱动器时左边为导入的文件
+        private bool _isOnlyCompare;
 
-        public WinServoParamImport2VewModel(MainWindow mainWin, DorveDor mcdx)
+        public WinServoParamImport2VewModel(MainWindow mainWin, DorveDor mcdx, bool isOnlyCompare = false)
         {
-            OnlineSvr = new ObservableCollection<ServoParameter>(mcdx.Data.Svr);
+            _isOnlyCompare = isOnlyCompare;
+            OnlineSvr = new ObservableCollection<ServoParameter>(mcdx?.Data.Svr ?? buf_servoParameterLeft);
             foreach (var svr in OnlineSvr)
             {
                 svr.Different = PRM_DIFF_CODE.NULL;
@@ -192,7 +223,7 @@ namespace DriveMaster
                 svr.IsEnableCheck = true;
             }
 
-            CurrentAxis = mcdx.Axis;
+            CurrentAxis = mainWin.lsCDX.Contains(mcdx) ? mcdx.Axis : -1;//只选中已连接的轴
             m_MainWin = mainWin;
             _cdx = mcdx;
 
@@ -203,6 +234,7 @@ namespace DriveMaster
             }
 
             cbmSelectionChangedCommand = new RelayCommand(OnComboBoxSelectionChanged);
+            cbmRightSelectionChangedCommand = new RelayCommand(OnRightComboBoxSelectionChanged);
             btnImportSvrCommand = new RelayCommand(OnImportSvr);
             SbiPath2_ClickCommand = new RelayCommand(OpenLink);
             CheckBoxCommand = new RelayCommand(OnCheckBox);
@@ -219,7 +251,7 @@ namespace DriveMaster
         private async void OnDoubleClick(object obj)
         {
             ServoParameter svr = obj as ServoParameter;
-            if (svr == null)
+            if (svr == null || _isOnlyCompare)//仅对比时不修改
                 return;
             ushort[] addrs = new ushort[] { (ushort)svr.Address };
             var ret = await _cdx.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, addrs, "", CommunicationProtocol.CommandPriorityLevel.High);
@@ -252,19 +284,32 @@ namespace DriveMaster
             }
             catch (Exception) { }
         }
+
+        private void OnRightComboBoxSelectionChanged(object obj)
+        {
+            try
+            {
+                buf_servoParameterSet = new List<ServoParameter>(m_MainWin.lsCDX[Convert.ToInt32(obj)].Data.Svr);
+                Contrast();//筛选
+            }
+            catch (Exception) { }
+        }
         /// <summary>
-        /// 导入按钮
+        /// 导入按钮，参数为"Left"时导入左边的文件
         /// </summary>
         /// <param name="obj"></param>
         private void OnImportSvr(object obj)
         {
-            buf_servoParameterSet.Clear();
+            bool isLeft = "Left".Equals(obj);
+            List<ServoParameter> buf_servoParameter = isLeft ? buf_servoParameterLeft : buf_servoParameterSet;
+            buf_servoParameter.Clear();
             List<string> stringlist = new List<string>();
             string buff = string.Empty;
-            bool ret = Database.ServoParam_Import(true, _cdx?.Data?.Info?.Connection?.DeviceType?.Trim(new char[] { '\0' }).Trim(), ref buf_servoParameterSet, ref stringlist, ref buff);
-            ImportProductModel = stringlist.Count > 1 ? stringlist[1] : string.Empty;
+            bool ret = Database.ServoParam_Import(_cdx != null, _cdx?.Data?.Info?.Connection?.DeviceType?.Trim(new char[] { '\0' }).Trim(), ref buf_servoParameter, ref stringlist, ref buff);
+            if (!isLeft) ImportProductModel = stringlist.Count > 1 ? stringlist[1] : string.Empty;
             if (!ret) return;
-            SvrFileName = buff;
+            if (isLeft) SvrFileNameLeft = buff;
+            else SvrFileName = buff;
             //读取库文件
             string dbs = "";
             if (stringlist[0].Contains("LD"))
@@ -356,7 +401,7 @@ namespace DriveMaster
             {
                 List<ServoParameter> lsserTemp = new List<ServoParameter>();
                 Database.Database_GetSvrParamProp(driveTemp, devTableName, ref lsserTemp, true);
-                foreach (var item in buf_servoParameterSet)
+                foreach (var item in buf_servoParameter)
                 {
                     if (item.Address >= lsserTemp.Count)
                         continue;
@@ -395,7 +440,7 @@ namespace DriveMaster
         private void Contrast()
         {
             //先完全重置两边数据
-            OnlineSvr = new ObservableCollection<ServoParameter>(_cdx.Data.Svr);
+            OnlineSvr = new ObservableCollection<ServoParameter>(_cdx?.Data.Svr ?? buf_servoParameterLeft);
             ImportSvr = new ObservableCollection<ServoParameter>(buf_servoParameterSet);
             foreach (var item in OnlineSvr)
             {
