@@ -291,6 +291,7 @@ namespace DriveMaster
                     }
                     break;
             }
+            lsObj.ForEach(o => o.IsUpdate = true);//显示的对象刷新读取值和展开状态
             dtgObj.ItemsSource = lsObj;
         }
 
