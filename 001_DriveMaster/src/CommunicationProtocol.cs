@@ -1,12 +1,14 @@
 /*
  * The drive communication engine behind DorveDor.COM. It owns one serial port (460800 8N1) and a
  * queue of commands served one at a time by priority (High, then Normal, then Low; first come first
- * served within a level). A looping command goes back to the end of its level after each run until
- * RemoveLoopCommand. Each command method builds the request frame, queues it and blocks until its
- * first run is over. A run sends the frame, waits for the matching reply, and raises EventData with
- * the request arguments boxed as DorveDor's reply handler unboxes them. The handler sets bResult and
- * signals AutoEvent. A reply that does not come within the read timeout sets IsTimeOut, and a reply
- * that fails its CRC or end mark is refused; both raise ErrorEvent.
+ * served within a level). A looping command goes back to the end of the queue at Low after each run
+ * until RemoveLoopCommand, so it never outranks a command that waits. CONNECT, whose caller gets no
+ * command to remove, runs once. Each command method builds the request frame, queues it and blocks
+ * until its first run is over. A run sends the frame, waits for the matching reply, and raises
+ * EventData with the request arguments boxed as DorveDor's reply handler unboxes them. The handler
+ * sets bResult and signals AutoEvent; with no handler attached the command fails. A reply that does
+ * not come within the read timeout sets IsTimeOut, and a reply that fails its CRC or end mark is
+ * refused; both raise ErrorEvent.
  *
  * Request: AA AA | axis | module | len lo,hi | cmd | prop | data... | crc lo,hi | 55 55
  * Reply:   AB AB | axis | module | len lo,hi | cmd | control mode | CiA402 lo,hi | 0,0 | payload... | crc lo,hi | 55 55
@@ -292,6 +294,17 @@ public class CommunicationProtocol
     }
 
     /// <summary>
+    /// 命令是否仍在循环（RemoveLoopCommand、ClearList或关闭串口后不再循环）
+    /// </summary>
+    public bool IsLoopCommand(CommandSerialPort obj)
+    {
+        lock (_lock)
+        {
+            return _loops.Contains(obj);
+        }
+    }
+
+    /// <summary>
     /// 组帧、排队，并等到该命令第一次执行完毕
     /// </summary>
     private CommandSerialPort Send(CMD cmd, object request, byte[] data, byte module, byte axis, byte prop, string comment, CommandPriorityLevel level, bool isLoop = false)
@@ -345,6 +358,7 @@ public class CommunicationProtocol
             {
                 if (!_stop && _loops.Contains(c))
                 {
+                    c.Level = CommandPriorityLevel.Low;
                     _queue.Add(c);
                 }
             }
@@ -386,7 +400,6 @@ public class CommunicationProtocol
         EventDataHandle handler = EventData;
         if (handler == null)
         {
-            c.bResult = true;
             return;
         }
         CommandSerialPort pending = c;
@@ -581,7 +594,7 @@ public class CommunicationProtocol
 
     public bool Connect(CONNECT_ID id, CONNECT_REQ req, bool isRecycle, byte module, byte axis, byte prop, string comment, CommandPriorityLevel level)
     {
-        return Send(CMD.CONNECT, null, W(id, req), module, axis, prop, comment, level, isRecycle).bResult;
+        return Send(CMD.CONNECT, null, W(id, req), module, axis, prop, comment, level).bResult;
     }
 
     public bool Search(SEARCH_CODE code, byte module, byte axis, byte prop)

@@ -352,6 +352,8 @@ namespace DriveMaster
                 if (sta > 0)
                 {
                     listCmds[currentCmdData].UpdateRxd(rxd, LogCOM.ResponseTime, LastRxStatus);
+                    listCmds[currentCmdData].UpdateErrorCount();
+                    listCmds[currentCmdData].UpdateSetStatus((int)sta);
                     return sta == 0;
                 }
             }

@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using NLog;
 using System.Collections.ObjectModel;
@@ -246,6 +247,32 @@ namespace DriveMaster
             {
                 return COM.RemoveLoopCommand(obj);
             });
+        }
+
+        /// <summary>
+        /// 循环读取实时刷新的常用监视项（Data.lstMonRefreshAlwaysNormalAddress），循环命令存入LoopMonitorCmdList；
+        /// 已在循环时不再启动，循环被清除后（重新打开串口、ClearList）重新启动
+        /// </summary>
+        public async Task<bool> ReadRealTimeRefreshMonitorData(MON_CODE code = MON_CODE.NONE)
+        {
+            if (LoopMonitorCmdList.TryPeek(out CommandSerialPort cmd) && COM.IsLoopCommand(cmd))
+            {
+                return true;
+            }
+            await StopRealTimeRefreshMonitorData();
+            return await ReadMonitorNumbers(code, Data.lstMonRefreshAlwaysNormalAddress.ToList(), true, LoopMonitorCmdList);
+        }
+
+        /// <summary>
+        /// 停止实时刷新监视项的循环读取
+        /// </summary>
+        public async Task StopRealTimeRefreshMonitorData()
+        {
+            CommandSerialPort cmd;
+            while (LoopMonitorCmdList.TryDequeue(out cmd))
+            {
+                await RemoveLoopCommand(cmd);
+            }
         }
 
 
@@ -665,6 +692,7 @@ namespace DriveMaster
 
         public async Task<bool> OpenCOM(string name)
         {
+            SetReadTimeOut(GlobalToolKit.SysConfig.ReadTimeOut);
             return await COM.Open(name);
         }
         /// <summary>
@@ -719,7 +747,8 @@ namespace DriveMaster
 
         /// <summary>
         /// As an async void handler, an exception inside the task cannot reach the code that raised
-        /// the event. The task only filters by axis and stores the hex text on LogCOM.Tx.
+        /// the event. The task only filters by axis and stores the hex text on LogCOM.Tx and the data
+        /// words in LogParm.
         /// </summary>
         private async void SendRawDataEventHandleFunc(byte AxisNo , string data)
         {
@@ -730,6 +759,7 @@ namespace DriveMaster
                 if (Axis != AxisNo)
                     return;
                 LogCOM.Tx.HexData = data;
+                LogParm = HexToWords(data, 8);
             });
         }
 
@@ -743,13 +773,15 @@ namespace DriveMaster
                 if (Axis != AxisNo && AxisNo != 0xff)
                     return;
                 Logger.Error(string.Format("Error Axis({0}):{1}", AxisNo, data));
+                // The engine's error text begins with the command's name.
+                listCmds.Find(c => data.StartsWith(c.Command + " "))?.UpdateRxd(null, LogCOM.ResponseTime, data);
             });                 
         }
 
 
         /// <summary>
         /// Mirrors SendRawDataEventHandleFunc for received frames and writes the hex text to
-        /// LogCOM.Rx.
+        /// LogCOM.Rx and the payload words to LogData.
         /// </summary>
         private async void RecvRawDataEventHandleFunc(byte AxisNo, string data)
         {
@@ -758,7 +790,22 @@ namespace DriveMaster
                 if (Axis != AxisNo)
                     return;
                 LogCOM.Rx.HexData = data;
+                LogData = HexToWords(data, 12);
             });
+        }
+
+        /// <summary>
+        /// 帧的十六进制文本中从offset起到CRC之前的16位字
+        /// </summary>
+        private static List<object> HexToWords(string hex, int offset)
+        {
+            byte[] frame = hex.Split(' ').Select(h => Convert.ToByte(h, 16)).ToArray();
+            List<object> words = new List<object>();
+            for (int i = offset; i + 1 < frame.Length - 4; i += 2)
+            {
+                words.Add(BitConverter.ToUInt16(frame, i));
+            }
+            return words;
         }
     }
 }

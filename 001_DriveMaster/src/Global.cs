@@ -275,8 +275,11 @@ namespace DriveMaster
                                     {
                                         if (_cdx.PauseAutoRead)
                                         {
+                                            await _cdx.StopRealTimeRefreshMonitorData();
                                             continue;
                                         }
+                                        //实时刷新的监视项（状态栏、伺服状态、故障次数）循环读取
+                                        await _cdx.ReadRealTimeRefreshMonitorData(MON_CODE.NONE);
                                         if (Main.dic_CDX[_cdx.PortNumber].Count > 1)
                                         {
                                             if (_cdx.Data.MonSta.SysInit.Value == 0 && _cdx.MonStaSysInitShadow != _cdx.Data.MonSta.SysInit.Value)

@@ -1269,7 +1269,11 @@ namespace DriveMaster
                 case "btnConnect":
                     bool readDbFile = false;
                     if (false == CDX.IsOpen)
+                    {
                         readDbFile = await CDX.OpenCOM($"COM{CDX.PortNumber}");
+                        if (readDbFile)
+                            CDX.Subscription();
+                    }
                     else
                         readDbFile = true;
 

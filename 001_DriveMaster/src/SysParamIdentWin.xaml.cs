@@ -1120,6 +1120,7 @@ namespace DriveMaster
 
         private void Window_Closed(object sender, EventArgs e)
         {
+            isClosed = true;
             if (timer != null)
                 timer.Stop();
             if (null != _cdx)
@@ -1135,11 +1136,18 @@ namespace DriveMaster
             Topmost = false;
         }
         private CommandSerialPort cmd = null;
+        private bool isClosed = false;
         private async void Window_Loaded(object sender, RoutedEventArgs e)
         {
             cmd =  await _cdx.ParamIdentify(SYSTEM_PRM_IDENTIFY_RW.READ, 0, _cdx.Data.PrmIdent.Count, 0,true,"",CommunicationProtocol.CommandPriorityLevel.High);
             var sta = await _cdx.ParamIdentify(SYSTEM_PRM_IDENTIFY_RW.READ, 0, _cdx.Data.PrmIdent.Count,0, false, "",
                 CommunicationProtocol.CommandPriorityLevel.High);
+            //循环命令启动完成前窗口已关闭：停止它
+            if (isClosed)
+            {
+                _cdx.RemoveLoopCommand(cmd);
+                return;
+            }
             txtLoadRatioStart.Text = _cdx.Data.PrmIdent[10].sValue;
             txtStifSetValue.Text = _cdx.Data.PrmIdent[11].sValue;
             cboMotorType.SelectedIndex = _cdx.Data.PrmIdent[3].Value - 1;

@@ -34,7 +34,7 @@ namespace DriveMaster
         {
             txtSend.Text = _cdx.LogCOM.Tx.HexData;
             txtRecv.Text = $"{_cdx.LogCOM.Rx.HexData}  ({_cdx.LogCOM.ResponseTime}ms {_cdx.LastRxStatus})";
-            if (dtgCmds.SelectedItem is CommandInfo ci && lsbErrorInfo.Items.Count != ci.ErrorInfo.Count)
+            if (dtgCmds.SelectedItem is CommandInfo ci && !lsbErrorInfo.Items.Cast<string>().SequenceEqual(ci.ErrorInfo))
             {
                 lsbErrorInfo.ItemsSource = ci.ErrorInfo.ToList();
             }

@@ -1,7 +1,7 @@
 /*
  * The software settings dialog over WinSetupViewModel: the read timeout, the delay between reads and the
  * size limit of the Logs folder, and cleaning the logs. OK with valid values writes them into
- * GlobalToolKit.SysConfig, saves it and returns true.
+ * GlobalToolKit.SysConfig, applies the read timeout to the open port, saves it and returns true.
  */
 using System.Windows;
 using DriveMaster.Src.SoftwareConfig;
@@ -30,6 +30,7 @@ namespace DriveMaster
             if (vm[nameof(vm.TimeOut)] != null || vm[nameof(vm.DelayLoop)] != null || vm[nameof(vm.VolumeUpLimitLog)] != null)
                 return;
             GlobalToolKit.SysConfig.ReadTimeOut = vm.TimeOut;
+            Global.Main?.CDX?.SetReadTimeOut(vm.TimeOut);
             GlobalToolKit.SysConfig.Delay = vm.DelayLoop;
             GlobalToolKit.SysConfig.VolumeUpLimitLog = vm.VolumeUpLimitLog;
             GlobalToolKit.SaveConfig();

@@ -37,6 +37,7 @@ namespace DriveMaster
         private bool isBtn_ServoEnableClick = true;
         private int _waitingTime = 1000;
         private bool _ExtendedMode = false;
+        private bool isClosed = false;
 
         public readonly int _axisNum = 0;
         public readonly int _PortNum = 0;
@@ -74,7 +75,7 @@ namespace DriveMaster
             _PortNum = _cdx.PortNumber;
 
             _cdx.TryRunEvent += TryRunFunction;
-            this.Closed += (sender, e) => this.Dispose();
+            this.Closed += (sender, e) => { isClosed = true; this.Dispose(); };
 
 
             if (_cdx.isDriveProOnLine)
@@ -147,6 +148,11 @@ namespace DriveMaster
 
             ushort[] Nums = new ushort[] { 20, 22, 26, 58, 71 };
             cmdMonitorData = await _cdx.Monitor(MON_CODE.NONE, 5, Nums, true);
+            // 循环命令启动完成前窗口已关闭：停止它们
+            if (isClosed)
+            {
+                this.Dispose();
+            }
         }
 
         /// <summary>
