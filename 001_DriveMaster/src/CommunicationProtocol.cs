@@ -705,7 +705,7 @@ public class CommunicationProtocol
     public bool TraceConfigure(int sample, int chanQty, int chanLen, OUT_MODE outMode, TRIG_BITMODE trigBitMode, int trigChan, int trigBit, TRIG_MODE trigMode,
         double trigLevel, int trigPos, int cpuBit, ushort[] datSel, uint[] addrs, byte module, byte axis, byte prop, string comment, CommandPriorityLevel level)
     {
-        byte[] data = W(sample, chanQty, chanLen, outMode, trigBitMode, trigChan, trigBit, trigMode, (uint)(int)trigLevel, trigPos, cpuBit, datSel.Length, datSel, addrs.Take(datSel.Length).ToArray());
+        byte[] data = W(sample, chanQty, chanLen, outMode, trigBitMode, trigChan, trigBit, trigMode, (uint)(long)trigLevel, trigPos, cpuBit, datSel.Length, datSel, addrs.Take(datSel.Length).ToArray());
         return Send(CMD.TRACE_CONFIGURE, null, data, module, axis, prop, comment, level).bResult;
     }
 
