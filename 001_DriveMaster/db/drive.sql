@@ -21,7 +21,7 @@ INSERT INTO "V1.0.0.0_IDDataBase" VALUES
  (6,'硬件版本','STRING',8,0,'RW'),(7,'软件版本1','STRING',8,0,'R'),(8,'软件版本2','STRING',8,0,'R'),
  (9,'固件信息1','STRING',16,3,'R'),(10,'固件信息2','STRING',16,3,'R'),(11,'协处理器协议版本','UINT32',2,3,'R'),
  (12,'协处理器固件版本','UINT32',2,3,'R'),(13,'设备描述文件版本','UINT32',2,3,'R'),(14,'PCB版本','UINT32',2,3,'R'),
- (15,'备注信息','STRING',8,0,'RW'),(16,'编码器1型号','STRING',8,0,'R'),(17,'编码器2型号','STRING',8,0,'R'),
+ (15,'备注信息','STRING',48,0,'RW'),(16,'编码器1型号','STRING',8,0,'R'),(17,'编码器2型号','STRING',8,0,'R'),
  (18,'电机型号','STRING',16,0,'RW');
 CREATE VIEW "V1.0.0.0_Prop_IdInfo" AS SELECT * FROM "V1.0.0.0_IDDataBase";
 CREATE TABLE "V1.0.0.0_Prop_VerInfo" (Num INTEGER PRIMARY KEY, Name TEXT, Type TEXT, Length INTEGER, Right INTEGER);
@@ -46,7 +46,7 @@ INSERT INTO "V1.0.0.0_Enum_Error" VALUES
  (2,'0201','过压','Y','N','Y',1,2,'母线电压过高','检查输入电压和制动电阻'),
  (3,'0202','欠压','Y','N','Y',1,2,'母线电压过低','检查输入电压'),
  (4,'0301','过载','Y','Y','Y',1,3,'负载过大','减小负载或加大加减速时间'),
- (5,'0401','编码器通讯故障','Y','N','Y',0,4,'编码器线缆断开','检查编码器线缆');
+ (5,'0401','编码器通讯故障','Y','N','Y',0,3,'编码器线缆断开','检查编码器线缆');
 CREATE TABLE "V1.0.0.0_Enum_Alarm" (Num INTEGER PRIMARY KEY, Code TEXT, Name TEXT, Cause TEXT, Treatment TEXT);
 INSERT INTO "V1.0.0.0_Enum_Alarm" VALUES (0,'0000','无告警','',''),
  (1,'0A01','过载预警','负载率超过预警值','减小负载'),(2,'0A02','编码器电池电压低','电池电量不足','更换编码器电池');
@@ -130,13 +130,13 @@ CREATE TABLE "V1.0.0.0_Prop_Monitor" (Num INT PRIMARY KEY, Name TEXT, "Index" TE
 WITH RECURSIVE n(a) AS (SELECT 0 UNION ALL SELECT a + 1 FROM n WHERE a < 215)
 INSERT INTO "V1.0.0.0_Prop_Monitor" SELECT a, '预留监控' || a, a, 7, 'UINT16', '[-]', 'N', '0', 13, NULL, '', 0, '' FROM n;
 INSERT OR REPLACE INTO "V1.0.0.0_Prop_Monitor" (Num, Name, "Index", User, Type, Units, Normal, DispFmt, "Group", RefreshType, UnitSel, LinkTable) VALUES
- (0,'电机转速',0,0,'INT32','[r/min]','Y','0',3,'实时',0,'1'),(1,'速度指令',1,0,'INT32','[r/min]','Y','0',3,'实时',0,''),
- (2,'转矩指令',2,0,'INT16','[%]','Y','0.0',4,'实时',0,'2'),(3,'相电流有效值',3,0,'UINT16','[A]','Y','0.00',5,'实时',0,''),
+ (0,'电机转速',0,0,'INT32','[r/min]','Y','0',15,'实时',0,'1'),(1,'速度指令',1,0,'INT32','[r/min]','Y','0',3,'实时',0,''),
+ (2,'转矩指令',2,0,'INT16','[%]','Y','0.0',4,'实时',0,'2'),(3,'相电流有效值',3,0,'UINT16','[A]','Y','0.00',15,'实时',0,''),
  (4,'母线电压',4,0,'UINT16','[VDC]','Y','0',8,'实时',0,''),(5,'驱动器温度',5,0,'INT16','[℃]','Y','0',6,'实时',0,''),
- (6,'位置反馈',6,0,'INT32','[Inc]','Y','0',2,'实时',0,''),(7,'位置偏差',7,0,'INT32','[Inc]','Y','0',2,'实时',0,''),
+ (6,'位置反馈',6,0,'INT32','[Inc]','Y','0',15,'实时',0,''),(7,'位置偏差',7,0,'INT32','[Inc]','Y','0',2,'实时',0,''),
  (8,'累计运行时间',8,0,'UINT32','[sec]'||char(10)||'[hour]=[sec]/3600','N','0'||char(10)||'0.0',7,'事件',0,''),
  (9,'累计故障次数',9,0,'UINT16','[-]','Y','0',1,'实时',0,''),(10,'告警代码',10,0,'UINT16','[-]','Y','0',1,'实时',0,''),
- (11,'故障代码',11,0,'UINT16','[-]','Y','0',1,'实时',0,''),(12,'初始化状态',12,0,'UINT32','[-]','Y','0',1,'实时',0,''),
+ (11,'故障代码',11,0,'UINT16','[-]','Y','0',15,'实时',0,''),(12,'初始化状态',12,0,'UINT32','[-]','Y','0',1,'实时',0,''),
  (13,'数字量输入',13,0,'UINT32','[Bit]','Y','0',1,'实时',0,''),(14,'数字量输出',14,0,'UINT32','[Bit]','Y','0',1,'实时',0,''),
  (15,'CPU2使能状态',15,3,'UINT16','[-]','N','0',1,'事件',0,''),(16,'系统内部状态',16,0,'UINT32','[-]','Y','0',1,'实时',0,''),
  (17,'CiA402控制字',17,0,'UINT16','[-]','Y','0',14,'实时',0,''),(18,'内部IO状态',18,3,'UINT32','[-]','Y','0',13,'实时',0,''),
@@ -222,7 +222,7 @@ INSERT INTO "V1.0.0.0_Prop_DevTypeCDRA" VALUES ('CDRA:多轴伺服', '2:双轴'|
 CREATE TABLE "V1.0.0.0_Prop_DevTypeCDRD" (Series TEXT, AxisOutputCurrentType TEXT, Voltage TEXT, EncoderType TEXT, SafeBrake TEXT,
  CustomNumber TEXT, Additional TEXT);
 INSERT INTO "V1.0.0.0_Prop_DevTypeCDRD" VALUES ('CDRD:总线伺服', '1A05:1轴5A'||char(10)||'2A05:2轴5A', '220:220V'||char(10)||'380:380V',
- 'A:绝对值编码器'||char(10)||'I:增量编码器', '1:无安全抱闸'||char(10)||'2:安全抱闸', 'C00:标准'||char(10)||'C01:定制1',
+ 'A1:17位绝对值编码器'||char(10)||'I1:增量编码器', '1:无安全抱闸'||char(10)||'2:安全抱闸', 'C00:标准'||char(10)||'C01:定制1',
  '1A05:'||char(10)||'2A05:');
 CREATE TABLE "V1.0.0.0_Prop_DevTypeCCR" (Series TEXT, AxisOutputCurrentType TEXT, Voltage TEXT, NetType TEXT, CustomNumber TEXT, Additional TEXT);
 INSERT INTO "V1.0.0.0_Prop_DevTypeCCR" VALUES ('CCR:通用控制器', '1A05:1轴5A', '220:220V', 'C:CANopen', 'C00:标准', '1A05:');
@@ -236,10 +236,12 @@ CREATE TABLE "V1.0.0.0_PrmIdent_System" (Address INTEGER PRIMARY KEY, "Group" IN
 WITH RECURSIVE n(a) AS (SELECT 0 UNION ALL SELECT a + 1 FROM n WHERE a < 27)
 INSERT INTO "V1.0.0.0_PrmIdent_System" SELECT a, 4, '辨识数据' || a, '0', 'RO', '', NULL, 'UINT16', '0', '0', '65535' FROM n;
 INSERT OR REPLACE INTO "V1.0.0.0_PrmIdent_System" VALUES
- (0,1,'辨识使能','0','RW','',NULL,'UINT16','0','0','2'),(3,2,'电机类型','0','RW','',NULL,'UINT16','1','1','2'),
+ (0,1,'辨识使能','0','RW','',NULL,'UINT16','0','0','2'),(1,1,'试运行命令','0','RW','',NULL,'UINT16','0','0','1'),
+ (2,1,'辨识命令','0','RW','',NULL,'UINT16','0','0','1'),(3,2,'电机类型','0','RW','',NULL,'UINT16','1','1','2'),
  (4,2,'运行距离','0','RW','0.01r',NULL,'UINT16','100','1','10000'),(5,2,'规划速度','0','RW','rpm',NULL,'UINT16','500','1','6000'),
- (6,2,'加速时间','0','RW','ms',NULL,'UINT16','100','1','10000'),(7,2,'负载惯量比起始值','0','RW','%',NULL,'UINT16','100','0','10000'),
- (8,2,'刚度设定值','0','RW','',NULL,'UINT16','12','1','31'),(11,1,'辨识命令','0','RW','',NULL,'UINT16','0','0','2'),
+ (6,2,'加速时间','0','RW','ms',NULL,'UINT16','100','1','10000'),(7,2,'直线运行距离','0','RW','mm',NULL,'UINT16','100','1','10000'),
+ (8,2,'直线规划速度','0','RW','mm/s',NULL,'UINT16','100','1','5000'),(9,2,'直线加速时间','0','RW','ms',NULL,'UINT16','100','1','10000'),
+ (10,2,'负载惯量比起始值','0','RW','%',NULL,'UINT16','100','0','10000'),(11,2,'刚度设定值','0','RW','',NULL,'UINT16','12','1','31'),
  (12,3,'辨识状态','0','RO','',NULL,'UINT16','0','0','7'),(13,3,'辨识进度','0','RO','%',NULL,'UINT16','0','0','100'),
  (14,3,'辨识告警','0','RO','',NULL,'UINT16','0','0','7'),(15,3,'辨识故障','0','RO','',NULL,'UINT16','0','0','3'),
  (17,4,'负载惯量比','0','RO','%',NULL,'UINT16','0','0','10000'),(18,4,'速度环增益','0','RO','Hz',NULL,'UINT16','0','0','10000'),
@@ -258,7 +260,7 @@ INSERT INTO "V1.0.0.0_PrmIdent_Motor" VALUES
  (10,'参数','检测开关',0,'RW','','UINT16','0:关'||char(10)||'1:开','0','1','0',NULL,10);
 CREATE TABLE "V1.0.0.0_Prop_EncoderCtrl" (Series TEXT, DevEncoder1 TEXT, DevEncoder2 TEXT, SvrEncoder1 TEXT, SvrEncoder2 TEXT,
  IndexEncoder1 TEXT, IndexEncoder2 TEXT, IsErrClear TEXT, IsErrRead TEXT, IsSingleClear TEXT, IsMultiClear TEXT, IsInitSet TEXT);
-INSERT INTO "V1.0.0.0_Prop_EncoderCtrl" VALUES ('CDRD','A1','','1','0','17','18','Y','Y','Y','Y','Y'),
+INSERT INTO "V1.0.0.0_Prop_EncoderCtrl" VALUES ('CDRD','1','','1','0','17','18','Y','Y','Y','Y','Y'),
  ('CDRA','A','','1','0','17','18','Y','Y','N','Y','Y');
 
 -- object dictionary (SubIndex "-" = header row of an array/record)
