@@ -5,7 +5,10 @@
  * shipped parameter database (001_DriveMaster/db/drive.sql). It holds everything in memory:
  * parameters, monitor values (MONITOR itself is answered in SimulatedDrive.Upgrade.cs), ID plate,
  * trial-run words, alarm history, trace buffers, object dictionary, EEPROM and debug memory. Reads
- * return what it holds, writes change it, and a bad address or code gets status 1.
+ * return what it holds, writes change it, and a bad address or code gets status 1. Where a window
+ * writes a command and then polls a word (soft reset, rotor angle, identification, mechanical
+ * analysis, EEPROM initialisation, servo and encoder commands), the drive moves that word from its
+ * own state as the window reads it; RaiseFault stores a fault trace of the configured channels.
  * Reply payloads (the part after the frame's status area; "st" is the status word, "u32" a 32-bit value):
  *   CONNECT 19     st, protocol type 0, DeviceType 32 bytes, DeviceName 16 bytes, protocol version u32, firmware branch u32
  *   VER_RD 1D      16 u32 versions                  ID_RD 00          the ID plate fields (text padded, u32)
@@ -42,7 +45,7 @@ namespace DriveSimulator
             public bool Writable => (Attribute & (1u << 20)) != 0;
         }
 
-        public string DeviceType = "CDRD-1A05-220-A1-C00";
+        public string DeviceType = "CDRD-1A05-220-A11-C00";
         public string DeviceName = "DorveDor RD";
         public uint ProtocolVersion = 0x03000200;
         public uint FirmwareBranch = 6;
@@ -56,9 +59,9 @@ namespace DriveSimulator
         /// </summary>
         public readonly object[] IdPlate =
         {
-            Text("CDRD-1A05-220-A1-C00", 32), Text("DorveDor RD", 16), 1001u, Text("RD2024000001", 32), 0x20240601u, 1u,
+            Text("CDRD-1A05-220-A11-C00", 32), Text("DorveDor RD", 16), 1001u, Text("RD2024000001", 32), 0x20240601u, 1u,
             Text("H1.0", 16), Text("S1.0.0", 16), Text("S1.0.0", 16), Text("DSP-RD", 32), Text("FPGA-RD", 32),
-            0x01000000u, 0x01000000u, 0x01000000u, 0x01000000u, Text("43445244", 16), Text("ENC17", 16), Text("", 16), Text("M60-0400", 32),
+            0x01000000u, 0x01000000u, 0x01000000u, 0x01000000u, Text("43445244", 96), Text("ENC17", 16), Text("", 16), Text("M60-0400", 32),
         };
         public readonly Parameter[] Parameters = MakeParameters();
         public readonly int[] TrialRun = new int[48];
@@ -66,14 +69,40 @@ namespace DriveSimulator
         /// Test words: the production-test rows 0..3 and word 5, which the production-test menu sets to 2 first.
         /// </summary>
         public readonly uint[] Test = new uint[6];
+        /// <summary>
+        /// Rotor-angle words as WinRotorAngle uses them: 0 mode, 1 method (0 common, 1 static), 2 and 7 the
+        /// methods' currents, 3 status (low byte 1 running, 2 done; high byte 1 succeeded, 2 failed), 4 failure
+        /// code, 5 the angle found, 6 start (1) or stop (0).
+        /// </summary>
         public readonly uint[] MotorEstimate = new uint[11];
-        public readonly uint[] SystemIdentify = new uint[28];
+        /// <summary>
+        /// Electrical angle (degrees) of the rotor's pole at the encoder's zero: what the rotor-angle detection finds.
+        /// </summary>
+        public uint PoleOffset = 30;
+        /// <summary>
+        /// Identification words as SysParamIdentWin uses them, from the database defaults: 0 enable (1 on, 2 off),
+        /// 1 trial run, 2 identification start, 3..11 settings, 12 status, 13 progress (%), 14 alarm, 15 fault,
+        /// 16.. results.
+        /// </summary>
+        public readonly uint[] SystemIdentify = new uint[] { 0, 0, 0, 1, 100, 500, 100, 100, 100, 100, 100, 12 }.Concat(new uint[16]).ToArray();
+        /// <summary>
+        /// Load-to-motor inertia ratio (%) of the machine the drive moves: what the identification finds.
+        /// </summary>
+        public uint LoadInertiaRatio = 250;
+        /// <summary>
+        /// Mechanical-analysis parameters; 14 is the analysis state the dialog polls, stepped as it reads it.
+        /// </summary>
         public readonly uint[] MechParams = new uint[27];
         public readonly float[] Adc = { 1, 0, 1, 0, 1, 0, 1, 0, 1, 0, 1, 0 };
         /// <summary>
-        /// Fault configuration per fault number: group in bits 0..3, resettable in bit 4.
+        /// Fault codes by fault number, as drive.sql's Enum_Error.
         /// </summary>
-        public readonly ushort[] FaultConfig = { 0, 0x11, 0x11, 0x12, 0x13, 0x04 };
+        public static readonly ushort[] FaultCodes = { 0, 0x0101, 0x0201, 0x0202, 0x0301, 0x0401 };
+        /// <summary>
+        /// Fault configuration per fault number: group in bits 0..3, resettable in bit 4; from the factory
+        /// values (drive.sql's Enum_Error), to which EEPROM code 6 resets it.
+        /// </summary>
+        public readonly ushort[] FaultConfig = (ushort[])FaultConfigDefault.Clone();
         public readonly ushort[] FaultCount = { 0, 2, 0, 0, 1, 0 };
         public readonly ushort[] HistoryFault = Sixteen(0x0101, 0x0401);
         public readonly ushort[] HistoryAlarm = Sixteen(0x0A01);
@@ -104,16 +133,24 @@ namespace DriveSimulator
         /// Trace buffer, filled by TRACE_START from the last TRACE_CONFIGURE (channel i, sample j = i * 1000 + j).
         /// </summary>
         public uint[] TraceBuffer = new uint[0];
+        /// <summary>
+        /// Fault trace stored by the last RaiseFault: 16 channels of 1024 samples (control and status word,
+        /// internal IO, the 14 configured channels), then 13 words (control mode, group 0..7 flags, times).
+        /// </summary>
+        public uint[] FaultTrace = new uint[0];
 
         private int _traceQty;
         private int _traceLen;
+        private int _estimateReads;
+        private int _identifyReads;
+        private static readonly ushort[] FaultConfigDefault = { 0, 0x01, 0x12, 0x12, 0x13, 0x03 };
 
         /// <summary>
         /// Monitor values of a drive at rest (the power-on flag of id 16 is set already).
         /// </summary>
         private static readonly Dictionary<ushort, uint> RestMonitor = new Dictionary<ushort, uint>
         {
-            [4] = 310, [5] = 35, [173] = 17, [174] = 131072, [176] = 3000, [177] = 1, [179] = 1, [180] = 6000,
+            [4] = 310, [5] = 35, [133] = 40000, [134] = 3, [173] = 17, [174] = 131072, [176] = 3000, [177] = 1, [179] = 1, [180] = 6000,
             [181] = 1, [182] = 3, [183] = 1, [184] = 1, [185] = 1, [215] = 63,
         };
 
@@ -302,16 +339,81 @@ namespace DriveSimulator
             return Status(0);
         }
 
+        /// <summary>
+        /// 6# = 1 in rotor-angle mode (0# = 1) starts the detection; it finishes on the third read of the
+        /// status 3#, failing with code 2 (current too small) when the chosen method's current is 0. 6# = 0
+        /// stops a running one.
+        /// </summary>
         [Command(0x1B)]
         private byte[] MotorParameterEstimate(Request request)
         {
-            return ReadOrWrite(request, MotorEstimate, (i, v) => MotorEstimate[i] = v);
+            uint[] w = MotorEstimate;
+            if (Reads(request, 3) && (w[3] & 0xFF) == 1 && ++_estimateReads == 3)
+            {
+                uint current = w[1] == 0 ? w[2] : w[7];
+                w[3] = current == 0 ? 0x0202u : 0x0102u;
+                w[4] = current == 0 ? 2u : 0u;
+                w[5] = current == 0 ? 0u : PoleOffset;
+            }
+            byte[] reply = ReadOrWrite(request, w, (i, v) => w[i] = v);
+            if (request.Word(0) == 1 && request.Word(1) == 6 && (w[6] == 0 ? (w[3] & 0xFF) == 1 : w[0] == 1))
+            {
+                w[3] = w[6];
+                _estimateReads = 0;
+            }
+            return reply;
         }
 
+        /// <summary>
+        /// 0# = 1 enables (status 12 = 0, waiting for the trial run), 0# = 2 disables (7); 1# = 1 runs the
+        /// trial run (1, done at 2 on the third read of the status); 2# = 1 then identifies (3), 25% a read
+        /// of the progress 13, and at 100% gives the results (6): inertia ratio 17 and the gains 18, 19, 22
+        /// of the stiffness 11.
+        /// </summary>
         [Command(0x20)]
         private byte[] ParamIdentify(Request request)
         {
-            return ReadOrWrite(request, SystemIdentify, (i, v) => SystemIdentify[i] = v);
+            uint[] w = SystemIdentify;
+            if ((Reads(request, 12) || Reads(request, 13)) && w[12] == 1 && ++_identifyReads == 3)
+            {
+                w[12] = 2;
+            }
+            if (Reads(request, 13) && w[12] == 3 && (w[13] += 25) == 100)
+            {
+                uint stiffness = Math.Max(w[11], 1);
+                w[12] = 6;
+                w[17] = LoadInertiaRatio;
+                w[18] = 10 * stiffness;
+                w[19] = 4 * stiffness;
+                w[22] = 10000 / stiffness;
+            }
+            byte[] reply = ReadOrWrite(request, w, (i, v) => w[i] = v);
+            if (request.Word(0) == 1 && request.Word(3) != 0)
+            {
+                switch (request.Word(1))
+                {
+                    case 0:
+                        w[12] = w[0] == 1 ? 0u : 7u;
+                        break;
+                    case 1 when w[12] == 0:
+                        w[12] = 1;
+                        _identifyReads = 0;
+                        break;
+                    case 2 when w[12] == 2:
+                        w[12] = 3;
+                        w[13] = 0;
+                        break;
+                }
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// Whether the request is a read (rw 0) of the words from index, len, that takes in word i.
+        /// </summary>
+        private static bool Reads(Request request, int i)
+        {
+            return request.Word(0) == 0 && request.Word(1) <= i && i < request.Word(1) + request.Word(2);
         }
 
         /// <summary>
@@ -404,9 +506,17 @@ namespace DriveSimulator
             return Bytes((ushort)0, (ushort)0, FaultCount.Skip(start).Take(len).ToArray());
         }
 
+        /// <summary>
+        /// The manufacturer objects 0x2000 + address (subindex 0) are the servo parameters.
+        /// </summary>
         [Command(0x0B)]
         private byte[] ObjectRead(Request request)
         {
+            Parameter p = ObjectParameter(ObjectKey(request));
+            if (p != null)
+            {
+                return Bytes((ushort)0, (ushort)2, p.Value);
+            }
             return Objects.TryGetValue(ObjectKey(request), out uint v) ? Bytes((ushort)0, (ushort)2, v) : Status(1);
         }
 
@@ -414,12 +524,24 @@ namespace DriveSimulator
         private byte[] ObjectWrite(Request request)
         {
             uint key = ObjectKey(request);
-            if (!Objects.ContainsKey(key))
+            Parameter p = ObjectParameter(key);
+            if (p != null && p.Writable)
+            {
+                p.Value = U32(request, 3);
+                return Status(0);
+            }
+            if (p != null || !Objects.ContainsKey(key))
             {
                 return Status(1);
             }
             Objects[key] = U32(request, 3);
             return Status(0);
+        }
+
+        private Parameter ObjectParameter(uint key)
+        {
+            uint a = (key >> 8) - 0x2000;
+            return (key & 0xFF) == 0 && a < Parameters.Length ? Parameters[a] : null;
         }
 
         /// <summary>
@@ -482,13 +604,25 @@ namespace DriveSimulator
             return Status(0);
         }
 
+        /// <summary>
+        /// Code 0 initialises the EEPROM: parameters back to their defaults and monitor 209 (low byte 2 =
+        /// finished, high byte 1 = succeeded) set at once, as the main window reads it right after; code 6
+        /// resets the fault configuration to its factory values.
+        /// </summary>
         [Command(0x0D)]
         private byte[] EepromReadWrite(Request request)
         {
             int addr = request.Word(1);
             switch (request.Word(0))
             {
-                case 0: Array.Clear(Eeprom); return Status(0);
+                case 0:
+                    Array.Clear(Eeprom);
+                    foreach (Parameter p in Parameters)
+                    {
+                        p.Value = p.Default;
+                    }
+                    Monitor[209] = 0x0102;
+                    return Status(0);
                 case 1: return addr + 32 <= Eeprom.Length ? Bytes((ushort)0, (ushort)0, Eeprom.Skip(addr).Take(32).ToArray()) : Status(1);
                 case 2:
                 case 3:
@@ -503,8 +637,10 @@ namespace DriveSimulator
                     }
                     return Status(0);
                 case 4:
-                case 5:
-                case 6: return Status(0);
+                case 5: return Status(0);
+                case 6:
+                    FaultConfigDefault.CopyTo(FaultConfig, 0);
+                    return Status(0);
                 case 0x0C: return Bytes((ushort)0, (ushort)0, EncoderOriginOffset);
                 case 0x0D:
                     EncoderOriginOffset = U32(request, 2);
@@ -520,20 +656,49 @@ namespace DriveSimulator
         }
 
         /// <summary>
-        /// ENABLE_OPERATION (5) turns the servo on, every other code off.
+        /// ENABLE_OPERATION (5) turns the servo on, every other code off; FAULT_RESET (6) also clears the
+        /// fault code (monitor 11). Monitor 19 holds the state as one bit, as DriveMaster reads it: 0x10
+        /// operation enabled, 0x02 switch-on disabled.
         /// </summary>
         [Command(0x0F)]
         private byte[] ServoCommand(Request request)
         {
             ServoOn = request.Word(0) == 5;
             CiA402 = (ushort)(ServoOn ? 0x0237 : 0x0250);
+            Monitor[19] = ServoOn ? 0x10u : 0x02u;
+            if (request.Word(0) == 6)
+            {
+                Monitor[11] = 0;
+            }
             return Status(0);
         }
 
+        /// <summary>
+        /// code, encoder (0 or 1, present when byte 1 of parameter 17 or 18 names a model): status 1 while the
+        /// servo is on, 2 for an encoder the drive lacks, 3 for an unknown code. On the encoder's monitors
+        /// (single-turn 133/140, multi-turn 134/141, internal fault 150/151): multi-turn clear, configuration
+        /// init (clears fault bit 0x40), fault clear, fault read (the fault after the status), single-turn clear.
+        /// </summary>
         [Command(0x10)]
         private byte[] EncoderCommand(Request request)
         {
-            return Bytes((ushort)0, (ushort)0, 0u);
+            int id = request.Word(1);
+            ushort status = (ushort)(ServoOn ? 1 : id > 1 || (Parameters[17 + id].Value & 0xFF00) == 0 ? 2 : request.Word(0) > 4 ? 3 : 0);
+            if (status != 0)
+            {
+                return Bytes(status, (ushort)0, 0u);
+            }
+            ushort single = (ushort)(id == 0 ? 133 : 140);
+            ushort fault = (ushort)(150 + id);
+            Monitor.TryGetValue(fault, out uint err);
+            switch (request.Word(0))
+            {
+                case 0: Monitor[(ushort)(single + 1)] = 0; break;
+                case 1: Monitor[fault] = err & ~0x40u; break;
+                case 2: Monitor[fault] = 0; break;
+                case 4: Monitor[single] = 0; break;
+            }
+            return Bytes((ushort)0, (ushort)0, err);
         }
 
         [Command(0x1C)]
@@ -547,13 +712,14 @@ namespace DriveSimulator
         }
 
         /// <summary>
-        /// Sets the power-on flag (bit 10 of monitor 16) again.
+        /// Sets the power-on flag (bit 10 of monitor 16) again, and takes the control source (bits 12..15)
+        /// from the low byte of parameter 103, as at power-up (1 = DriveMaster).
         /// </summary>
         [Command(0x05)]
         private byte[] SoftwareReset(Request request)
         {
             Monitor.TryGetValue(16, out uint sys);
-            Monitor[16] = sys | 0x400;
+            Monitor[16] = (sys & ~0xF000u) | 0x400 | ((Parameters[103].Value & 0x0F) << 12);
             return Status(0);
         }
 
@@ -598,8 +764,7 @@ namespace DriveSimulator
         [Command(0x30)]
         private byte[] BlockDataRead(Request request)
         {
-            uint[] data = request.Word(0) == 0 ? TraceBuffer
-                : Enumerable.Range(0, 16 * 1024 + 13).Select(k => (uint)(k / 1024 * 1000 + k % 1024)).ToArray();
+            uint[] data = request.Word(0) == 0 ? TraceBuffer : FaultTrace;
             int qty = Math.Max(1, (data.Length + 255) / 256);
             for (int f = 0; f < qty; f++)
             {
@@ -613,6 +778,61 @@ namespace DriveSimulator
                 _port?.Write(frame, 0, frame.Length);
             }
             return null;
+        }
+
+        /// <summary>
+        /// Raises fault number (1..5, drive.sql's Enum_Error): stores the fault trace from the drive's state
+        /// (each sample as it stands: control word 17 and CiA402 word, internal IO 18, then per configured
+        /// channel a monitor, or with bit 14 the object a PDO entry maps, bit 13 choosing TxPDO; then the
+        /// control mode, the fault's flag in its group's word, run time 8 twice, time and date), sets bit 6 of
+        /// monitor 16 (fault stored), the fault code (11), the fault count (9), monitor 19 to fault (0x80) and
+        /// turns the servo off.
+        /// </summary>
+        public void RaiseFault(int number)
+        {
+            lock (_handlers)
+            {
+                var record = new List<uint>();
+                Monitor.TryGetValue(17, out uint control);
+                Monitor.TryGetValue(18, out uint io);
+                foreach (uint v in new[] { control | ((uint)CiA402 << 16), io }.Concat(FaultTraceChannels.Select(FaultTraceValue)))
+                {
+                    record.AddRange(Enumerable.Repeat(v, 1024));
+                }
+                Monitor.TryGetValue(8, out uint runTime);
+                var flags = new uint[8];
+                flags[FaultConfig[number] & 0x07] = 1u << number;
+                DateTime now = DateTime.Now;
+                record.Add(ControlMode);
+                record.AddRange(flags);
+                record.AddRange(new[] { runTime, runTime, (uint)(now.Hour << 16 | now.Minute << 8 | now.Second), (uint)(now.Year << 16 | now.Month << 8 | now.Day) });
+                FaultTrace = record.ToArray();
+
+                Monitor.TryGetValue(16, out uint sys);
+                Monitor.TryGetValue(9, out uint count);
+                Monitor[16] = sys | 0x40;
+                Monitor[11] = FaultCodes[number];
+                Monitor[9] = count + 1;
+                Monitor[19] = 0x80;
+                FaultCount[number]++;
+                ServoOn = false;
+                CiA402 = 0x0208;
+            }
+        }
+
+        private uint FaultTraceValue(ushort sel)
+        {
+            uint v;
+            if ((sel & 0xC000) == 0x4000)
+            {
+                Objects.TryGetValue(((sel & 0x2000) == 0 ? 0x1600u : 0x1A00u) << 8 | (uint)(sel & 0xFF), out uint entry);
+                Objects.TryGetValue(entry >> 8, out v);
+            }
+            else
+            {
+                Monitor.TryGetValue((ushort)(sel & 0x1FFF), out v);
+            }
+            return v;
         }
 
         [Command(0x25)]
@@ -660,6 +880,11 @@ namespace DriveSimulator
             return Status(0);
         }
 
+        /// <summary>
+        /// The analysis switch (0) turns the analysis state (14) to 1 (idle) or 0 (off); the start switch (1)
+        /// starts it from 1 (2) or stops it (1); the direction (2) goes on from 6, the ready sign (17) cleared
+        /// ends a run whose data is read (11, back to 1 with the start switch off).
+        /// </summary>
         [Command(0x29)]
         private byte[] MechParamWrite(Request request)
         {
@@ -668,7 +893,24 @@ namespace DriveSimulator
             {
                 return Status(1);
             }
-            MechParams[num] = U32(request, 1);
+            uint[] p = MechParams;
+            p[num] = U32(request, 1);
+            switch (num)
+            {
+                case 0:
+                    p[14] = p[0] == 0 ? 0u : Math.Max(p[14], 1);
+                    break;
+                case 1 when p[14] != 0:
+                    p[14] = p[1] == 0 ? 1u : p[14] == 1 ? 2u : p[14];
+                    break;
+                case 2 when p[14] == 6:
+                    p[14] = 7;
+                    break;
+                case 17 when p[14] == 11 && p[17] == 0:
+                    p[14] = 1;
+                    p[1] = 0;
+                    break;
+            }
             return Status(0);
         }
 
@@ -681,7 +923,47 @@ namespace DriveSimulator
             {
                 return Status(1);
             }
-            return Bytes((ushort)0, (ushort)0, nums.Select(num => MechParams[num]).ToArray());
+            byte[] reply = Bytes((ushort)0, (ushort)0, nums.Select(num => MechParams[num]).ToArray());
+            if (nums.Contains(14))
+            {
+                StepAnalysis();
+            }
+            return reply;
+        }
+
+        /// <summary>
+        /// Steps the analysis state (14) once the dialog has read it: zeroing and torque offset (2..5) and the
+        /// measurement (7..10) go on by one; preparing (6) moves forward (15 = 1) and counts the samples (16)
+        /// up to the sample count (10) until the direction is written; 11 holds the data ready (17 = 1), sampled
+        /// at 8 kHz halved per scan range (6).
+        /// </summary>
+        private void StepAnalysis()
+        {
+            uint[] p = MechParams;
+            switch (p[14])
+            {
+                case 2:
+                case 3:
+                case 4:
+                case 7:
+                case 8:
+                case 9:
+                    p[14]++;
+                    break;
+                case 5:
+                    p[14] = 6;
+                    p[15] = 1;
+                    p[16] = 0;
+                    break;
+                case 6:
+                    p[16] = Math.Min(p[16] + 1, Math.Max(p[10], 1));
+                    break;
+                case 10:
+                    p[14] = 11;
+                    p[17] = 1;
+                    p[12] = 8000u >> (int)Math.Min(p[6], 3);
+                    break;
+            }
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace DriveMaster.Tests
             Assert.True(_replies[CMD.CONNECT].Length > 72);
             var con = new List<object> { (ushort)0, (ushort)0, new string(' ', 32), new string(' ', 16), 0u, 0u };
             ListConvert.BytesToList(_replies[CMD.CONNECT], ref con, 12);
-            Assert.Equal("CDRD-1A05-220-A1-C00", ((string)con[2]).Trim('\0').Trim());
+            Assert.Equal("CDRD-1A05-220-A11-C00", ((string)con[2]).Trim('\0').Trim());
             Assert.Equal(6u, con[5]);   // SetDBFile: model CDRD, branch 6 -> db\CDRD_E_cn_B0300.db
             // VER_RD: protocol 3.0.2.0 and ID database V1.0.0.0, so ID_RD is read by the table layout
             var ver = Enumerable.Repeat((object)0u, 16).ToList();
