@@ -97,15 +97,15 @@ INSERT INTO "V1.0.0.0_Prop_SvrPrm" SELECT a, '预留', printf('%04X', a), 0, '17
  NULL, NULL, NULL, '', NULL, NULL, 0, NULL, NULL, NULL, NULL FROM n;
 INSERT OR REPLACE INTO "V1.0.0.0_Prop_SvrPrm" VALUES
  (0,'控制模式选择','0000',0,'5','UINT32','0','重上电','N','Y','BYTE_MASK','0x00000100','0','0xFFFFFFFF','',NULL,'切换后需重新上电',0,
-  '字节0:控制模式'||char(10)||'0:位置模式'||char(10)||'1:速度模式'||char(10)||'2:转矩模式','字节1:指令来源'||char(10)||'0:外部'||char(10)||'1:内部',NULL,NULL),
+  '字节0:控制模式'||char(10)||'0x00-位置模式'||char(10)||'0x01-速度模式'||char(10)||'0x02-转矩模式','字节1:指令来源'||char(10)||'0x00-外部'||char(10)||'0x01-内部',NULL,NULL),
  (9,'多段位置段数','0009',0,'10','UINT16','0','立即','Y','Y','RANGE','1','1','16','',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (10,'多段位置1位移','000A',0,'10','INT32','0','立即','Y','Y','RANGE','10000','-1000000','1000000','Unit','第1段位移',NULL,0,NULL,NULL,NULL,NULL),
  (11,'多段位置1速度','000B',0,'10','UINT16','0','立即','Y','Y','RANGE','500','1','6000','rpm','第1段最高速度',NULL,0,NULL,NULL,NULL,NULL),
  (12,'多段位置1加减速','000C',0,'10','UINT16','0','立即','Y','Y','RANGE','100','1','10000','ms','第1段加减速时间',NULL,0,NULL,NULL,NULL,NULL),
  (17,'编码器1类型','0011',0,'3','UINT32','2','重上电','N','Y','BYTE_MASK','0x00000100','0','0xFFFFFFFF','',NULL,NULL,0,
-  '字节0:通讯协议'||char(10)||'0:串行绝对值','字节1:编码器型号'||char(10)||'0:无'||char(10)||'1:17位绝对值',NULL,NULL),
+  '字节0:通讯协议'||char(10)||'0x00-串行绝对值','字节1:编码器型号'||char(10)||'0x00-无'||char(10)||'0x01-17位绝对值',NULL,NULL),
  (18,'编码器2类型','0012',0,'3','UINT32','2','重上电','N','Y','BYTE_MASK','0','0','0xFFFFFFFF','',NULL,NULL,0,
-  '字节0:通讯协议'||char(10)||'0:串行绝对值','字节1:编码器型号'||char(10)||'0:无'||char(10)||'1:17位绝对值',NULL,NULL),
+  '字节0:通讯协议'||char(10)||'0x00-串行绝对值','字节1:编码器型号'||char(10)||'0x00-无'||char(10)||'0x01-17位绝对值',NULL,NULL),
  (20,'电机每转位置单位数','0014',0,'10','UINT32','0','重上电','N','Y','RANGE','10000','1','1000000','Unit/rev',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (25,'故障屏蔽设置','0019',0,'14','UINT16','2','立即','Y','Y','BIT_MASK','0','0','65535','',NULL,NULL,0,
   '故障屏蔽'||char(10)||'Bit00:过载故障屏蔽'||char(10)||'Bit01:欠压故障屏蔽',NULL,NULL,NULL),
@@ -114,15 +114,26 @@ INSERT OR REPLACE INTO "V1.0.0.0_Prop_SvrPrm" VALUES
  (37,'寻相电流','0025',0,'2','UINT16','0','立即','Y','Y','RANGE','2000','0','10000','mA',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (47,'电机额定电流','002F',0,'2','UINT32','0','重上电','N','Y','RANGE','3000','0','100000','mA',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (48,'最大电流倍数','0030',0,'2','UINT16','0','重上电','N','Y','RANGE','3000','0','5000','0.1%',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (59,'辨识数据23','003B',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','65535','',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (101,'负载惯量比','0065',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','10000','%',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (103,'电机运行模式','0067',0,'5','UINT32','0','立即','N','Y','BYTE_MASK','0x01000000','0','0xFFFFFFFF','',NULL,NULL,0,
-  '字节0:保留',NULL,NULL,'字节3:运行模式'||char(10)||'0:无'||char(10)||'1:位置'||char(10)||'2:速度'),
+  '字节0:保留',NULL,NULL,'字节3:运行模式'||char(10)||'0x00-无'||char(10)||'0x01-位置'||char(10)||'0x02-速度'),
+ (138,'辨识数据24','008A',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','65535','',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (139,'辨识数据25','008B',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','65535','',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (140,'辨识数据26','008C',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','65535','',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (141,'辨识数据27','008D',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','65535','',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (147,'点动速度','0093',0,'11','UINT16','0','立即','Y','Y','RANGE','300','0','6000','rpm',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (162,'驱动器额定电流','00A2',0,'1','UINT32','0','立即','N','N','RANGE','5000','0','100000','mA',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (179,'速度积分时间','00B3',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','10000','0.1ms',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (247,'刚度设定值','00F7',0,'8','UINT16','0','立即','Y','Y','RANGE','12','1','31','',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (248,'速度环增益','00F8',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','10000','Hz',NULL,NULL,0,NULL,NULL,NULL,NULL),
+ (250,'位置环增益','00FA',0,'8','UINT16','0','立即','Y','Y','RANGE','0','0','10000','1/s',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (310,'电机额定转速','0136',0,'2','UINT16','0','重上电','N','Y','RANGE','3000','0','6000','rpm',NULL,NULL,0,NULL,NULL,NULL,NULL),
  (324,'点动加减速时间','0144',0,'11','UINT16','0','立即','Y','Y','RANGE','100','1','10000','ms',NULL,NULL,0,NULL,NULL,NULL,NULL);
 CREATE TABLE "V1.0.0.0_Prop_SvrPrm_Unit" (sUnit TEXT, sIndex0 TEXT, sIndex1 TEXT, sDesc TEXT);
 INSERT INTO "V1.0.0.0_Prop_SvrPrm_Unit" VALUES ('','00','00','无单位'),('rpm','01','00','转速'),('ms','02','00','时间'),
- ('mA','03','00','电流'),('Unit/rev','04','00','每转位置单位'),('0.1%','05','00','千分比'),('Hz','06','00','频率');
+ ('mA','03','00','电流'),('Unit/rev','04','00','每转位置单位'),('0.1%','05','00','千分比'),('Hz','06','00','频率'),
+ ('%','07','00','百分比'),('1/s','08','00','增益'),('0.1ms','09','00','时间');
 
 -- monitors: numbers 0..215
 CREATE TABLE "V1.0.0.0_Prop_Monitor" (Num INT PRIMARY KEY, Name TEXT, "Index" TEXT, User INTEGER, Type TEXT, Units TEXT, Normal TEXT,
@@ -260,8 +271,8 @@ INSERT INTO "V1.0.0.0_PrmIdent_Motor" VALUES
  (10,'参数','检测开关',0,'RW','','UINT16','0:关'||char(10)||'1:开','0','1','0',NULL,10);
 CREATE TABLE "V1.0.0.0_Prop_EncoderCtrl" (Series TEXT, DevEncoder1 TEXT, DevEncoder2 TEXT, SvrEncoder1 TEXT, SvrEncoder2 TEXT,
  IndexEncoder1 TEXT, IndexEncoder2 TEXT, IsErrClear TEXT, IsErrRead TEXT, IsSingleClear TEXT, IsMultiClear TEXT, IsInitSet TEXT);
-INSERT INTO "V1.0.0.0_Prop_EncoderCtrl" VALUES ('CDRD','1','','1','0','17','18','Y','Y','Y','Y','Y'),
- ('CDRA','A','','1','0','17','18','Y','Y','N','Y','Y');
+INSERT INTO "V1.0.0.0_Prop_EncoderCtrl" VALUES ('CDRD','1','','1','0','0x01','0xFF','Y','Y','Y','Y','Y'),
+ ('CDRA','A','','1','0','0x01','0xFF','Y','Y','N','Y','Y');
 
 -- object dictionary (SubIndex "-" = header row of an array/record)
 CREATE TABLE "V1.0.0.0_Prop_ObjDic" (Num INTEGER PRIMARY KEY, CiAType TEXT, ObjID TEXT, PrmType TEXT, "Index" TEXT, SubIndex TEXT,

@@ -98,6 +98,19 @@ namespace DriveMaster.Tests
                 r => (string)r[0] == part[0] && (string)r[1] == part[3].Substring(2, 1));
         }
 
+        [Fact]
+        public async Task EncoderWindow_ACapabilityRowHoldsTheByteChoicesOfTheDrivesEncoderParameters()
+        {
+            // WinEncoder.RefreshData: CheckByteDesc returns the hex part of the "<hex>-<text>" line of byte 1 that equals
+            // the drive's byte 1 of 17 and 18; a CDRD row must carry them (0xFF: the encoder is not compared)
+            await _dd.ServoParamaterRead(PRM_RD_CODE.STD_CURRENT, 2, new ushort[] { 17, 18 });
+            var desc = Rows("CDRD_E_cn_B0300", "SELECT Byte1 FROM \"V1.0.0.0_Prop_SvrPrm\" WHERE Addr IN (17, 18) ORDER BY Addr");
+            string[] s = Enumerable.Range(0, 2).Select(i => ((string)desc[i][0]).Split('\n').Skip(1).Select(l => l.Split('-'))
+                .Single(p => p.Length == 2 && Convert.ToByte(p[0], 16) == (U32(CMD.SVPRM_RD, i) >> 8 & 0xFF))[0]).ToArray();
+            Assert.Contains(Rows("CDRD_E_cn_B0300", "SELECT IndexEncoder1, IndexEncoder2 FROM \"V1.0.0.0_Prop_EncoderCtrl\" WHERE Series = 'CDRD'"),
+                r => (string)r[0] == s[0] && ((string)r[1] == s[1] || (string)r[1] == "0xFF"));
+        }
+
         [Theory]
         [InlineData(500u, 0x0102u, 0u)]                              // done, succeeded
         [InlineData(0u, 0x0202u, 2u)]                                // done, failed: current too small (monitor 195's code 2)
@@ -129,7 +142,7 @@ namespace DriveMaster.Tests
         }
 
         [Fact]
-        public async Task Identification_TrialRunThenIdentificationRunTo100PercentWithResults()
+        public async Task Identification_TrialRunThenIdentificationRunTo100PercentWithResults_WrittenToTheirServoParameters()
         {
             // SysParamIdentWin: enable (0# = 1), trial run (1# = 1) until status 2, start (2# = 1) until progress 100
             async Task<uint[]> ReadAll()
@@ -151,6 +164,15 @@ namespace DriveMaster.Tests
             Assert.Equal(100u, w[13]);
             Assert.Equal(6u, w[12]);                                      // 辨识完成
             Assert.Equal(new[] { _drive.LoadInertiaRatio, 10 * w[11] }, new[] { w[17], w[18] });
+
+            // BtnWriteIdent_Click: WriteSrvPrm writes each result to its servo parameter and reads it back
+            foreach (var (addr, word) in new[] { (247, 11), (101, 17), (248, 18), (250, 19), (179, 22), (59, 23), (138, 24), (139, 25), (140, 26), (141, 27) })
+            {
+                await _dd.ServoParamaterWrite(PRM_WR_CODE.CURRENT, addr, w[word]);
+                Assert.True(Status(CMD.SVPRM_WR) == 0, addr.ToString());                   // a refusal is what WriteSrvPrm stops on
+                Assert.True(await _dd.ServoParamaterRead(PRM_RD_CODE.EXT_CURRENT, 1, new[] { (ushort)addr }));
+                Assert.Equal(w[word], U32(CMD.SVPRM_RD, 0));
+            }
         }
 
         [Fact]
