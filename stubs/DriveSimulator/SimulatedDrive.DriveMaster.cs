@@ -636,7 +636,7 @@ namespace DriveSimulator
                 case 1: return addr + 32 <= Eeprom.Length ? Bytes((ushort)0, (ushort)0, Eeprom.Skip(addr).Take(32).ToArray()) : Status(1);
                 case 2:
                 case 3:
-                    if (addr + 2 > Eeprom.Length)
+                    if (addr + (request.Word(0) == 3 ? 2 : 1) > Eeprom.Length)
                     {
                         return Status(1);
                     }
