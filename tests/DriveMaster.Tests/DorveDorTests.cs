@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xunit;
@@ -77,6 +78,21 @@ namespace DriveMaster.Tests
             string format = "";
             Assert.Equal(value, DorveDor.DebugDataToValue(type, 4, raw, ref format));
             Assert.Equal(type >= DEBUG_TYPE.FLOAT32, format.Contains('.'));
+        }
+
+        /// <summary>
+        /// Database.ServoParam_Export and ServoParam_Import name MessageBox and cannot run here, nor can the
+        /// SQLite file between them; beneath the import's check (IsCheck, from the import window) runs the
+        /// comparison of the file's product type with the drive's.
+        /// </summary>
+        [Fact]
+        public void ServoParamFileImport_ComparesTheModelUpToTheCustomCodesThreeCharacters()
+        {
+            MethodInfo model = typeof(global::DorveDor.Database).GetMethod("ProductModel", BindingFlags.NonPublic | BindingFlags.Static);
+            string Model(string type) => (string)model.Invoke(null, new object[] { type });
+
+            Assert.Equal(Model("CDRD-1A05-220-A11-C00"), Model("CDRD-1A05-220-A11-C0012\0"));
+            Assert.NotEqual(Model("CDRD-1A05-220-A11-C00"), Model("CDRD-1A10-220-A11-C00"));
         }
     }
 
