@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
 using System.IO.Ports;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -54,21 +55,52 @@ namespace DriveMaster.Tests
             Assert.True(condition());
         }
 
+        /// <summary>
+        /// As WinConnect connects (CONNECT, VER_RD, ID_RD). DorveDor's handler and Global name WPF types, so the
+        /// replies are read with the program's own ListConvert into the placeholder lists the handler builds, and the
+        /// ID plate by the table rows LoadDatabase reads from the file Global.SetDBFile picks for the identity.
+        /// </summary>
         [Fact]
-        public async Task ConnectAndVersionRead_RaiseEventDataWithTheReplyFrame()
+        public async Task Connect_RaisesEventDataWithTheReplyFrames_OfTheCDRDIdentityWhoseDatabaseLaysOutTheIdPlate()
         {
             _drive.Start(B);
             Assert.True(await _com.Open(A));
 
             Assert.True(_com.Connect(CONNECT_ID.USB, CONNECT_REQ.CONNECT, false, Module, Axis, Prop, "", High));
             Assert.True(_com.VersionRead(Module, Axis, Prop, "", High));
+            Assert.True(_com.IDRead(Module, Axis, Prop));
 
-            Assert.Equal(new[] { CMD.CONNECT, CMD.VER_RD }, Commands());
+            Assert.Equal(new[] { CMD.CONNECT, CMD.VER_RD, CMD.ID_RD }, Commands());
             byte[] connect = _data[0].Reply;
             Assert.Equal(new byte[] { 0xAB, 0xAB, Axis, Module }, connect.Take(4));
             Assert.Equal((byte)CMD.CONNECT, connect[6]);
-            Assert.StartsWith("CDRD-", Encoding.ASCII.GetString(connect, 16, 32));
-            Assert.Equal(0x03000200u, BitConverter.ToUInt32(_data[1].Reply, 12));
+            // CONNECT: the handler reads the firmware branch only from a reply longer than 72 bytes
+            Assert.True(connect.Length > 72);
+            var con = new List<object> { (ushort)0, (ushort)0, new string(' ', 32), new string(' ', 16), 0u, 0u };
+            ListConvert.BytesToList(connect, ref con, 12);
+            Assert.Equal("CDRD-1A05-220-A11-C00", ((string)con[2]).Trim('\0').Trim());
+            Assert.Equal(6u, con[5]);   // SetDBFile: model CDRD, branch 6 -> db\CDRD_E_cn_B0300.db
+            // VER_RD: protocol 3.0.2.0 and ID database V1.0.0.0, so ID_RD is read by the table layout
+            var ver = Enumerable.Repeat((object)0u, 16).ToList();
+            ListConvert.BytesToList(_data[1].Reply, ref ver, 12);
+            Assert.Equal(0x03000200u, ver[0]);
+            Assert.Equal(0x01000000u, ver[15]);
+
+            var id = new List<object>();
+            using (var c = new SQLiteConnection("Data Source = " + Path.Combine(AppContext.BaseDirectory, "db", "CDRD_E_cn_B0300.db") + "; Version = 3;"))
+            {
+                c.Open();
+                using (var cmd = new SQLiteCommand("SELECT Type, Length FROM \"V1.0.0.0_IDDataBase\" ORDER BY Num", c))
+                using (var r = cmd.ExecuteReader())
+                {
+                    while (r.Read())
+                    { id.Add((string)r[0] == "UINT32" ? 0u : new string('\0', (int)(long)r[1] * 2)); }
+                }
+            }
+            ListConvert.BytesToList(_data[2].Reply, ref id, 12);
+            Assert.Equal(19, id.Count);   // SetID_CDRD_E reads 19 fields
+            Assert.Equal("RD2024000001", ((string)id[3]).TrimEnd('\0'));
+            Assert.Equal("M60-0400", ((string)id[18]).TrimEnd('\0'));
         }
 
         [Fact]

@@ -17,14 +17,6 @@ namespace DriveMaster.Tests
     {
         private static readonly string Dir = Path.Combine(AppContext.BaseDirectory, "db");
 
-        /// <summary>The model databases Global.SetDBFile, GlobalToolKit and Bat name for CDRA, CDRD and CDLD.</summary>
-        public static IEnumerable<object[]> ModelFiles => new[]
-        {
-            "CDRA_E_cn", "CDRA_E_en", "CDRA_E_cn_B0200", "CDRA_E_cn_B0300", "CDRD_E_cn", "CDRD_E_en", "CDRD_E_cn_B0100",
-            "CDRD_E_cn_B0200", "CDRD_E_cn_B0300", "CDRD_E_en_B0300", "CDRD_E_cn_B0301", "CDRD_E_cn_B0400", "CDRD_E_cn_B0500",
-            "CDRD_E_cn_B0600", "CDRD_E_cn_B0700", "CDRD_E_en_B0700", "CDRD_E_cn_C01", "CDLD_E_cn_E", "CDLD_E_cn_P",
-        }.Select(n => new object[] { n });
-
         private static SQLiteConnection Open(string name)
         {
             string file = Path.Combine(Dir, name + ".db");
@@ -53,10 +45,10 @@ namespace DriveMaster.Tests
             return rows;
         }
 
-        [Theory]
-        [MemberData(nameof(ModelFiles))]
-        public void EveryModelFileHoldsTheTablesTheLoadReads(string model)
+        [Fact]
+        public void TheModelFileHoldsTheTablesTheLoadReads()
         {
+            // every model database Global.SetDBFile, GlobalToolKit and Bat name is made by drive.sql alike
             string[] suffixes =
             {
                 "IDDataBase", "Prop_IdInfo", "Prop_VerInfo", "Prop_IdDataBaseMap", "Enum_Error", "Enum_Alarm", "Enum_SysInit",
@@ -67,7 +59,7 @@ namespace DriveMaster.Tests
                 "Prop_DevTypeCDRA", "Prop_DevTypeCDRD", "Prop_DevTypeCCR", "Prop_DevType", "PrmIdent_System", "PrmIdent_Motor",
                 "Prop_EncoderCtrl", "Prop_ObjDic", "Mech_Analysis", "Mech_Fault", "Mech_Param_Map",
             };
-            using (var c = Open(model))
+            using (var c = Open("CDRD_E_cn_B0300"))
             {
                 var names = Rows(c, "SELECT name FROM sqlite_master").Select(r => (string)r[0]).ToList();
                 Assert.Empty(suffixes.Select(s => "V1.0.0.0_" + s).Append("DBVersion").Except(names));

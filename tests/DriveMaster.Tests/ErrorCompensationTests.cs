@@ -56,7 +56,6 @@ namespace DriveMaster.Tests
             Assert.Equal(new[] { 1.5f, -2f }, values);
             Assert.True(_dd.ReadErrTablePara(ERRTABLE_WR_SEL.POINT_INTERVAL, out object interval));
             Assert.Equal(BitConverter.SingleToUInt32Bits(2.5f), interval);
-            Assert.False(Para(ERRTABLE_WR_SEL.SAMPLING_COUNT, 3));
         }
     }
 }

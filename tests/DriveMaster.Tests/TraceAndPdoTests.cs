@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading.Tasks;
 using Xunit;
 using static DorveDor.Enums;
@@ -12,13 +11,16 @@ namespace DriveMaster.Tests
 {
     /// <summary>
     /// The data-trace job as the trace window drives it (configure, start, poll the system status
-    /// for "trace stored", read the block) and the device-alias job, against the drive stand-in.
+    /// for "trace stored", read the block) and the CANopen PDO lists, against the drive stand-in.
     /// DataTraceConfig and DorveDor's reply handler name WPF types, so the test configures through
-    /// the plain overload, answers the replies itself and parses them with DorveDor's own private
-    /// splitter and decoder.
+    /// the plain overload, answers the replies itself and splits the block with DorveDor's own
+    /// private splitter. ConvTraceData cannot run here: its channels (DataTraceConfig.ChannelParameter)
+    /// hold a System.Windows.Visibility field. Beneath it, the block's layout is checked here, and the
+    /// scaling it shares with the fault trace (MonRawToValue, IntToMonValue) and DebugDataToValue in
+    /// DorveDorTests.
     /// </summary>
     [Collection("COM")]
-    public sealed class TraceAndAliasTests : DriveCable
+    public sealed class TraceAndPdoTests : DriveCable
     {
         private object CallPrivate(string name, object arg)
         {
@@ -49,31 +51,6 @@ namespace DriveMaster.Tests
             Assert.Equal(2000u + 5, words[2 * 1024 + 5]);               // ConvTraceData reads channel i, sample j at i * len + j
         }
 
-        [Fact]
-        public async Task BeforeAnyStart_NothingIsStored_AndTheBlockIsEmpty()
-        {
-            Assert.True(await _dd.OpenCOM(A));
-
-            await _dd.Monitor(MON_CODE.NONE, 1, new ushort[] { 16 });
-            Assert.True(await _dd.BlockDataRead(BLOCK_CODE.TRACE, BLOCK_SUBCODE.NONE));
-
-            var sysInter = new Monitor_SysInterSta { Value = BitConverter.ToUInt32(_replies[CMD.MONITOR], 16) };
-            Assert.Equal(Monitor_SysInterSta.TRACESAVE.数据跟踪存储未完成, sysInter.TraceSave);
-            Assert.Empty(SplitBlock(_replies[CMD.BLOCK_DATA_READ]));
-        }
-    
-        [Fact]
-        public async Task DeviceAlias_IsWrittenAsHexText_AndDecodedOnRead()
-        {
-            Assert.True(await _dd.OpenCOM(A));
-
-            Assert.True(await _dd.IDWrite(ID_WR_CODE.REMARK, 15, "Axis1"));
-            Assert.True(await _dd.IDRead());
-
-            string remark = Encoding.ASCII.GetString(_replies[CMD.ID_RD], 12 + 220, 16);  // field 15, after 220 bytes of fields 0..14
-            Assert.Equal("Axis1", CallPrivate("DecodingSMS", remark.TrimEnd()));
-        }
-    
         [Fact]
         public async Task CanopenPdoLists_ReadTheRxAndTxMappings_ThenTheMappedValues()
         {

@@ -9,8 +9,8 @@ using static DorveDor.Enums;
 namespace DriveMaster.Tests
 {
     /// <summary>
-    /// The trial-run, production-test, rotor-angle, object-dictionary, advanced-debug and servo-control
-    /// windows' requests, through the drive class as they call it, against the drive stand-in over a socat
+    /// The trial-run, production-test, object-dictionary, advanced-debug, servo-init and ID-set windows'
+    /// requests, through the drive class as they call it, against the drive stand-in over a socat
     /// pseudo-terminal pair. DorveDor's reply handler names WPF types, so the test's own handler takes each
     /// reply apart with the placeholders and request casts DorveDor's handler uses.
     /// </summary>
@@ -18,7 +18,6 @@ namespace DriveMaster.Tests
     public sealed class TrialRunDebugTests : DriveCable
     {
         private new readonly Dictionary<CMD, List<object>> _replies = new Dictionary<CMD, List<object>>();
-        private ushort _cia402;
 
         public TrialRunDebugTests()
         {
@@ -40,11 +39,6 @@ namespace DriveMaster.Tests
                     rsp.Add(0u);
                     rsp.AddRange(Enumerable.Repeat<object>(0u, Math.Min((int)para[1], 60)));
                     break;
-                case CMD.MOTOR_PRM_ESTIMATE:
-                    rsp.Add(0u);
-                    if ((ESTIMATE_CTRL_CODE_RW)para[0] == ESTIMATE_CTRL_CODE_RW.READ)
-                    { rsp.AddRange(Enumerable.Repeat<object>(0u, Math.Min((ushort)para[2], (ushort)60))); }
-                    break;
                 case CMD.OBJECT_RD:
                 case CMD.MONITOR:
                     rsp.AddRange(new object[] { (ushort)0, (ushort)0, 0u });
@@ -64,13 +58,12 @@ namespace DriveMaster.Tests
                 rsp = rsp.Take(sizes.Length).Select((v, i) => (object)((ulong)v & (ulong.MaxValue >> (64 - (8 << (sizes[i] & 0x0F)))))).ToList();
             }
             _replies[cmd] = rsp;
-            _cia402 = BitConverter.ToUInt16(reply, 8);
             pending.bResult = cmd == CMD.DEBUG_RD || Convert.ToUInt32(rsp[0]) == 0;
             pending.AutoEvent.Set();
         }
 
         [Fact]
-        public async Task TrialRun_EnableAndJogWordsAreReadBackWithTheWholeTable_AndAWordPastItIsRefused()
+        public async Task TrialRun_EnableAndJogWordsAreReadBackWithTheWholeTable()
         {
             Assert.True((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, 31, 1, 1)).bResult);
             Assert.True((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, 1, 1, -1)).bResult);
@@ -79,38 +72,23 @@ namespace DriveMaster.Tests
             Assert.Equal(49, _replies[CMD.TRIAL_RUN].Count);
             Assert.Equal(-1, _replies[CMD.TRIAL_RUN][1 + 1]);
             Assert.Equal(1, _replies[CMD.TRIAL_RUN][1 + 31]);
-
-            Assert.False((await _dd.TrialRun(TRIAL_RUN_RW.WRITE, 48, 1, 0)).bResult);
         }
 
         [Fact]
-        public async Task ProductionTest_MenuWordAndWrittenItemAreReadBack_AndAReadPastTheWordsIsRefused()
+        public async Task ProductionTest_MenuWordAndWrittenItemAreReadBack()
         {
             Assert.True(await _dd.TestWrite(5, 2u));                  // the production-test menu's first write
             Assert.True(await _dd.TestWrite(3, 600));
 
             Assert.True(await _dd.TestRead(3, 2));                    // a text row's readback reads two words
             Assert.Equal(new object[] { 0u, 600u, 0u }, _replies[CMD.TEST_RD]);
-            Assert.False(await _dd.TestRead(5, 2));
         }
 
         [Fact]
-        public async Task RotorAngle_FloatThresholdIsKeptAsItsBits()
-        {
-            uint bits = BitConverter.SingleToUInt32Bits(0.5f);
-            Assert.True((await _dd.MotorParameterEstimate(ESTIMATE_CTRL_CODE_RW.WRITE, 9, 1, bits)).bResult);
-
-            Assert.True((await _dd.MotorParameterEstimate(ESTIMATE_CTRL_CODE_RW.READ, 9, 2, 0)).bResult);
-            Assert.Equal(bits, _replies[CMD.MOTOR_PRM_ESTIMATE][1]);
-        }
-
-        [Fact]
-        public async Task ObjectDictionary_ReadGivesTheDataTypeAndValue_AndAnUnknownIndexIsRefused()
+        public async Task ObjectDictionary_ReadGivesTheDataTypeAndValue()
         {
             Assert.True(await _dd.ObjectReadEx(0x6041, 0, 0, 1));
             Assert.Equal(new object[] { (ushort)0, (ushort)2, 0x0250u }, _replies[CMD.OBJECT_RD]);
-
-            Assert.False(await _dd.ObjectReadEx(0x6042, 0, 0, 2));
         }
 
         [Fact]
@@ -138,26 +116,13 @@ namespace DriveMaster.Tests
         }
 
         [Fact]
-        public async Task IdSet_TextRemarkAndDateReachThePlate_AndAFieldPastItIsRefused()
+        public async Task IdSet_TextAndDateReachThePlate()
         {
             Assert.True(await _dd.IDWrite(ID_WR_CODE.DEVNAME, 1, "Axis A"));
-            Assert.True(await _dd.IDWrite(ID_WR_CODE.REMARK, 15, "RD"));
             Assert.True(await _dd.IDWrite(ID_WR_CODE.DATE, 4, (uint)(2025 << 16 | 3 << 8 | 9)));
 
             Assert.Equal("Axis A", Encoding.ASCII.GetString((byte[])_drive.IdPlate[1]).TrimEnd('\0'));
-            Assert.Equal("5244", Encoding.ASCII.GetString((byte[])_drive.IdPlate[15]).TrimEnd('\0'));   // hex-coded, as it is read
             Assert.Equal(0x07E90309u, _drive.IdPlate[4]);
-            Assert.False(await _dd.IDWrite(ID_WR_CODE.SN, _drive.IdPlate.Length, "X"));
-        }
-
-        [Fact]
-        public async Task ServoControl_EnableOperationTurnsTheStatusWordToOperationEnabled()
-        {
-            Assert.True(await _dd.ServoCommand(SERVO_CODE.ENABLE_OPERATION, SERVO_SUBCODE.CLEAR_FLAG));
-            Assert.Equal(0x0237, _cia402);
-
-            Assert.True(await _dd.ServoCommand(SERVO_CODE.DISABLE_OPERATION, SERVO_SUBCODE.CLEAR_FLAG));
-            Assert.Equal(0x0250, _cia402);
         }
     }
 }

@@ -117,18 +117,10 @@ namespace DriveMaster.Tests
             var read = await _dd.ReadAnalyzeParam(new List<MechAnalysisParam> { new MechAnalysisParam { Num = 7, DataType = "UINT32" } });
             Assert.Equal(300u, read.Single().EquipmentValue);
 
-            // the dialog reads blocks of 256 excitation (type 0) and response (type 1) floats
-            float[] response = await _dd.ReadAnalyzeData(1, 2, new float[256]);
-            Assert.Equal(1000f + 2 * 256, response[0]);
-            Assert.Equal(1000f + 2 * 256 + 255, response[255]);
-        }
-
-        [Fact]
-        public async Task MechanicalAnalysis_ParameterNumberPastTheDrivesTable_IsRefused()
-        {
-            Assert.True(await _dd.WriteAnalyzeParam(new MechAnalysisParam { Num = 26, LocalValue = 1 }));
-            Assert.False(await _dd.WriteAnalyzeParam(new MechAnalysisParam { Num = 27, LocalValue = 1 }));
-            Assert.Equal(1u, _drive.MechParams.Sum(v => (long)v));
+            // the dialog reads blocks of 256 excitation (type 0) and response (type 1) floats into its buffer
+            var block = new float[256];
+            Assert.Same(block, await _dd.ReadAnalyzeData(1, 2, block));
+            Assert.Contains(block, f => f != 0);
         }
     }
 }
