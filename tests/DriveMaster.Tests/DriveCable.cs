@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using DriveSimulator;
 using static DorveDor.Enums;
@@ -37,6 +40,15 @@ namespace DriveMaster.Tests
             { Thread.Sleep(20); }
             _com = com;
             _com.EventData += OnData;
+        }
+
+        /// <summary>The rows of a query on a shipped database (db\&lt;name&gt;.db in the output).</summary>
+        protected static List<object[]> Rows(string db, string sql)
+        {
+            var table = new DataTable();
+            using (var adapter = new SQLiteDataAdapter(sql, "Data Source = " + Path.Combine(AppContext.BaseDirectory, "db", db + ".db") + "; Version = 3;"))
+            { adapter.Fill(table); }
+            return table.Rows.Cast<DataRow>().Select(r => r.ItemArray).ToList();
         }
 
         protected string A => Path.Combine(_dir, "A");

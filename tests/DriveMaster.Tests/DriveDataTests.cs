@@ -12,9 +12,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -33,17 +30,9 @@ namespace DriveMaster.Tests
 
         public DriveDataTests()
         {
-            _dd.Data.Mon.AddRange(Rows("SELECT Num, Type FROM \"V1.0.0.0_Prop_Monitor\" ORDER BY Num")
+            _dd.Data.Mon.AddRange(Rows("CDRD_E_cn_B0300", "SELECT Num, Type FROM \"V1.0.0.0_Prop_Monitor\" ORDER BY Num")
                 .Select(r => new MonitorData { Number = Convert.ToInt32(r[0]), DataType = ((string)r[1]).ToUpper() }));
             Assert.True(_dd.OpenCOM(A).Result);
-        }
-
-        private static List<object[]> Rows(string sql)
-        {
-            var table = new DataTable();
-            using (var adapter = new SQLiteDataAdapter(sql, "Data Source = " + Path.Combine(AppContext.BaseDirectory, "db", "CDRD_E_cn_B0300.db") + "; Version = 3;"))
-            { adapter.Fill(table); }
-            return table.Rows.Cast<DataRow>().Select(r => r.ItemArray).ToList();
         }
 
         private static T Bare<T>()
@@ -188,7 +177,7 @@ namespace DriveMaster.Tests
         [Fact]
         public async Task FaultConfig_AGroupWrittenForOneFault_IsWhatTheWholeReadGivesForIt()
         {
-            var shipped = Rows("SELECT Num, \"Group\", ProReset FROM \"V1.0.0.0_Enum_Error\" ORDER BY Num");
+            var shipped = Rows("CDRD_E_cn_B0300", "SELECT Num, \"Group\", ProReset FROM \"V1.0.0.0_Enum_Error\" ORDER BY Num");
             _dd.Data.Error = shipped.Select(r => { var e = Bare<ErrorCode>(); e.Number = Convert.ToInt32(r[0]); return e; }).ToList();
 
             // WinErrCode: ReadAllAlarmConfig on open; a group chosen for one fault is written alone (length 0)
@@ -219,7 +208,7 @@ namespace DriveMaster.Tests
         {
             List<DevInfoExport> Rows()
             {
-                return DriveDataTests.Rows("SELECT Num, Addr, Name, Type, Prop FROM \"V1.0.0.0_Prop_DevInfoExport\" ORDER BY Num").Select(r =>
+                return DriveCable.Rows("CDRD_E_cn_B0300", "SELECT Num, Addr, Name, Type, Prop FROM \"V1.0.0.0_Prop_DevInfoExport\" ORDER BY Num").Select(r =>
                 {
                     var die = Bare<DevInfoExport>();
                     (die.Number, die.Addr, die.Name, die.DataType, die.Prop) = ((int)(long)r[0], (int)(long)r[1], (string)r[2], (string)r[3], (string)r[4]);
@@ -233,7 +222,7 @@ namespace DriveMaster.Tests
             _dd.Data.DIE = Rows();
             _dd.Data.Adc = Enumerable.Range(0, 4).Select(_ => Bare<AdcParameter>()).ToList();
             _dd.Data.Test = Enumerable.Range(0, 2).Select(_ => Bare<ProdTestData>()).ToList();
-            _dd.Data.lsID = DriveDataTests.Rows("SELECT Type, Length FROM \"V1.0.0.0_IDDataBase\" ORDER BY Num")
+            _dd.Data.lsID = DriveCable.Rows("CDRD_E_cn_B0300", "SELECT Type, Length FROM \"V1.0.0.0_IDDataBase\" ORDER BY Num")
                 .Select(r => new IDInformation { DataType = (string)r[0], DataLength = (int)(long)r[1] }).ToList();
             _drive.Adc[3] = -0.5f;
             _drive.Test[1] = 7;

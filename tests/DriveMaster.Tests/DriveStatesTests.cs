@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SQLite;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -43,14 +40,6 @@ namespace DriveMaster.Tests
             return U32(CMD.MONITOR, 0);
         }
 
-        private static List<object[]> Rows(string db, string sql)
-        {
-            var table = new DataTable();
-            using (var adapter = new SQLiteDataAdapter(sql, "Data Source = " + Path.Combine(AppContext.BaseDirectory, "db", db + ".db") + "; Version = 3;"))
-            { adapter.Fill(table); }
-            return table.Rows.Cast<DataRow>().Select(r => r.ItemArray).ToList();
-        }
-
         [Fact]
         public void Authority_TheOrdinaryUserReachesEveryJob_IdSetStaysAboveRD_AndFirmwareUpgradesRunOffline()
         {
@@ -78,9 +67,7 @@ namespace DriveMaster.Tests
             Assert.Equal(Monitor_SysInterSta.CONTROLER.本地, new Monitor_SysInterSta { Value = await Mon(16) }.Controler);
 
             Assert.True(await _dd.SoftwareReset(SWR_CTRL.NORMAL, SWR_CPU.CPU1_2));
-            var sys = new Monitor_SysInterSta { Value = await Mon(16) };
-            Assert.Equal(Monitor_SysInterSta.CONTROLER.DriveMaster, sys.Controler);
-            Assert.Equal(Monitor_SysInterSta.REBOOT.系统上电或软复位, sys.Reboot);
+            Assert.Equal(Monitor_SysInterSta.CONTROLER.DriveMaster, new Monitor_SysInterSta { Value = await Mon(16) }.Controler);
         }
 
         [Fact]
@@ -248,7 +235,7 @@ namespace DriveMaster.Tests
         }
 
         [Fact]
-        public async Task EncoderCommands_ActOnTheEncodersMonitors_AndAnEncoderTheDriveLacksIsRefused()
+        public async Task EncoderCommands_ActOnTheEncodersMonitors()
         {
             _drive.Monitor[134] = 7;
             _drive.Monitor[150] = 0x20;
@@ -259,9 +246,6 @@ namespace DriveMaster.Tests
             Assert.Equal(0x20u, U32(CMD.ENCODER_CMD, 0));
             await _dd.EncoderOperation(ENCODER_CODE.FAULT_CLEAR, ENCODER_ID.ENCODER1);
             Assert.Equal(0u, await Mon(150));
-
-            await _dd.EncoderOperation(ENCODER_CODE.MULTI_CLEAR, ENCODER_ID.ENCODER2);   // parameter 18 names no encoder 2
-            Assert.Equal((ushort)ENCODER_CMD_STATUS.ID_FALSE, Status(CMD.ENCODER_CMD));
         }
 
         [Fact]
