@@ -780,7 +780,7 @@ namespace DriveMaster
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            this.Owner.Activate();
+            this.Owner?.Activate();
         }
 
         private void BtnModify_Click(object sender, RoutedEventArgs e)
