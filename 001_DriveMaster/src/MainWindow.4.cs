@@ -1272,7 +1272,7 @@ namespace DriveMaster
                     {
                         readDbFile = await CDX.OpenCOM($"COM{CDX.PortNumber}");
                         if (readDbFile)
-                            CDX.Subscription();
+                            foreach (var item in dic_CDX[CDX.PortNumber]) item.Value.Subscription();
                     }
                     else
                         readDbFile = true;

@@ -720,28 +720,28 @@ namespace DriveMaster
                     switch (sortMemberPath)
                     {
                         case "MinimumValueText":
-                            sta = await _cdx.ServoParamaterWrite(PRM_WR_CODE.LOLIMIT, (ushort)item.Address, (uint)set.value_ServoSetting);
+                            sta = await _cdx.ServoParamaterWrite(PRM_WR_CODE.LOLIMIT, (ushort)item.Address, (uint)(long)set.value_ServoSetting);
                             if (sta) await ReadCurrent();
                             sta = (set.value_ServoSetting == ValueTypeSwitch(item, item.MinimumValue));
                             sbiStatus.Content = string.Format(DriveMaster.Properties.Resources.写入_0_1_响应时间_2_ms_3, DriveMaster.Properties.Resources.下限值, set.sValue, _cdx.LogCOM.ResponseTime, _cdx.LastRxStatus);
                             item.StateColorMinimum = sta ? Brushes.LimeGreen : Brushes.Red;
                             break;
                         case "MaximumValueText":
-                            sta = await _cdx.ServoParamaterWrite(PRM_WR_CODE.HILIMIT, (ushort)item.Address, (uint)set.value_ServoSetting);
+                            sta = await _cdx.ServoParamaterWrite(PRM_WR_CODE.HILIMIT, (ushort)item.Address, (uint)(long)set.value_ServoSetting);
                             if (sta) await ReadCurrent();
                             sta = (set.value_ServoSetting == ValueTypeSwitch(item, item.MaximumValue));
                             sbiStatus.Content = string.Format(DriveMaster.Properties.Resources.写入_0_1_响应时间_2_ms_3, DriveMaster.Properties.Resources.上限值, set.sValue, _cdx.LogCOM.ResponseTime, _cdx.LastRxStatus);
                             item.SetStateColorMaximum = sta ? Brushes.LimeGreen : Brushes.Red;
                             break;
                         case "DefaultValueText":
-                            sta = await _cdx.ServoParamaterWrite(PRM_WR_CODE.DEFAULT, (ushort)item.Address, (uint)set.value_ServoSetting);
+                            sta = await _cdx.ServoParamaterWrite(PRM_WR_CODE.DEFAULT, (ushort)item.Address, (uint)(long)set.value_ServoSetting);
                             if (sta) await ReadCurrent();
                             sta = (set.value_ServoSetting == ValueTypeSwitch(item, item.DefaultValue));
                             sbiStatus.Content = string.Format(DriveMaster.Properties.Resources.写入_0_1_响应时间_2_ms_3, DriveMaster.Properties.Resources.默认值, set.sValue, _cdx.LogCOM.ResponseTime, _cdx.LastRxStatus);
                             item.SetStateColorDefaultValue = sta ? Brushes.LimeGreen : Brushes.Red;
                             break;
                         default:
-                            sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP, (ushort)item.Address, (uint)set.value_ServoSetting);
+                            sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP, (ushort)item.Address, (uint)(long)set.value_ServoSetting);
                             if (sta)
                             {
                                 await ReadCurrent();
@@ -756,7 +756,7 @@ namespace DriveMaster
                 }
                 else
                 {
-                    sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP, (ushort)item.Address, (uint)set.value_ServoSetting);
+                    sta = await _cdx.ServoParamaterWrite(set.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP, (ushort)item.Address, (uint)(long)set.value_ServoSetting);
                     if (sta)
                     {
                         await ReadCurrent();
@@ -779,7 +779,7 @@ namespace DriveMaster
             else if (sortMemberPath == "ValueText")//离线时上下限和默认值的修改不写入当前值
             {
                 if (buf_servoParameterFile.Count <= item.Address) return;
-                buf_servoParameterFile[item.Address].Value = (uint)set.value_ServoSetting;
+                buf_servoParameterFile[item.Address].Value = (uint)(long)set.value_ServoSetting;
             }
         }
         /// <summary>

@@ -259,10 +259,10 @@ namespace DriveMaster
             wnd.ShowDialog();
             if (wnd.DialogResult == true)
             {
-                ret = await _cdx.ServoParamaterWrite((wnd.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP), svr.Address, (uint)wnd.value_ServoSetting, "", CommunicationProtocol.CommandPriorityLevel.High);
+                ret = await _cdx.ServoParamaterWrite((wnd.SetCurrent ? PRM_WR_CODE.CURRENT : PRM_WR_CODE.TEMP), svr.Address, (uint)(long)wnd.value_ServoSetting, "", CommunicationProtocol.CommandPriorityLevel.High);
                 addrs = new ushort[] { (ushort)svr.Address };
                 ret = await _cdx.ServoParamaterRead(PRM_RD_CODE.STD_ALLINFO, 1, addrs, "", CommunicationProtocol.CommandPriorityLevel.High);
-                if ((uint)wnd.value_ServoSetting == svr.Value)
+                if ((uint)(long)wnd.value_ServoSetting == svr.Value)
                 {
                     svr.SetStateColorValue = Brushes.LimeGreen;
                 }

@@ -234,7 +234,7 @@ namespace DriveMaster
         /// </summary>
         private void SetModeValue()
         {
-            ShowValue((uint)value_ServoSetting);
+            ShowValue((uint)(long)value_ServoSetting);
 
             txtDec.Focus();
             txtDec.SelectAll();
@@ -279,7 +279,7 @@ namespace DriveMaster
                 }
             }
 
-            ShowValue((uint)value_ServoSetting);
+            ShowValue((uint)(long)value_ServoSetting);
 
             txtHex.Focus();
             txtHex.SelectAll();
@@ -318,7 +318,7 @@ namespace DriveMaster
                 }
             }
 
-            ShowValue((uint)value_ServoSetting);
+            ShowValue((uint)(long)value_ServoSetting);
 
             txtBin.Focus();
             txtBin.SelectAll();
@@ -715,7 +715,7 @@ namespace DriveMaster
 
                 value_ServoSetting = ExFunctions.GetStringValue(sValue, 10);
                 //只有修改当前值时才更新参数的当前值，上下限和默认值由调用者写入
-                if (sType == "ValueText") _servoParam.Value = (uint)value_ServoSetting;
+                if (sType == "ValueText") _servoParam.Value = (uint)(long)value_ServoSetting;
 
                 DialogResult = true;
                 Close();
@@ -794,7 +794,7 @@ namespace DriveMaster
 
                 value_ServoSetting = ExFunctions.GetStringValue(sValue, 10);
                 //只有修改当前值时才更新参数的当前值，上下限和默认值由调用者写入
-                if (sType == "ValueText") _servoParam.Value = (uint)value_ServoSetting;
+                if (sType == "ValueText") _servoParam.Value = (uint)(long)value_ServoSetting;
 
                 DialogResult = true;
                 Close();

@@ -674,7 +674,7 @@ namespace DriveSimulator
         private byte[] ServoCommand(Request request)
         {
             ServoOn = request.Word(0) == 5;
-            CiA402 = (ushort)(ServoOn ? 0x0237 : 0x0250);
+            CiA402 = (ushort)(ServoOn ? 0x0337 : 0x0250);
             Monitor[19] = ServoOn ? 0x10u : 0x02u;
             if (request.Word(0) == 6)
             {
@@ -835,7 +835,7 @@ namespace DriveSimulator
             uint v;
             if ((sel & 0xC000) == 0x4000)
             {
-                Objects.TryGetValue(((sel & 0x2000) == 0 ? 0x1600u : 0x1A00u) << 8 | (uint)(sel & 0xFF), out uint entry);
+                Objects.TryGetValue(((sel & 0x2000) == 0 ? 0x1600u : 0x1A00u) << 8 | (uint)(sel & 0xFF) + 1, out uint entry);
                 Objects.TryGetValue(entry >> 8, out v);
             }
             else
