@@ -69,15 +69,15 @@ namespace DriveMaster.Tests
         }
 
         [Theory]
-        [InlineData(DEBUG_TYPE.INT16, -2.0, 0xFFFEul)]
-        [InlineData(DEBUG_TYPE.INT32, -5.0, 0xFFFFFFFBul)]
-        [InlineData(DEBUG_TYPE.IQ15, -1.0, 0xFFFF8000ul)]
-        [InlineData(DEBUG_TYPE.FLOAT32, 1.5, 0x3FC00000ul)]
-        public void DebugData_IsReadAsSignedFloatAndIqValues(DEBUG_TYPE type, double value, ulong raw)
+        [InlineData((int)DEBUG_TYPE.INT16, -2.0, 0xFFFEul)]              // xunit drops the rows of a DriveMaster enum parameter
+        [InlineData((int)DEBUG_TYPE.INT32, -5.0, 0xFFFFFFFBul)]
+        [InlineData((int)DEBUG_TYPE.IQ15, -1.0, 0xFFFF8000ul)]
+        [InlineData((int)DEBUG_TYPE.FLOAT32, 1.5, 0x3FC00000ul)]
+        public void DebugData_IsReadAsSignedFloatAndIqValues(int type, double value, ulong raw)
         {
             string format = "";
-            Assert.Equal(value, DorveDor.DebugDataToValue(type, 4, raw, ref format));
-            Assert.Equal(type >= DEBUG_TYPE.FLOAT32, format.Contains('.'));
+            Assert.Equal(value, DorveDor.DebugDataToValue((DEBUG_TYPE)type, 4, raw, ref format));
+            Assert.Equal((DEBUG_TYPE)type >= DEBUG_TYPE.FLOAT32, format.Contains('.'));
         }
 
         /// <summary>

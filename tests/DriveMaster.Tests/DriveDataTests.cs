@@ -1,5 +1,5 @@
 /*
- * Monitor reading, soft reset, alarm history, fault configuration, ADC calibration and the device-info file,
+ * Monitor reading, soft reset and control source, alarm history, fault configuration, ADC calibration and the device-info file,
  * through the drive class as the main window and its windows call it, against the drive stand-in over a socat
  * pseudo-terminal pair. DorveDor's reply handler names WPF types (Visibility, brushes, resources), so the test's
  * own handler lays each reply out as DorveDor's does and stores it where DorveDor's stores it (Data.Mon, Data.Error,
@@ -132,23 +132,23 @@ namespace DriveMaster.Tests
         }
 
         [Fact]
-        public async Task SoftReset_SetsThePowerOnFlag_WhichTheResetFlagCodeClears()
+        public async Task SoftReset_TakesTheControlSourceOf103_AndSetsThePowerOnFlag_WhichTheResetFlagCodeClears()
         {
-            // WinServoControl: SoftwareReset; MainWindow.WaitSoftwareReset polls monitor 16 for the flag, then
-            // Global.ClearRepowerOrSoftResetFlag reads it with RESET_PWR_FLAG
+            // WinCtrlSource: low byte of 103, then a soft reset; MainWindow.WaitSoftwareReset polls monitor 16 for the
+            // flag and takes ControlRight from it, then Global.ClearRepowerOrSoftResetFlag reads it with RESET_PWR_FLAG
             ushort[] sys = { 16 };
-            async Task<Monitor_SysInterSta.REBOOT> Reboot()
+            async Task<Monitor_SysInterSta> Sys()
             {
                 await _dd.Monitor(MON_CODE.NONE, 1, sys);
-                return new Monitor_SysInterSta { Value = _dd.Data.Mon[16].OriginalValue }.Reboot;
+                return new Monitor_SysInterSta { Value = _dd.Data.Mon[16].OriginalValue };
             }
-            Assert.True((await _dd.Monitor(MON_CODE.RESET_PWR_FLAG, 1, sys)).bResult);
-            Assert.NotEqual(Monitor_SysInterSta.REBOOT.系统上电或软复位, await Reboot());
+            Assert.True(await _dd.ServoParamaterWrite(PRM_WR_CODE.CURRENT, 103, 0x01000001));
 
             Assert.True(await _dd.SoftwareReset(SWR_CTRL.NORMAL, SWR_CPU.CPU1_2));
-            Assert.Equal(Monitor_SysInterSta.REBOOT.系统上电或软复位, await Reboot());
+            Monitor_SysInterSta sta = await Sys();
+            Assert.Equal((Monitor_SysInterSta.CONTROLER.DriveMaster, Monitor_SysInterSta.REBOOT.系统上电或软复位), (sta.Controler, sta.Reboot));
             Assert.True((await _dd.Monitor(MON_CODE.RESET_PWR_FLAG, 1, sys)).bResult);
-            Assert.NotEqual(Monitor_SysInterSta.REBOOT.系统上电或软复位, await Reboot());
+            Assert.NotEqual(Monitor_SysInterSta.REBOOT.系统上电或软复位, (await Sys()).Reboot);
         }
 
         [Fact]
@@ -191,19 +191,6 @@ namespace DriveMaster.Tests
         }
 
         [Fact]
-        public async Task AdcCalibration_AValueWrittenAsTheWindowWritesIt_IsReadBackInItsRow()
-        {
-            _dd.Data.Adc = Enumerable.Range(0, 4).Select(_ => Bare<AdcParameter>()).ToList();
-
-            // WinAdcParam: Enter writes the row's number and value, then the window reads the table again
-            Assert.True(await _dd.AdcalWrite(ADCAL_WR_SEL.VAC_RATIO, 1.25f, "", CommunicationProtocol.CommandPriorityLevel.High));
-            Assert.True(await _dd.AdcalRead("CDRD_E_cn_B0300", "", CommunicationProtocol.CommandPriorityLevel.High));
-
-            Assert.Equal(new[] { 1f, 0f, 1.25f, 0f }, _dd.Data.Adc.Select(a => a.Value));
-            Assert.All(_dd.Data.Adc, a => Assert.True(a.IsVaild));
-        }
-
-        [Fact]
         public async Task DeviceInfo_WhatTheExportTakesFromTheDrive_TheImportWritesBack()
         {
             List<DevInfoExport> Rows()
@@ -236,7 +223,8 @@ namespace DriveMaster.Tests
             Assert.Equal(new[] { "DorveDor RD", "RD2024000001", "M60-0400" }, new[] { file[0], file[1], file[3] });
             Assert.Equal(new[] { "0", "7", "1", "0", "1", "-0.5" }, Enumerable.Range(5, 6).Select(n => file[n]));
 
-            // WinDevInfoImport: the file's rows set back, and each ADC row written to the drive at its address
+            // WinDevInfoImport: the file's rows set back, and each ADC row written to the drive at its address, as
+            // WinAdcParam writes a row and reads the table again
             _drive.Adc[3] = 0;
             List<DevInfoExport> imported = Rows();
             foreach (DevInfoExport die in imported)

@@ -89,11 +89,13 @@ namespace DriveMaster.Tests
             _drive.Start(B);
             Assert.True(await _cdx.OpenCOM(A));
 
-            for (int pass = 0; pass < 3; pass++)
+            await _cdx.ReadRealTimeRefreshMonitorData();       // as Global.ThreadProc on each pass
+            CommandSerialPort loop = Assert.Single(_cdx.LoopMonitorCmdList);
+            for (int pass = 1; pass < 3; pass++)
             {
-                await _cdx.ReadRealTimeRefreshMonitorData();   // as Global.ThreadProc on each pass
+                await _cdx.ReadRealTimeRefreshMonitorData();
             }
-            Assert.Single(_cdx.LoopMonitorCmdList);
+            Assert.Same(loop, Assert.Single(_cdx.LoopMonitorCmdList));
             await _com.Close(false);
             Assert.True(await _cdx.OpenCOM(A));
             await _cdx.ReadRealTimeRefreshMonitorData();

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -49,6 +50,25 @@ namespace DriveMaster.Tests
             uint[] words = SplitBlock(_replies[CMD.BLOCK_DATA_READ]);
             Assert.Equal(3 * 1024, words.Length);
             Assert.Equal(2000u + 5, words[2 * 1024 + 5]);               // ConvTraceData reads channel i, sample j at i * len + j
+
+            // a trigger level beyond int's range (a UINT32 channel's), read at the drive's end (word 8 of the data, byte
+            // 24 of the frame) and answered with the stand-in's earlier reply
+            _drive.Dispose();
+            using (var port = new SerialPort(B, 460800) { ReadTimeout = 2000 })
+            {
+                port.Open();
+                var request = new byte[64];
+                var drive = Task.Run(() =>
+                {
+                    for (int n = 0; n < 28; n += port.Read(request, n, 64 - n))
+                    { }
+                    port.Write(_replies[CMD.TRACE_CONFIGURE], 0, _replies[CMD.TRACE_CONFIGURE].Length);
+                });
+                Assert.True(await _dd.TraceConfigure(1, 3, 1024, OUT_MODE.有效, TRIG_BITMODE.DISABLE, 0, 0, TRIG_MODE.自动模式, 3000000000, 0, 0,
+                    new ushort[3], new uint[3]));
+                await drive;
+                Assert.Equal(3000000000u, BitConverter.ToUInt32(request, 24));
+            }
         }
 
         [Fact]

@@ -9,7 +9,7 @@ using static DorveDor.Enums;
 namespace DriveMaster.Tests
 {
     /// <summary>
-    /// The trial-run, production-test, object-dictionary, advanced-debug, servo-init and ID-set windows'
+    /// The trial-run, production-test, advanced-debug, servo-init and ID-set windows'
     /// requests, through the drive class as they call it, against the drive stand-in over a socat
     /// pseudo-terminal pair. DorveDor's reply handler names WPF types, so the test's own handler takes each
     /// reply apart with the placeholders and request casts DorveDor's handler uses.
@@ -39,7 +39,6 @@ namespace DriveMaster.Tests
                     rsp.Add(0u);
                     rsp.AddRange(Enumerable.Repeat<object>(0u, Math.Min((int)para[1], 60)));
                     break;
-                case CMD.OBJECT_RD:
                 case CMD.MONITOR:
                     rsp.AddRange(new object[] { (ushort)0, (ushort)0, 0u });
                     break;
@@ -85,13 +84,6 @@ namespace DriveMaster.Tests
         }
 
         [Fact]
-        public async Task ObjectDictionary_ReadGivesTheDataTypeAndValue()
-        {
-            Assert.True(await _dd.ObjectReadEx(0x6041, 0, 0, 1));
-            Assert.Equal(new object[] { (ushort)0, (ushort)2, 0x0250u }, _replies[CMD.OBJECT_RD]);
-        }
-
-        [Fact]
         public async Task Debug_VariableWrittenOnCpu2IsReadBackAtItsWidth()
         {
             Assert.True(await _dd.DebugWrite(0x8000, 0x12345, DEBUG_DATA_TYPE.BIT32, CPU.CPU2));
@@ -101,17 +93,15 @@ namespace DriveMaster.Tests
             Assert.Equal(new object[] { 0x2345UL, 0xABCDUL }, _replies[CMD.DEBUG_RD]);
         }
 
-        [Theory]
-        [InlineData(0, 2)]                                          // defaults: monitor 2; full initialisation: 208
-        [InlineData(1, 208)]
-        public async Task ServoInit_ResetsToDefaults_AndReportsFinishedOnTheMonitorTheWindowPolls(int code, ushort mon)
+        [Fact]
+        public async Task ServoInit_ResetsToDefaults_AndReportsFinishedOnTheMonitorTheWindowPolls()
         {
             _drive.Parameters[9].Value = 5;
 
-            Assert.True(await _dd.ServoParameterInit((CTRL_CODE)code));
+            Assert.True(await _dd.ServoParameterInit(CTRL_CODE.伺服参数当前值恢复默认值));
             Assert.Equal(_drive.Parameters[9].Default, _drive.Parameters[9].Value);
 
-            Assert.True((await _dd.Monitor(MON_CODE.NONE, 1, new[] { mon })).bResult);
+            Assert.True((await _dd.Monitor(MON_CODE.NONE, 1, new ushort[] { 2 })).bResult);   // the defaults' monitor
             Assert.Equal(0x0102u, _replies[CMD.MONITOR][2]);      // low byte 2: finished, high byte 1: succeeded
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 using static DorveDor.Enums;
@@ -12,7 +13,7 @@ namespace DriveMaster.Tests
     /// The holding-brake, fault-trace and mechanical-analysis windows' requests, sent through the drive
     /// class as the windows send them, to the drive stand-in over a socat pseudo-terminal pair. The reply
     /// handler is the test's own (DorveDor's names WPF types); it takes the request and the reply apart
-    /// as DorveDor.2.cs does for these commands.
+    /// as DorveDor.2.cs does for these commands, and keeps the others raw.
     /// </summary>
     [Collection("COM")]
     public sealed class WindowJobsCableTests : DriveCable
@@ -73,6 +74,7 @@ namespace DriveMaster.Tests
                     pending.Tag = data;
                     break;
                 default:
+                    base.OnData(cmd, request, reply, ref pending);
                     return;
             }
             pending.AutoEvent.Set();
@@ -95,9 +97,9 @@ namespace DriveMaster.Tests
         }
 
         [Fact]
-        public async Task FaultTraceConfiguration_Written_IsReadBackInTheLayoutTheWindowReads()
+        public async Task FaultTrace_ConfigurationIsReadBackInTheWindowsLayout_AndARaisedFaultsBlockHoldsTheConfiguredMonitor()
         {
-            ushort[] chans = Enumerable.Range(0, 14).Select(i => (ushort)(i == 3 ? 0x6005 : 10 + i)).ToArray();
+            ushort[] chans = Enumerable.Range(0, 14).Select(i => (ushort)(i == 0 ? 4 : i == 3 ? 0x6005 : 10 + i)).ToArray();   // channel 2: bus voltage
             object[] written = await _dd.FaultTraceConfiguer(CFG_RW.WRITE, 5, chans, new uint[14], "", High);
             Assert.True((bool)written[0]);
 
@@ -106,6 +108,20 @@ namespace DriveMaster.Tests
             Assert.True((bool)read[0]);
             var cfg = (ushort[])read[1];
             Assert.Equal(new ushort[] { 0, 5 }.Concat(chans), cfg);
+
+            _drive.Monitor[4] = 312;
+            _drive.RaiseFault(4);                                          // as typed at the stand-in's console
+
+            // WinFaultTrace waits for "stored" on monitor 16, then reads the block
+            await _dd.Monitor(MON_CODE.NONE, 1, new ushort[] { 16 });
+            Assert.Equal(Monitor_SysInterSta.FAULTSAVE.故障数据记录存储完毕, new Monitor_SysInterSta { Value = BitConverter.ToUInt32(_replies[CMD.MONITOR], 16) }.FaultSave);
+            Assert.True(await _dd.BlockDataRead(BLOCK_CODE.FAULT, BLOCK_SUBCODE.NONE));
+            var frames = (List<DorveDor.CommandFrame>)typeof(DorveDor).GetMethod("SpliteBlockData", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(_dd, new object[] { _replies[CMD.BLOCK_DATA_READ] });
+            uint[] block = frames.SelectMany(f => f.BlockValue).ToArray();
+            Assert.Equal(16 * 1024 + 13, block.Length);
+            Assert.Equal(312u, block[2 * 1024 + 100]);
+            Assert.Equal(1u << 4, block[16 * 1024 + 1 + 3]);             // fault 4 (overload) flagged in its group 3
         }
 
         [Fact]
@@ -120,7 +136,7 @@ namespace DriveMaster.Tests
             // the dialog reads blocks of 256 excitation (type 0) and response (type 1) floats into its buffer
             var block = new float[256];
             Assert.Same(block, await _dd.ReadAnalyzeData(1, 2, block));
-            Assert.Contains(block, f => f != 0);
+            Assert.Equal(Enumerable.Range(0, 256).Select(i => 1000f + 2 * 256 + i), block);   // the stand-in's type * 1000 + block * 256 + i
         }
     }
 }
