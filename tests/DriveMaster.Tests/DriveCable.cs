@@ -5,6 +5,7 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using DriveSimulator;
 using static DorveDor.Enums;
@@ -49,6 +50,13 @@ namespace DriveMaster.Tests
             using (var adapter = new SQLiteDataAdapter(sql, "Data Source = " + Path.Combine(AppContext.BaseDirectory, "db", db + ".db") + "; Version = 3;"))
             { adapter.Fill(table); }
             return table.Rows.Cast<DataRow>().Select(r => r.ItemArray).ToList();
+        }
+
+        /// <summary>A block-read reply split into its words by DorveDor's own private splitter.</summary>
+        protected uint[] SplitBlock(byte[] reply)
+        {
+            var frames = (List<DorveDor.CommandFrame>)typeof(DorveDor).GetMethod("SpliteBlockData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_dd, new object[] { reply });
+            return frames.SelectMany(f => f.BlockValue).ToArray();
         }
 
         protected string A => Path.Combine(_dir, "A");

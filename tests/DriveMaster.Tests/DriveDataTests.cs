@@ -1,7 +1,7 @@
 /*
- * Monitor reading, soft reset and control source, alarm history, fault configuration, ADC calibration and the device-info file,
- * through the drive class as the main window and its windows call it, against the drive stand-in over a socat
- * pseudo-terminal pair. DorveDor's reply handler names WPF types (Visibility, brushes, resources), so the test's
+ * Monitor reading, soft reset and control source, alarm history, fault configuration, ADC calibration and the
+ * device-info file, through the drive class as the main window and its windows call it, against the drive stand-in
+ * over a socat pseudo-terminal pair. DorveDor's reply handler names WPF types (Visibility, brushes, resources), so the test's
  * own handler lays each reply out as DorveDor's does and stores it where DorveDor's stores it (Data.Mon, Data.Error,
  * Data.Adc, Data.Test, Data.lsID). Global names WPF types too: its ClearRepowerOrSoftResetFlag is followed call by
  * call. File_DevInfo and File_ImportDevInfo name MessageBox, and so does ReadDevInfoFile, the SQLite file between

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 using static DorveDor.Enums;
@@ -23,17 +22,6 @@ namespace DriveMaster.Tests
     [Collection("COM")]
     public sealed class TraceAndPdoTests : DriveCable
     {
-        private object CallPrivate(string name, object arg)
-        {
-            return typeof(DorveDor).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_dd, new[] { arg });
-        }
-
-        private uint[] SplitBlock(byte[] reply)
-        {
-            var frames = (List<DorveDor.CommandFrame>)CallPrivate("SpliteBlockData", reply);
-            return frames.SelectMany(f => f.BlockValue).ToArray();
-        }
-
         [Fact]
         public async Task StartedTrace_IsReportedStored_AndItsBlockComesChannelAfterChannel()
         {

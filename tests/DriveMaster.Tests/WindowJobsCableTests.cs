@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 using static DorveDor.Enums;
@@ -116,9 +115,7 @@ namespace DriveMaster.Tests
             await _dd.Monitor(MON_CODE.NONE, 1, new ushort[] { 16 });
             Assert.Equal(Monitor_SysInterSta.FAULTSAVE.故障数据记录存储完毕, new Monitor_SysInterSta { Value = BitConverter.ToUInt32(_replies[CMD.MONITOR], 16) }.FaultSave);
             Assert.True(await _dd.BlockDataRead(BLOCK_CODE.FAULT, BLOCK_SUBCODE.NONE));
-            var frames = (List<DorveDor.CommandFrame>)typeof(DorveDor).GetMethod("SpliteBlockData", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(_dd, new object[] { _replies[CMD.BLOCK_DATA_READ] });
-            uint[] block = frames.SelectMany(f => f.BlockValue).ToArray();
+            uint[] block = SplitBlock(_replies[CMD.BLOCK_DATA_READ]);
             Assert.Equal(16 * 1024 + 13, block.Length);
             Assert.Equal(312u, block[2 * 1024 + 100]);
             Assert.Equal(1u << 4, block[16 * 1024 + 1 + 3]);             // fault 4 (overload) flagged in its group 3
