@@ -658,7 +658,7 @@ namespace DriveMaster
                     if (Convert.ToInt64(txtDec.Text) >= min &&
                         Convert.ToInt64(txtDec.Text) <= max)
                     {
-                        uint value = (uint)ExFunctions.GetStringValue(txtDec.Text, 10);
+                        uint value = (uint)(long)ExFunctions.GetStringValue(txtDec.Text, 10);
                         ShowValue(value);
                         UpdateToControls(value);
                     }
