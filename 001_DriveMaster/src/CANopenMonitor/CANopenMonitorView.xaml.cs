@@ -200,7 +200,7 @@ namespace DriveMaster.Src.CANopenMonitor
                 _mainWin.CDX.wTrace.SelectMonitor(wtId, sItem, number);
 
             }
-            else if (name == "dtgPdoMon" && _currentSelectPdoObjDict != null )
+            else if (name == "dtgPdoMon" && _currentSelectPdoObjDict != null && _currentSelectPdoObjDict.PdoObjDict != null)
             {
                 _mainWin.CDX.wTrace.SelectPdoData(wtId, _currentSelectPdoObjDict.PdoKind == OBJ_READ.RXPDO ? 0 : 1, _currentSelectPdoObjDict.Number, _currentSelectPdoObjDict.Description, (_currentSelectPdoObjDict.PdoObjDict as ObjectData).DataType);
             }
@@ -473,6 +473,10 @@ namespace DriveMaster.Src.CANopenMonitor
         /// </summary>
         private void TimerUpdateMonValueAll_Tick(object sender, EventArgs e)
         {
+            if (dtgPdoMon.Visibility == Visibility.Visible)
+            {
+                return;
+            }
             CANopenMonAll.Clear();
             for (int i = 0; i < _cdx.Data.Mon.Count; i++)
             {
