@@ -136,6 +136,7 @@ namespace DriveMaster
         }
 
         PortNumber = port;
+        IsOpen = sPort.IsOpen;
       }
       catch (Exception error) // 비정상 종료 처리(포트가 갑지기 단락됨)
       {
@@ -276,6 +277,7 @@ namespace DriveMaster
       }
       catch (Exception error)
       {
+        buff = null;
         Log.Error = "ReadBytes : " + error.Message;
         Debug.WriteLine(Log.Error);
       }
