@@ -350,6 +350,7 @@ namespace DriveMaster.Src.DataTrace
 			_refreshDataTimer.Stop();
 			_readAutoTimer.Stop();
 			_operatingTimer.Stop();
+			IsStart = false;
 			_cdx.wTrace = null;         //清空窗体实体，允许再次新建窗体///////
 			Owner.Activate();       //始终把主窗体放大最前面
 			var filename = GlobalToolKit.TRACE_PATH;
@@ -857,6 +858,7 @@ namespace DriveMaster.Src.DataTrace
 				_operatingTimer.Stop();
 
 				_readAutoTimer.Interval = new TimeSpan(0, 0, 0, VM.CurrentSelectedConfig.InterTime, 0);
+				_readAutoTimer.Tick -= ReadAutoTimer_Tick;
 				_readAutoTimer.Tick += ReadAutoTimer_Tick;
 				_readAutoTimer.Start();
 			}
@@ -916,10 +918,11 @@ namespace DriveMaster.Src.DataTrace
 
         async Task<bool> AsyncConfigToMachine()
         {
-            if (await CheckPacket())
+            bool ok = await CheckPacket();
+            if (ok)
             {
                 /* 写入驱动器 */
-                await ConfigToMachine();
+                ok = await ConfigToMachine();
                 _operatingTimer.Start();
             }
             else
@@ -930,7 +933,7 @@ namespace DriveMaster.Src.DataTrace
                 btnRead.IsEnabled = false;
                 btnSave.IsEnabled = false;
             }
-            return true;
+            return ok;
         }
         public async void BtnStart_Click(object sender, RoutedEventArgs e)
 		{
@@ -1282,7 +1285,7 @@ namespace DriveMaster.Src.DataTrace
 				using (JsonReader reader = new JsonTextReader(sr))
 				{
 					JsonSerializer serializer = new JsonSerializer();
-					VM.ConfigCollection = serializer.Deserialize<ObservableCollection<DataTraceConfig>>(reader);
+					VM.ConfigCollection = serializer.Deserialize<ObservableCollection<DataTraceConfig>>(reader) ?? new ObservableCollection<DataTraceConfig>();
 					/* 如果加载出错，或是没有配置项 */
 					if (VM?.ConfigCollection?.Count == 0)
 					{
@@ -1509,7 +1512,7 @@ namespace DriveMaster.Src.DataTrace
 				}
 			}
 
-			return true;
+			return ret;
 		}
 
 		private void IllegalInput(int sampletime, bool isIllegalInput)
@@ -1882,7 +1885,8 @@ namespace DriveMaster.Src.DataTrace
 					}
 				}
 			}
-			newGroup = byte.Parse(groupText);
+			if (!ret || !byte.TryParse(groupText, out newGroup))
+				return false;
 			if (!VM.CurrentSelectedConfig.GroupSet.ContainsKey(newGroup))
 				VM.CurrentSelectedConfig.GroupSet.Add(newGroup, unit);
 			return ret;
@@ -2654,6 +2658,7 @@ namespace DriveMaster.Src.DataTrace
 			}
 			catch (Exception)
 			{
+				_busy = false;
 			}
 			return true;
 		}
@@ -2706,6 +2711,7 @@ namespace DriveMaster.Src.DataTrace
          }
          catch (Exception)
          {
+            _busy = false;
          }
          return true;
       }
@@ -2761,7 +2767,8 @@ namespace DriveMaster.Src.DataTrace
             }
             catch(Exception ex)
             {
-               await Task.Delay(500);
+               fileInUse = true;
+               break;
             }
             finally
             {
@@ -2786,9 +2793,9 @@ namespace DriveMaster.Src.DataTrace
 				dataKind = OBJ_READ.TXPDO;
 			}
 
-			ret = await _cdx.PDO_ObjectRead(15, dataKind, OBJ_TYPE.READ_PDO_INDEX, objData, "", CommunicationProtocol.CommandPriorityLevel.Low);
+			var readOk = await _cdx.PDO_ObjectRead(15, dataKind, OBJ_TYPE.READ_PDO_INDEX, objData, "", CommunicationProtocol.CommandPriorityLevel.Low);
 
-			if (ret && num < 16)
+			if (readOk && num < 16)
 			{
 				// Object字典格式16位index+8位Subindex+8位长度
 				uint obj = objData[num];
@@ -3017,11 +3024,12 @@ namespace DriveMaster.Src.DataTrace
 			}
 
 			string buf_fileName = sFile;
+			FileStream file = null;
+			FileStream autoFile = null;
 
 			try
 			{
 				string sAutoFile = "";
-				FileStream autoFile = null;
 				if (_cfg.IsSaveAuto)
 				{
 					sAutoFile = AppDomain.CurrentDomain.BaseDirectory;
@@ -3046,7 +3054,7 @@ namespace DriveMaster.Src.DataTrace
             }
             Logger.Info(File.Exists(sFile) ?"文件存在:":"文件不存在"+ sFile);
             // Save file to display
-            FileStream file = File.Create(sFile);
+            file = File.Create(sFile);
 				// 从文件地址转换为文件标题
 				string[] sArray = sFile.Split('\\');                       //得到的文件名
 				string txtData = string.Empty;
@@ -3270,6 +3278,8 @@ namespace DriveMaster.Src.DataTrace
 			catch (Exception ex)
 			{
             Logger.Info("保存数据追踪文件发生异常"+ex.Message);
+            file?.Close();
+            autoFile?.Close();
             MessageBox.Show(Res.Helper.数据追踪文件保存失败 + ":" + ex?.StackTrace);
 				ret = false;
 			}
@@ -3302,7 +3312,7 @@ namespace DriveMaster.Src.DataTrace
 
 		bool IsDecimal(string str)
 		{
-			return Regex.IsMatch(str, @"[0-9]+$");
+			return Regex.IsMatch(str, @"^[0-9]+$");
 		}
 
 		public void UpdateButtonStatus(string strCHSelectModeName, int idisp)
@@ -3453,7 +3463,7 @@ namespace DriveMaster.Src.DataTrace
 					using (JsonReader reader = new JsonTextReader(sr))
 					{
 						JsonSerializer serializer = new JsonSerializer();
-						VM.ConfigCollection = serializer.Deserialize<ObservableCollection<DataTraceConfig>>(reader);
+						VM.ConfigCollection = serializer.Deserialize<ObservableCollection<DataTraceConfig>>(reader) ?? new ObservableCollection<DataTraceConfig>();
 						/* 如果加载出错，或是没有配置项 */
 						if (VM?.ConfigCollection?.Count == 0)
 						{
