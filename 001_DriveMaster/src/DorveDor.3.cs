@@ -243,7 +243,7 @@ namespace DriveMaster
             {//1.校验帧头
                 for (int i = 0; i < rxd.Length; i++)
                 {
-                    if ((rxd.Length - i) < 2)
+                    if ((rxd.Length - i) < 6)
                     {
                         continue;
                     }
@@ -256,7 +256,7 @@ namespace DriveMaster
                         continue;
                     }
                     frameLength = dataLength * 2 + 4;
-                    if ((i + frameLength + 2) > rxd.Length)
+                    if ((i + frameLength + 4) > rxd.Length)
                     {
                         break;
                     }
@@ -428,7 +428,7 @@ namespace DriveMaster
                 byte[] data = Encoding.GetEncoding("GB2312").GetBytes(s);
                 for (int i = 0; i < data.Length; i++)
                 {
-                    res += Convert.ToString(data[i], 16);
+                    res += data[i].ToString("x2");
                 }
                 return res;
             }

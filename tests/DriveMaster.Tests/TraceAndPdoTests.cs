@@ -38,6 +38,11 @@ namespace DriveMaster.Tests
             uint[] words = SplitBlock(_replies[CMD.BLOCK_DATA_READ]);
             Assert.Equal(3 * 1024, words.Length);
             Assert.Equal(2000u + 5, words[2 * 1024 + 5]);               // ConvTraceData reads channel i, sample j at i * len + j
+            // a reply cut off after a frame's CRC, or ending in a bare header, keeps the whole frames before it
+            uint[] cut = SplitBlock(_replies[CMD.BLOCK_DATA_READ][..^2]);
+            Assert.True(cut.Length < words.Length);
+            Assert.Equal(words.Take(cut.Length), cut);
+            Assert.Equal(words, SplitBlock([.. _replies[CMD.BLOCK_DATA_READ], 0xAB, 0xAB, 0x01]));
 
             // a trigger level beyond int's range (a UINT32 channel's), read at the drive's end (word 8 of the data, byte
             // 24 of the frame) and answered with the stand-in's earlier reply
