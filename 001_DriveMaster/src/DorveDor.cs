@@ -649,12 +649,14 @@ namespace DriveMaster
 
 
         /// <summary>
-        /// Detaches the error and data handlers that Subscription attached.
+        /// Detaches the error, data and raw-data handlers that Subscription attached.
         /// </summary>
         public void Dispose()
         {
             COM.ErrorEvent -= ErrorHandleFunc;
             COM.EventData -= EventHandleDataFunc;
+            COM.SendRawDataEvent -= SendRawDataEventHandleFunc;
+            COM.RecvRawDataEvent -= RecvRawDataEventHandleFunc;
 
             // Needed because the class declares a finalizer. This keeps the disposed object off
             // the finalization queue.
