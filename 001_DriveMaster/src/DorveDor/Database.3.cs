@@ -509,6 +509,7 @@ namespace DorveDor
                         catch (Exception ex)
                         {
                             Dbg.WriteLine("Database_GetDevTypeParameter: " + ex.Message);
+                            return false;
                         }
                     }
                         
@@ -616,6 +617,7 @@ namespace DorveDor
                         catch (Exception ex)
                         {
                             Dbg.WriteLine("Database_GetDevTypeParameter: " + ex.Message);
+                            return false;
                         }
                     }
                         
