@@ -80,6 +80,9 @@ namespace DorveDor.Drawing
                         if (ret > 15000)
                         {
                             MessageBox.Show(Resources.程序加载失败);
+                            if (!_process.HasExited)
+                                _process.Kill();
+                            _process.Close();
                             break;
                         }
                         Thread.Sleep(1);
