@@ -33,13 +33,17 @@ namespace DriveMaster.Src.Encoder {
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private async void btnRead_Click(object sender,RoutedEventArgs e) {
-            if (await Read()) {
+            if (!await Read()) {
+                agc.Text = DriveMaster.Properties.Res.Helper.提示导出失败;
+                agc.Foreground = Brushes.Red;
+                return;
             }
             string saveDefDir = string.Empty;
             RegistryKey CurrKey = Registry.CurrentUser;    //获取HKEY_CURRENT_USER主键（根目录）
             RegistryKey cfgKey = CurrKey.OpenSubKey("Software\\SOLNOZO\\DriveMaster\\Encoder");//打开主键下的子目录
             if (cfgKey != null) {//判断是否存在
                 saveDefDir = cfgKey.GetValue("EncoderOriginOffset") as string;          //取得键值
+                cfgKey.Close();
             }
 
             if (string.IsNullOrEmpty(saveDefDir) || !Directory.Exists(saveDefDir)) {
@@ -53,7 +57,12 @@ namespace DriveMaster.Src.Encoder {
             dialog.FileName = DriveMaster.Properties.Res.Helper.机械原点配置文件+ DateTime.Now.ToString("yyyyMMdd_HHmmss");
             dialog.InitialDirectory = saveDefDir;
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
-                int data = Convert.ToInt32(txtUINT32.Text);
+                int data;
+                if (!int.TryParse(txtUINT32.Text, out data)) {
+                    agc.Text = DriveMaster.Properties.Res.Helper.提示导出失败;
+                    agc.Foreground = Brushes.Red;
+                    return;
+                }
                 byte[] value = new byte[] { (byte)(data >> 24),(byte)(data >> 16),(byte)(data >> 8),(byte)data };
 
                 ushort Crc = CRC16td(value,0,4);
@@ -72,6 +81,7 @@ namespace DriveMaster.Src.Encoder {
                 }
                 if (userKey != null) {
                     userKey.SetValue("EncoderOriginOffset", System.IO.Path.GetDirectoryName(dialog.FileName));    //向目录写入键值
+                    userKey.Close();
                 }
                 agc.Text = DriveMaster.Properties.Res.Helper.提示导出成功;
                 agc.Foreground = new SolidColorBrush(Color.FromArgb(255,79,242,10));
@@ -92,6 +102,7 @@ namespace DriveMaster.Src.Encoder {
             RegistryKey cfgKey = CurrKey.OpenSubKey("Software\\SOLNOZO\\DriveMaster\\Encoder");//打开主键下的子目录
             if (cfgKey != null) {//判断是否存在
                 saveDefDir = cfgKey.GetValue("EncoderOriginOffset") as string;          //取得键值
+                cfgKey.Close();
             }
 
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog
@@ -105,8 +116,8 @@ namespace DriveMaster.Src.Encoder {
                 using (StreamReader file = File.OpenText(openFileDialog.FileName)) {
                     using (JsonReader reader = new JsonTextReader(file)) {
                         JsonSerializer serializer = new JsonSerializer();
-                        string text = serializer.Deserialize<string>(reader);  //把Json的文本形式变成Object
                         try {
+                            string text = serializer.Deserialize<string>(reader);  //把Json的文本形式变成Object
                             txtUINT32.Text = Convert.ToInt32("0x" + text.Substring(0,8),16).ToString();
                             byte[] value = new byte[] { Convert.ToByte("0x" + text.Substring(0,2),16),Convert.ToByte("0x" + text.Substring(2,2),16),
                                 Convert.ToByte("0x" + text.Substring(4,2),16),Convert.ToByte("0x" + text.Substring(6,2),16) };
@@ -209,7 +220,12 @@ namespace DriveMaster.Src.Encoder {
 
         private async void btnEnableWrite_Click(object sender,RoutedEventArgs e) {
             if (!string.IsNullOrEmpty(txtUINT32.Text)) {
-                int value = Convert.ToInt32(txtUINT32.Text);
+                int value;
+                if (!int.TryParse(txtUINT32.Text, out value)) {
+                    agc.Text = DriveMaster.Properties.Res.Helper.提示写入失败;
+                    agc.Foreground = Brushes.Red;
+                    return;
+                }
                 byte[] bytes = BitConverter.GetBytes(value);
                 UInt16 upper = BitConverter.ToUInt16(bytes,0);
                 UInt16 lower = BitConverter.ToUInt16(bytes,2);
