@@ -120,9 +120,10 @@ namespace DriveMaster.Src.ErrorCompensat
                 XmlSerializer formatter = new XmlSerializer(typeof(ErrorCompensatCharacteristic));
                 // File.Create overwrites an existing file at that path, so the previous file
                 // contents are replaced by the new XML.
-                FileStream stream = File.Create(_cdx.Data.ecc.FullFileName);
-                formatter.Serialize(stream, _cdx.Data.ecc);
-                stream.Close();
+                using (FileStream stream = File.Create(_cdx.Data.ecc.FullFileName))
+                {
+                    formatter.Serialize(stream, _cdx.Data.ecc);
+                }
             }
             catch (Exception ex)
             {
@@ -146,11 +147,12 @@ namespace DriveMaster.Src.ErrorCompensat
                 try
                 {
                     XmlSerializer formatter = new XmlSerializer(typeof(ErrorCompensatCharacteristic));
-                    StreamReader reader = new StreamReader(ofd.FileName);
-                    // The deserialized object replaces Data.ecc, so any handlers attached to the
-                    // old points no longer reach this window's chart through the new ones.
-                    _cdx.Data.ecc = (ErrorCompensatCharacteristic)formatter.Deserialize(reader);
-                    reader.Close();
+                    using (StreamReader reader = new StreamReader(ofd.FileName))
+                    {
+                        // The deserialized object replaces Data.ecc, so any handlers attached to the
+                        // old points no longer reach this window's chart through the new ones.
+                        _cdx.Data.ecc = (ErrorCompensatCharacteristic)formatter.Deserialize(reader);
+                    }
                     UpdataUI();
                     // Points created by the serializer have no subscribers, so ValueUpdate is
                     // hooked here to make edits in the list redraw the chart.
@@ -180,11 +182,21 @@ namespace DriveMaster.Src.ErrorCompensat
             };
             if (sfd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                _cdx.Data.ecc.FullFileName = sfd.FileName;
-                XmlSerializer formatter = new XmlSerializer(typeof(ErrorCompensatCharacteristic));
-                FileStream stream = File.Create(_cdx.Data.ecc.FullFileName);
-                formatter.Serialize(stream, _cdx.Data.ecc);
-                stream.Close();
+                try
+                {
+                    _cdx.Data.ecc.FullFileName = sfd.FileName;
+                    XmlSerializer formatter = new XmlSerializer(typeof(ErrorCompensatCharacteristic));
+                    using (FileStream stream = File.Create(_cdx.Data.ecc.FullFileName))
+                    {
+                        formatter.Serialize(stream, _cdx.Data.ecc);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    string msg = string.Format("文件保存错误：{0}", ex?.Message);
+                    System.Windows.Forms.MessageBox.Show(msg, "提示信息", System.Windows.Forms.MessageBoxButtons.OK,
+                        System.Windows.Forms.MessageBoxIcon.Error);
+                }
             }
         }
 
@@ -287,7 +299,7 @@ namespace DriveMaster.Src.ErrorCompensat
                         if (ecc.DriveRatioMolecule != driveRatioMolecule)
                         {
                             ecc.DriveRatioMolecule = driveRatioMolecule;
-                            switch (ecc.DriveRatioMolecule)
+                            switch (ecc.UnitIndex)
                             {
                                 case 0:
                                     bcPointCurve.DoubleToString = "N0";
@@ -346,7 +358,7 @@ namespace DriveMaster.Src.ErrorCompensat
                 }
                 catch (Exception ex)
                 {
-                    System.Windows.Forms.MessageBox.Show(ex?.StackTrace, "提示信息", System.Windows.Forms.MessageBoxButtons.OK,
+                    System.Windows.Forms.MessageBox.Show(ex?.Message, "提示信息", System.Windows.Forms.MessageBoxButtons.OK,
                         System.Windows.Forms.MessageBoxIcon.Information);
                 }
             }
@@ -588,11 +600,10 @@ namespace DriveMaster.Src.ErrorCompensat
                 {
                     string fullFileName = string.Format("{0}\\{1}", Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                          "ErrorCompensatFile.xml");
-                    // Data.ecc is replaced at the start, before any read, so a failure part way
-                    // through leaves a partly filled table as the current one.
-                    _cdx.Data.ecc = new ErrorCompensatCharacteristic();
-                    _cdx.Data.ecc.FullFileName = fullFileName;
-                    ErrorCompensatCharacteristic ecc = _cdx.Data.ecc;
+                    // The table is filled in a local object and becomes Data.ecc on the UI thread
+                    // after all reads, so UI handlers never act on a partly filled table.
+                    ErrorCompensatCharacteristic ecc = new ErrorCompensatCharacteristic();
+                    ecc.FullFileName = fullFileName;
                     // A failed read leaves that field at the new object's default; the object
                     // comes back through out and is converted with dynamic to the field's type.
                     if (_cdx.ReadErrTablePara(global::DorveDor.Enums.ERRTABLE_WR_SEL.START_POSITION, out object value))
@@ -714,6 +725,7 @@ namespace DriveMaster.Src.ErrorCompensat
                     // thread after all batches are read.
                     Dispatcher.Invoke(() =>
                     {
+                        _cdx.Data.ecc = ecc;
                         UpdataUI();
                         System.Windows.Forms.MessageBox.Show("读误差补偿参数和表数据内容成功.", "提示信息", System.Windows.Forms.MessageBoxButtons.OK,
                          System.Windows.Forms.MessageBoxIcon.Information);
@@ -875,6 +887,8 @@ namespace DriveMaster.Src.ErrorCompensat
         {
             Task.Run(() =>
             {
+                try
+                {
                 // 101 passes: passes 0 to 99 send IDs 0 to 999; on the last pass 1000 - 1000
                 // leaves nothing to send, so the loop stops there and exactly 100 batches are
                 // written.
@@ -918,7 +932,10 @@ namespace DriveMaster.Src.ErrorCompensat
 
                     // Each batch goes out regardless of the current table's sample count, so slots
                     // beyond the table are cleared as well.
-                    _cdx.WriteErrTableData(IDs, values);
+                    if (!_cdx.WriteErrTableData(IDs, values))
+                    {
+                        throw new Exception("补偿数据表数据清零失败！");
+                    }
 
                     currentCount++;
                     if (currentCount >= writeCount)
@@ -929,12 +946,22 @@ namespace DriveMaster.Src.ErrorCompensat
                 // Setting each point's Value here can raise ValueUpdate, which redraws the chart.
                 Dispatcher.Invoke(() =>
                 {
-                    foreach (var item in _cdx.Data.ecc.ErrorCompensatSet)
+                    var ecc = _cdx.Data.ecc;
+                    if (ecc != null)
                     {
-                        item.Value = 0;
+                        foreach (var item in ecc.ErrorCompensatSet)
+                        {
+                            item.Value = 0;
+                        }
                     }
                     System.Windows.Forms.MessageBox.Show("补偿数据表数据清零成功！", "提示信息", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                 });
+                }
+                catch (Exception ex)
+                {
+                    Dispatcher.Invoke(() => System.Windows.Forms.MessageBox.Show(ex?.Message, "提示信息", System.Windows.Forms.MessageBoxButtons.OK,
+                         System.Windows.Forms.MessageBoxIcon.Information));
+                }
             });
         }
 
