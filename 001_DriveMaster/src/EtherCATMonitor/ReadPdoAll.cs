@@ -30,6 +30,10 @@ namespace DriveMaster.Src.EtherCATMonitor
         public event Action AddRangePdo;
 
         private event MyEventHandler myEvent;
+
+        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+
+        private bool _isReading;
         /// <summary>
         /// 刷新pdo
         /// </summary>
@@ -74,9 +78,12 @@ namespace DriveMaster.Src.EtherCATMonitor
                         await Task.Delay(100);
                     }
                 }
+                _isReading = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                logger.Error(ex);
+                await Task.Delay(100);
                 await Read();
             }
         }
@@ -260,20 +267,24 @@ namespace DriveMaster.Src.EtherCATMonitor
         public async void Start(DriveMaster.DorveDor buf_cd)
         {
             _axisAll.Add(buf_cd.Axis);
-            if (!(allAttributes.KeyValuePairs.Count > 0))
+            if (!_isReading)
             {
+                _isReading = true;
                 if (allAttributes.KeyValuePairs.Where(x => x.Key == buf_cd.Axis).ToList().Count <= 0)
                 {
                     //读取
                     var resTx = await ReadPdoInfo(OBJ_READ.TXPDO, buf_cd);
                     var resRx = await ReadPdoInfo(OBJ_READ.RXPDO, buf_cd);
-                    allAttributes.KeyValuePairs.Add(buf_cd.Axis, new AllAttributes()
+                    if (!allAttributes.KeyValuePairs.ContainsKey(buf_cd.Axis))
                     {
-                        CDX = buf_cd,
-                        RxPdoDataList = resRx,//读取到的PDO传出信号
-                        TxPdoDataList = resTx,//读取到的PDO传入信号
-                    });
-                    myEvent?.Invoke(buf_cd.Axis, 2);
+                        allAttributes.KeyValuePairs.Add(buf_cd.Axis, new AllAttributes()
+                        {
+                            CDX = buf_cd,
+                            RxPdoDataList = resRx,//读取到的PDO传出信号
+                            TxPdoDataList = resTx,//读取到的PDO传入信号
+                        });
+                        myEvent?.Invoke(buf_cd.Axis, 2);
+                    }
                 }
                 await Read();
             }
@@ -284,12 +295,20 @@ namespace DriveMaster.Src.EtherCATMonitor
                 {
                     var resTx = await ReadPdoInfo(OBJ_READ.TXPDO, buf_cd);
                     var resRx = await ReadPdoInfo(OBJ_READ.RXPDO, buf_cd);
+                    if (allAttributes.KeyValuePairs.ContainsKey(buf_cd.Axis))
+                        return;
                     allAttributes.KeyValuePairs.Add(buf_cd.Axis, new AllAttributes()
                     {
                         CDX = buf_cd,
                         RxPdoDataList = resRx,
                         TxPdoDataList = resTx,
                     });
+                    myEvent?.Invoke(buf_cd.Axis, 2);
+                    if (!_isReading)
+                    {
+                        _isReading = true;
+                        await Read();
+                    }
                 }
             }
         }
