@@ -199,6 +199,10 @@ namespace DriveMaster.Src.EtherCATMonitor
 
         private void TimerUpdateMonValueAll_Tick(object sender, EventArgs e)
         {
+            if (dtgPdoMon.Visibility == Visibility.Visible)
+            {
+                return;
+            }
             EtherCatMonAll.Clear();
             for (int i = 0; i < _cdx.Data.Mon.Count; i++)
             {
@@ -638,7 +642,7 @@ namespace DriveMaster.Src.EtherCATMonitor
 
                     _mainWin.CDX.wTrace.SelectMonitor(axis, language, number);
                 }
-                else if (dataGrid.Name == "dtgPdoMon" && _currentSelectPdoObjDict != null)
+                else if (dataGrid.Name == "dtgPdoMon" && _currentSelectPdoObjDict != null && _currentSelectPdoObjDict.PdoObjDict != null)
                 {
                     _mainWin.CDX.wTrace.SelectPdoData(axis, _currentSelectPdoObjDict.PdoKind == 0 ? 0 : 1, _currentSelectPdoObjDict.Number, _currentSelectPdoObjDict.Description, (_currentSelectPdoObjDict.PdoObjDict as ObjectData).DataType);
                 }

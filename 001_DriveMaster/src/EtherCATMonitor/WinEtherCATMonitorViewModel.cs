@@ -124,7 +124,7 @@ namespace DriveMaster.Src.EtherCATMonitor
         private void OnSendTrace(object obj)
         {
             PdoData pdoData = obj as PdoData;
-            if (pdoData != null && this._cdx.wTrace != null)
+            if (pdoData != null && pdoData.PdoObjDict != null && this._cdx.wTrace != null)
             {
                 this._cdx.wTrace.SelectPdoData(chNo, (int)(pdoData.PdoKind) == 0 ? 0 : 1, pdoData.Number, pdoData.Description, (pdoData.PdoObjDict as ObjectData).DataType);
             }
