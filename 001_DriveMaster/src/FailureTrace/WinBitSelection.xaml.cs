@@ -49,6 +49,9 @@ namespace DriveMaster.Src.FailureTrace
                 {
                     if (chkb == null || miListInterBits[i].Name == null)
                     {
+                        if (chkb != null)
+                            chkb.Visibility = Visibility.Collapsed;
+                        i++;
                         continue;
                     }
                     chkb.Content = (i.ToString() + "." + miListInterBits[i].Name[0]);
