@@ -27,10 +27,18 @@ namespace DriveMaster.Src.Help
             InitializeComponent();
 
             bool bWriteFlag = true;
+            bool bBusy = false;
+
+            Closed += (s, args) => dispatcherTimer.Stop();
 
             //=======Wpf计时器=======
             dispatcherTimer.Tick += async (sender, e) =>
             {
+                if (bBusy)
+                {
+                    return;
+                }
+                bBusy = true;
                 try
                 {
                     if(Cun < Loop)
@@ -43,28 +51,28 @@ namespace DriveMaster.Src.Help
                               {
                                   if (cdx?.Data?.TryRun.ElementAt(31)?.Value == 1)
                                   {
-                                       MessageLogger.Text = String.Format("第{0}次 打开抱闸成功", Cun++);
+                                       MessageLogger.Text = String.Format("第{0}次 打开抱闸成功", ++Cun);
                                        bWriteFlag = false;
 
                                         Logger.Info(String.Format("第{0}次 打开抱闸成功", Cun));
                                   }
                                   else
                                   {
-                                        MessageLogger.Text = String.Format("第{0}次 打开抱闸读取值错误", Cun++);
+                                        MessageLogger.Text = String.Format("第{0}次 打开抱闸读取值错误", ++Cun);
 
                                         Logger.Info(String.Format("第{0}次 打开抱闸读取值错误", Cun));
                                   }
                              }
                              else
                              {
-                                   MessageLogger.Text = String.Format("第{0}次 打开抱闸读取失败", Cun++);
+                                   MessageLogger.Text = String.Format("第{0}次 打开抱闸读取失败", ++Cun);
 
                                    Logger.Info(String.Format("第{0}次 打开抱闸读取失败", Cun));
                              }
                         }
                         else
                         {
-                              MessageLogger.Text = String.Format("第{0}次 打开抱闸写入失败", Cun++);
+                              MessageLogger.Text = String.Format("第{0}次 打开抱闸写入失败", ++Cun);
 
                               Logger.Info(String.Format("第{0}次 打开抱闸写入失败", Cun));
                         }
@@ -77,28 +85,28 @@ namespace DriveMaster.Src.Help
                                 {
                                     if (cdx?.Data?.TryRun.ElementAt(31)?.Value == 0)
                                     {
-                                        MessageLogger.Text = String.Format("第{0}次 关闭抱闸成功", Cun++);
+                                        MessageLogger.Text = String.Format("第{0}次 关闭抱闸成功", ++Cun);
                                         bWriteFlag = true;
 
                                         Logger.Info(String.Format("第{0}次 关闭抱闸成功", Cun));
                                      }
                                      else
                                      {
-                                        MessageLogger.Text = String.Format("第{0}次 关闭抱闸读取值错误", Cun++);
+                                        MessageLogger.Text = String.Format("第{0}次 关闭抱闸读取值错误", ++Cun);
 
                                         Logger.Info(String.Format("第{0}次 关闭抱闸读取值错误", Cun));
                                     }
                                 }
                                 else
                                 {
-                                    MessageLogger.Text = String.Format("第{0}次 关闭抱闸读取失败", Cun++);
+                                    MessageLogger.Text = String.Format("第{0}次 关闭抱闸读取失败", ++Cun);
 
                                     Logger.Info(String.Format("第{0}次 关闭抱闸读取失败", Cun));
                                 }
                             }
                             else
                             {
-                                MessageLogger.Text = String.Format("第{0}次 关闭抱闸写入失败\n", Cun++);
+                                MessageLogger.Text = String.Format("第{0}次 关闭抱闸写入失败\n", ++Cun);
 
                                 Logger.Info(String.Format("第{0}次 关闭抱闸写入失败", Cun));
                             }
@@ -107,6 +115,8 @@ namespace DriveMaster.Src.Help
                     else
                     {
                         MessageLogger.Text = "已达到测试次数上限！！";
+                        dispatcherTimer.Stop();
+                        BtnTest.Content = "开始测试";
                         return;
                     }
                    
@@ -116,6 +126,10 @@ namespace DriveMaster.Src.Help
                     this.MessageLogger.AppendText(ex?.StackTrace + "\n");
 
                    Logger.Info(ex?.StackTrace);
+                }
+                finally
+                {
+                    bBusy = false;
                 }
                 this.MessageLogger.ScrollToEnd();
             };
@@ -145,7 +159,7 @@ namespace DriveMaster.Src.Help
                 this.MessageLogger.AppendText(String.Format("间隔:{0}ms\n", ms));
                 Logger.Info(String.Format("间隔:{0}ms", ms));
 
-                dispatcherTimer.Interval = new TimeSpan(10000 * ms);//定时触发间隔，单位毫秒（1毫秒 = 10000个Tick）
+                dispatcherTimer.Interval = new TimeSpan(10000L * Math.Max(0, ms));//定时触发间隔，单位毫秒（1毫秒 = 10000个Tick）
                 dispatcherTimer.Start();
 
                 Cun = 0;
