@@ -58,7 +58,7 @@ namespace DriveMaster
                         }
                     }
                     cun++;
-                } while (!(sta == true) && cun < 5 && !CDX.IsOpen && !CDX.CommOK && !GlobalToolKit.ErrorState);
+                } while (!(sta == true) && cun < 5 && CDX.IsOpen && CDX.CommOK && GlobalToolKit.ErrorState);
                 if (cun >= 5)
                 {
                     IsDisplayLoadingDialog = false;
@@ -194,6 +194,8 @@ namespace DriveMaster
             catch (Exception e)
             {
                 IsDisplayLoadingDialog = false;
+                Logger.Error(e, "NewWaitSoftwareReset");
+                MessageBox.Show(Properties.Resources.软复位失败);
                 return false;
             }
             finally
@@ -201,7 +203,7 @@ namespace DriveMaster
                 SoftReset = false;
                 IsDisplayLoadingDialog = false;
             }
-            return false;
+            return true;
 
         }
 
@@ -370,7 +372,7 @@ namespace DriveMaster
                         break;
                     case nameof(WinDevInfo):
                         if (win.wInfo.IsVisible) { continue; }
-                        continue;
+                        break;
                     case nameof(WinAlmHis):
                         if (win.wAlarmHis.IsVisible) { continue; }
                         break;
