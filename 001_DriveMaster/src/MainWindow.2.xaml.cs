@@ -131,6 +131,7 @@ namespace DriveMaster
 						await Task.Delay(150);
 
 						bool openCom = true;
+						bool linked = false;
 						Application.Current.Dispatcher.Invoke(() =>
 						{
 							if (SerialPort.GetPortNames().Contains(CDX?.PortName))
@@ -171,6 +172,8 @@ namespace DriveMaster
 												return;
 											}
 
+											linked = true;
+
 											if (item.Value.IsSoftReset)
 											{
 												await Global.DorveDor_InitAsync(item.Value, 1);
@@ -208,6 +211,7 @@ namespace DriveMaster
 								}
 							}
 						});
+						if (linked)
 						Dispatcher.Invoke(() =>
 						{
 							sbiModule.Content           = Properties.Resources.通讯正常_设备已连接;
@@ -225,8 +229,10 @@ namespace DriveMaster
 
 					}
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
+					Logger.Error(ex.ToString());
+					Log(ex.Message);
 				}
 			};
 
@@ -291,6 +297,7 @@ namespace DriveMaster
 			if (software != null)
 			{
 				priority = (int)software.GetValue(@"Right");
+				software.Close();
 			}
 
 			if (priority >= 0)
@@ -387,6 +394,7 @@ namespace DriveMaster
 				await Task.Delay(150);
 
 				bool openCom = true;
+				bool linked = false;
                 if (SerialPort.GetPortNames().Contains(CDX?.PortName))
                 {
                     int port;
@@ -422,6 +430,8 @@ namespace DriveMaster
                                 return;
                             }
 
+                            linked = true;
+
                             if (item.Value.IsSoftReset)
                             {
                                 await Global.DorveDor_InitAsync(item.Value, 1);
@@ -453,6 +463,8 @@ namespace DriveMaster
                         new WinRelink(Global.Main, Global.Main.CDX, DriveMaster.Properties.Res.Helper.检测到设备重新连接).ShowDialog();
                     }
                 }
+				if (!linked)
+					return;
 				sbiModule.Content       = DriveMaster.Properties.Resources.通讯正常_设备已连接;
 				sbiModule.Background    = System.Windows.Media.Brushes.Green;
 				sbiModule.Foreground    = Brushes.White;
@@ -460,8 +472,10 @@ namespace DriveMaster
 				CDX.isDriveProOnLine = true;
 				Global.gUser.UpdateUserAuthority((int)gLogin.User.UserType, CDX);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Logger.Error(ex.ToString());
+				Log(ex.Message);
 			}
 		}
 
