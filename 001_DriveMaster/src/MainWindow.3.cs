@@ -715,7 +715,7 @@ namespace DriveMaster
             Item.IsExpanded = false;
             foreach (var items in Item.Items)
             {
-                DependencyObject node = trvDevs.ItemContainerGenerator.ContainerFromItem(items);
+                DependencyObject node = Item.ItemContainerGenerator.ContainerFromItem(items);
                 if (node != null)
                 {
                     ((TreeViewItem)node).IsExpanded = false;
