@@ -52,7 +52,8 @@ namespace DriveMaster
             var result = dlg.ShowDialog();
             if (result == true)
             {
-                FileStream f = File.Create(dlg.FileName);
+                using (FileStream f = File.Create(dlg.FileName))
+                {
                 byte[] s;
                 for (int k = 0; k < CDX.Data.lsID.Count; k++)
                 {
@@ -158,6 +159,7 @@ namespace DriveMaster
                 }
 
                 f.Flush(); f.Close();
+                }
 
                 var skInfo = ntUser.OpenSubKey(@"Software\SOLNOZO\DrivePro\Path", true);
                 if (skInfo == null)
@@ -256,7 +258,7 @@ namespace DriveMaster
             return Task.FromResult(true);
         }
 
-        private Task<bool> InitMotorMeta(object axix, object obj, string serialcode)
+        private async Task<bool> InitMotorMeta(object axix, object obj, string serialcode)
         {
             var cd = axix as DorveDor;
             var m = obj as MotorMeta;
@@ -290,7 +292,7 @@ namespace DriveMaster
             }
             else
             {
-                return Task.FromResult(false);
+                return false;
             }
 
             var svrParam = cd.Data.Svr.
@@ -299,7 +301,7 @@ namespace DriveMaster
 
             if (svrParam == null)
             {
-                return Task.FromResult(false);
+                return false;
             }
 
             m.VarName = svrParam.Name[0];
@@ -328,7 +330,8 @@ namespace DriveMaster
                 }
             }
 
-            m.RawChild?.ToList().ForEach(async c =>
+            if (m.RawChild != null)
+            foreach (var c in m.RawChild.ToList())
             {
                 var sm = JsonConvert.DeserializeObject<MotorMeta>($"{c}");
 
@@ -370,6 +373,11 @@ namespace DriveMaster
                         var ps = cd.Data.Svr?.
                             Where(s => $"{s?.Address}" == arr?[0])?.
                             FirstOrDefault();
+
+                        if (ps == null)
+                        {
+                            continue;
+                        }
 
                         text.VarName = ps.Name[0];
                         text.Address = ps.Address;
@@ -426,6 +434,11 @@ namespace DriveMaster
                             Where(s => $"{s?.Address}" == arr?[0])?.
                             FirstOrDefault();
 
+                        if (ps == null)
+                        {
+                            continue;
+                        }
+
                         text.VarName = ps.Name[0];
                         text.Address = ps.Address;
                         text.RawValueMin = ps.MinimumValue;
@@ -466,9 +479,9 @@ namespace DriveMaster
                         m.Child.Add(text);
                     }
                 }
-            });
+            }
 
-            return Task.FromResult(true);
+            return true;
         }
 
         #endregion
