@@ -36,9 +36,9 @@ namespace DriveMaster
 				if (item != null)
 				{
 					object obj;
-                    obj = Activator.CreateInstance(item.FieldType.BaseType);
+                    obj = item.GetValue(win);
                     MethodInfo meth = item.FieldType.BaseType.GetMethod("Close");
-					if (meth != null)
+					if (meth != null && obj != null)
 					{
 						meth.Invoke(obj, null);
 					}
@@ -59,7 +59,7 @@ namespace DriveMaster
 						InofoDevice = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_HDR));
 						if (InofoDevice.dbch_devicetype == DBT_DEVTYP_PORT)
 						{
-							var portName = Marshal.PtrToStringUni((IntPtr)(lParam.ToInt32() + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed))));
+							var portName = Marshal.PtrToStringUni((IntPtr)(lParam.ToInt64() + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed))));
 							Dispatcher?.InvokeAsync(async () =>
 							{
                                 try
@@ -88,6 +88,7 @@ namespace DriveMaster
                                 }
                                 catch (Exception ex)
                                 {
+                                    Logger.Error("DeveiceChanged Error:" + ex?.Message + ex?.StackTrace);
                                     IsDisplayLoadingDialog = false;
                                 }
                                 finally
@@ -102,7 +103,7 @@ namespace DriveMaster
 						InofoDeviceRe = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_HDR));
 						if (InofoDeviceRe.dbch_devicetype == DBT_DEVTYP_PORT)
 						{
-							var portName = Marshal.PtrToStringUni((IntPtr)(lParam.ToInt32() + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed))));
+							var portName = Marshal.PtrToStringUni((IntPtr)(lParam.ToInt64() + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed))));
 							Dispatcher?.InvokeAsync(async () =>
 							{
 								if (!PortNames.Contains(portName))
@@ -180,7 +181,7 @@ namespace DriveMaster
                             ellComSta.Fill = Brushes.GreenYellow;
                             CDX.ClearList();
                             CDX.ClearQueue();
-                            Task.Run(async () =>
+                            await Task.Run(async () =>
                             {
                                 int port = 0;
                                 int.TryParse(CDX.PortName.Substring(3), out port);
@@ -218,7 +219,7 @@ namespace DriveMaster
                                         }
                                     }
                                 }
-                            }).Wait();
+                            });
                             this.Dispatcher.Invoke(() =>
                             {
                                 {
@@ -255,7 +256,7 @@ namespace DriveMaster
                             ellComSta.Fill = Brushes.GreenYellow;
                             CDX.ClearList();
                             CDX.ClearQueue();
-                            Task.Run(async () =>
+                            await Task.Run(async () =>
                             {
                                 int port = 0;
                                 int.TryParse(CDX.PortName.Substring(3), out port);
@@ -293,7 +294,7 @@ namespace DriveMaster
                                         }
                                     }
                                 }
-                            }).Wait();
+                            });
                             this.Dispatcher.Invoke(() =>
                             {
                                 {
@@ -401,7 +402,7 @@ namespace DriveMaster
                 Console.WriteLine("标识符：" + pt.Id.ToString());
                 Console.WriteLine("基本优先级：" + pt.BasePriority.ToString());
                 Console.WriteLine("当前优先级：" + pt.CurrentPriority.ToString());
-                Console.WriteLine("内存地址：" + pt.StartAddress.ToInt32().ToString());
+                Console.WriteLine("内存地址：" + pt.StartAddress.ToInt64().ToString());
                 Console.WriteLine("启动时间：" + pt.StartTime.ToString());
                 Console.WriteLine("使用时间：" + pt.UserProcessorTime.ToString());
 
