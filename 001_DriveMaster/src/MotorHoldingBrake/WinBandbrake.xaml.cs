@@ -20,6 +20,7 @@ namespace DriveMaster.Src.MotorHoldingBrake
         public readonly int _axisNum = 0;
         public readonly int _PortNum = 0;
         bool StartLoop = true;
+        int _loopGen = 0;
         public WinBandbrake(MainWindow mainWin, DriveMaster.DorveDor mcdx)
         {
             InitializeComponent();
@@ -37,6 +38,7 @@ namespace DriveMaster.Src.MotorHoldingBrake
         }
         private async void Window_Closed(object sender, EventArgs e)
         {
+            StartLoop = false;
             await _cdx.TrialRun(TRIAL_RUN_RW.WRITE, TRIAL_RUN_WORD.TRIAL_RUN_MODE, 1, 0);
             await _cdx.TrialRun(TRIAL_RUN_RW.WRITE, TRIAL_RUN_WORD.TRIAL_RUN_FUNCTION, 1, 0);
             await _cdx.TrialRun(TRIAL_RUN_RW.WRITE, TRIAL_RUN_WORD.TRIAL_RUN_EXECUTION, 1, 0);
@@ -94,6 +96,7 @@ namespace DriveMaster.Src.MotorHoldingBrake
         private async void btnStart_Click(object sender, RoutedEventArgs e)
         {
             StartLoop = true;
+            int gen = ++_loopGen;
             btnStart.IsEnabled = false;
             ckManual.IsEnabled = false;
             try
@@ -103,7 +106,7 @@ namespace DriveMaster.Src.MotorHoldingBrake
                 int loopNum = Convert.ToInt32(txtloop.Text.Trim());
                 if (loopNum == 0)
                 {
-                    while (StartLoop)
+                    while (StartLoop && gen == _loopGen)
                     {
                         txtsurplus.Text = "0";
                         await _cdx.DO_CTRL(DO_SEL_MOTOR_BRAKE.RELEASE);
@@ -117,7 +120,7 @@ namespace DriveMaster.Src.MotorHoldingBrake
                    
                     for (int i = loopNum; i > 0; i--)
                     {
-                        if (!StartLoop)
+                        if (!StartLoop || gen != _loopGen)
                         {
                             break;
                         }
