@@ -103,6 +103,7 @@ namespace DriveMaster.Src.ServoParmAll
             if (PathReg != null)
             {
                 savePath = PathReg.GetValue("ServoParameter") as string??"";
+                PathReg.Close();
             }
 
             if (savePath == string.Empty || !Directory.Exists(savePath))
@@ -224,6 +225,7 @@ namespace DriveMaster.Src.ServoParmAll
                 if (regLM2 != null)
                 {
                     regLM2.SetValue("ServoParameter", Path.GetDirectoryName(file.FileName));
+                    regLM2.Close();
                 }
                 MessageBox.Show(Helper.导出伺服参数所有成功, Helper.配置导出提示, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }

@@ -90,6 +90,7 @@ namespace DriveMaster.Src.ServoParmAll
             {
                 var d = currentuser.GetValue("ServoParameter");
                 directorypah = d as string;
+                currentuser.Close();
             }
             var dialog = new System.Windows.Forms.OpenFileDialog
             {
