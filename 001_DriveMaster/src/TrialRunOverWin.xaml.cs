@@ -13,6 +13,7 @@ namespace DriveMaster
     public partial class TrialRunOverWin : Window
     {
         private WinSysParamIdent m_wsp;
+        private bool m_cancelled;
 
         public TrialRunOverWin(WinSysParamIdent wsp)
         {
@@ -24,6 +25,7 @@ namespace DriveMaster
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
             m_wsp.TrailRunOk = 2;
+            m_cancelled = true;
             Close();
         }
 
@@ -42,7 +44,7 @@ namespace DriveMaster
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            if (robOK.IsChecked == true)
+            if (!m_cancelled && robOK.IsChecked == true)
             {
                 m_wsp.TrailRunOk = 1;
             }
@@ -50,7 +52,6 @@ namespace DriveMaster
             {
                 m_wsp.TrailRunOk = 2;
             }
-            Close();
             m_wsp.Activate();
         }
     }
