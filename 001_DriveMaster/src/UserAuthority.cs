@@ -218,6 +218,7 @@ UNION ALL
             }
             catch (Exception ex)
             {
+                Logger.Error(ex, "Failed to load control permissions from " + dbFile);
                 bOK = false;
             }
             finally
@@ -1066,7 +1067,7 @@ UNION ALL
             else if(mcdx.dbName.Contains("CDRD"))
                 in_drivertype = cp.lstDriverType[9];
             else
-                in_drivertype = cp.lstDriverType[5];
+                in_drivertype = cp.lstDriverType[0];
             int in_ctlpriority = cp.lstControlPriority[Global.Main.ControlRight];  //所属控制权
             int MaxValue = new[] { in_auth, in_drivertype, in_ctlpriority }.Max(x => x);
             return MaxValue;
