@@ -72,7 +72,7 @@ namespace DriveMaster
             {
                 Height = MaxHeight;
             }
-            if (screenHeight < Height)
+            else if (screenHeight < Height)
             {
                 Height = screenHeight - WindowShadowHeight;
             }
