@@ -29,8 +29,8 @@ namespace DriveMaster
             //窗口标题
             _cdx = mcdx;
 
-            if (_cdx.isDriveProOnLine) Title = "{m:Lang 历史故障_告警记录查询} [" + _cdx.Data.Info.ID.RemarkInfo.Value + "] [" + Properties.Res.Helper.轴号 + (_cdx.Axis + 1) + "]";
-            else Title = "{m:Lang 历史故障_告警记录查询} [" + Properties.Res.Helper.轴号 + "???]";
+            if (_cdx.isDriveProOnLine) Title = Properties.Resources._历史故障 + " [" + _cdx.Data.Info.ID.RemarkInfo.Value + "] [" + Properties.Res.Helper.轴号 + (_cdx.Axis + 1) + "]";
+            else Title = Properties.Resources._历史故障 + " [" + Properties.Res.Helper.轴号 + "???]";
 
             AddGroup();
         }
