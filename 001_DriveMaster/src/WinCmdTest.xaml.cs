@@ -327,8 +327,8 @@ namespace DriveMaster
                     break;
                 case CMD.ALM_HIS_CLR:
                     Enum.TryParse(((ComboBox)lsCtrls[0]).Text, out ALM_CLR_CODE hisErr);
-                    Enum.TryParse(((ComboBox)lsCtrls[0]).Text, out ALM_CLR_CODE detHisErr);
-                    Enum.TryParse(((ComboBox)lsCtrls[0]).Text, out ALM_CLR_CODE errNum);
+                    Enum.TryParse(((ComboBox)lsCtrls[1]).Text, out ALM_CLR_CODE detHisErr);
+                    Enum.TryParse(((ComboBox)lsCtrls[2]).Text, out ALM_CLR_CODE errNum);
 
                     await _cdx.AlarmHistoryClear(hisErr, detHisErr, errNum);
                     break;
@@ -376,7 +376,7 @@ namespace DriveMaster
                 case CMD.DEBUG_RD:
                     List<uint> lsDbgAddr = new List<uint>();
                     List<ushort> lsDbgLen = new List<ushort>();
-                    int n = lsCtrls.Count / 2; //每次能够存放几个相同debug命令
+                    int n = (lsCtrls.Count - 3) / 2; //每次能够存放几个相同debug命令（去掉末尾 clear、_Comment、Level 三个控件）
                     for (int i = 0; i < n; i++)
                     {
                         lsDbgAddr.Add((uint)ConvValue(((TextBox)lsCtrls[i]).Text));
@@ -477,7 +477,7 @@ namespace DriveMaster
                     Enum.TryParse(((ComboBox)lsCtrls[0]).Text, out MON_CODE mon_code);
                     ushort mon_len = (ushort)ConvValue(((TextBox)lsCtrls[1]).Text);
                     List<ushort> lsNums = new List<ushort>();
-                    for (int i = 2; i < lsCtrls.Count; i++) lsNums.Add((ushort)ConvValue(((TextBox)lsCtrls[i]).Text));
+                    for (int i = 2; i < lsCtrls.Count - 1; i++) lsNums.Add((ushort)ConvValue(((TextBox)lsCtrls[i]).Text));
                     await _cdx.Monitor(mon_code, mon_len, lsNums.ToArray(), false);
                     break;
                 case CMD.SVPRM_RD:
@@ -512,7 +512,7 @@ namespace DriveMaster
                     break;
                 case CMD.ADCAL_WR:
                     Enum.TryParse(((ComboBox)lsCtrls[0]).Text, out ADCAL_WR_SEL adcal_wr_sel);
-                    float adcal_data = ConvValue(((TextBox)lsCtrls[1]).Text);
+                    float adcal_data = float.TryParse(((TextBox)lsCtrls[1]).Text, out float adcal_f) ? adcal_f : ConvValue(((TextBox)lsCtrls[1]).Text);
                     await _cdx.AdcalWrite( adcal_wr_sel, adcal_data);
                     break;
                 case CMD.CONNECT:
