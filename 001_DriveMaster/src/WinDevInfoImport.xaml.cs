@@ -154,10 +154,11 @@ namespace DriveMaster
 
                 string[] mt;
                 _lsDIE.ForEach(x => {
-                    if (x.Name == "产品型号")
+                    if (x.Name == DriveMaster.Properties.Resources.产品型号)
                     {
                         mt = x.sValue.Split('-');
-                        mt[mt.Length - 1] = mt[mt.Length - 1].Substring(0, 3);
+                        if (mt[mt.Length - 1].Length > 3)
+                            mt[mt.Length - 1] = mt[mt.Length - 1].Substring(0, 3);
                         x.sValue = string.Join("-", mt);
                     }
                 });
