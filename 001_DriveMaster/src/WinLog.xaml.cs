@@ -78,7 +78,7 @@ namespace DriveMaster
             }
             else
             {
-                path = Environment.CurrentDirectory + "\\DriveMasterLog.txt";
+                return;
             }
             FileStream fs = new FileStream(path, FileMode.Create, FileAccess.Write);
             StreamWriter sw = new StreamWriter(fs, Encoding.Default);
