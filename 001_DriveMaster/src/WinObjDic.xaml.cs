@@ -384,7 +384,8 @@ namespace DriveMaster
             }
             try
             {
-                FileStream fs = File.Create(savePath);
+                using (FileStream fs = File.Create(savePath))
+                {
                 string[] datas = savePath.Split('\\');
                 string fileName = string.Empty;
 
@@ -410,8 +411,8 @@ namespace DriveMaster
                         strData += "," + string.Format("0x{0:X2}", _cdx.Data.Obj[i].subIndex);
                         strData += "," + _cdx.Data.Obj[i].ObjType;
 
-                        strData += string.Format(",\"{0}\"", _cdx.Data.Obj[i].Name[0]);
-                        strData += string.Format(",\"{0}\"", _cdx.Data.Obj[i].Desc);
+                        strData += string.Format(",\"{0}\"", (_cdx.Data.Obj[i].Name[0] + "").Replace("\"", "\"\""));
+                        strData += string.Format(",\"{0}\"", (_cdx.Data.Obj[i].Desc + "").Replace("\"", "\"\""));
                         strData += "," + _cdx.Data.Obj[i].DataType;
                         strData += "," + _cdx.Data.Obj[i].DirWR;
                         strData += "," + _cdx.Data.Obj[i].PDOMap;
@@ -426,6 +427,7 @@ namespace DriveMaster
 
                 //切记要关闭流
                 fs.Close();
+                }
 
                 if (MessageBox.Show(Properties.Resources.保存数据成功_需要打开请按_Y,
                         Properties.Resources.导出数据, MessageBoxButton.YesNo, MessageBoxImage.Asterisk) ==
@@ -438,6 +440,7 @@ namespace DriveMaster
                         writeMyKey = writeRootKey.CreateSubKey("Software\\SOLNOZO\\DrivePro\\Path", true);
                     }
                     if (writeMyKey != null) writeMyKey.SetValue("OBJSave", Path.GetDirectoryName(savePath));
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(savePath) { UseShellExecute = true });
                 }
 
                 return true;
@@ -445,6 +448,7 @@ namespace DriveMaster
             catch (Exception exx)
             {
                 System.Diagnostics.Debug.WriteLine("SaveObjectData: " + exx?.StackTrace);
+                MessageBox.Show(exx.Message, Properties.Resources.导出数据, MessageBoxButton.OK, MessageBoxImage.Error);
                 return false;
             }
         }
@@ -473,20 +477,23 @@ namespace DriveMaster
             excelWorksheet.Cells[1, 11] = Properties.Res.Helper.单位;
 
 
+            int row = 1;
             for (int i = 0; i < _cdx.Data.Obj.Count; i++)
             {
-                excelWorksheet.Cells[i + 2, 1] = string.Format("0x{0:X4}", _cdx.Data.Obj[i].Index);
-                excelWorksheet.Cells[i + 2, 2] = string.Format("0x{0:X2}", _cdx.Data.Obj[i].subIndex);
-                excelWorksheet.Cells[i + 2, 3] = _cdx.Data.Obj[i].ObjType;
+                if (_cdx.Prop < (int)_cdx.Data.Obj[i].User) continue;
+                row++;
+                excelWorksheet.Cells[row, 1] = string.Format("0x{0:X4}", _cdx.Data.Obj[i].Index);
+                excelWorksheet.Cells[row, 2] = string.Format("0x{0:X2}", _cdx.Data.Obj[i].subIndex);
+                excelWorksheet.Cells[row, 3] = _cdx.Data.Obj[i].ObjType;
 
-                excelWorksheet.Cells[i + 2, 4] = _cdx.Data.Obj[i].Name[0];
-                excelWorksheet.Cells[i + 2, 5] = _cdx.Data.Obj[i].Desc;
-                excelWorksheet.Cells[i + 2, 6] = _cdx.Data.Obj[i].DataType;
-                excelWorksheet.Cells[i + 2, 7] = _cdx.Data.Obj[i].DirWR;
-                excelWorksheet.Cells[i + 2, 8] = _cdx.Data.Obj[i].PDOMap;
-                excelWorksheet.Cells[i + 2, 9] = _cdx.Data.Obj[i].sVmin;
-                excelWorksheet.Cells[i + 2, 10] = _cdx.Data.Obj[i].sVmax;
-                excelWorksheet.Cells[i + 2, 11] = _cdx.Data.Obj[i].sUnit;
+                excelWorksheet.Cells[row, 4] = _cdx.Data.Obj[i].Name[0];
+                excelWorksheet.Cells[row, 5] = _cdx.Data.Obj[i].Desc;
+                excelWorksheet.Cells[row, 6] = _cdx.Data.Obj[i].DataType;
+                excelWorksheet.Cells[row, 7] = _cdx.Data.Obj[i].DirWR;
+                excelWorksheet.Cells[row, 8] = _cdx.Data.Obj[i].PDOMap;
+                excelWorksheet.Cells[row, 9] = _cdx.Data.Obj[i].sVmin;
+                excelWorksheet.Cells[row, 10] = _cdx.Data.Obj[i].sVmax;
+                excelWorksheet.Cells[row, 11] = _cdx.Data.Obj[i].sUnit;
             }
 
             string filePath = string.Empty;
@@ -522,11 +529,19 @@ namespace DriveMaster
             }
             if (savePath.Length == 0)
             {
+                excelWorkbook.Close(false, Type.Missing, Type.Missing);
+                excelApplication.Quit();
                 return;
             }
-            excelWorkbook.SaveAs(savePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
-            excelWorkbook.Close(Type.Missing, Type.Missing, Type.Missing);
-            excelApplication.Quit();
+            try
+            {
+                excelWorkbook.SaveAs(savePath, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, XlSaveAsAccessMode.xlNoChange, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            }
+            finally
+            {
+                excelWorkbook.Close(false, Type.Missing, Type.Missing);
+                excelApplication.Quit();
+            }
 
             if (MessageBox.Show(Properties.Resources.保存数据成功_需要打开请按_Y,
                     Properties.Resources.导出数据, MessageBoxButton.YesNo, MessageBoxImage.Asterisk) ==
@@ -539,6 +554,7 @@ namespace DriveMaster
                     writeMyKey = writeRootKey.CreateSubKey("Software\\SOLNOZO\\DrivePro\\Path", true);
                 }
                 if (writeMyKey != null) writeMyKey.SetValue("OBJSave", Path.GetDirectoryName(savePath));
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(savePath) { UseShellExecute = true });
             }
 
         }
