@@ -36,6 +36,8 @@ namespace DriveMaster
         }
         private FLAG flag = FLAG.初始;
         private bool busy = false;
+        private bool invalidShown = false;
+        private bool closeConfirmed = false;
         public WinPrmIdent(DorveDor mcdx)
         {
             InitializeComponent();
@@ -82,6 +84,7 @@ namespace DriveMaster
             timer.Interval = new TimeSpan(0, 0, 0, 0, 500);  // 0.5 秒
             timer.Tick += this.Timer_Elapsed;
             timer.Start();
+            this.Closed += (s, e) => timer.Stop();
 
         }
 
@@ -137,10 +140,15 @@ namespace DriveMaster
                     }
 
                 }
+                invalidShown = false;
             }
             catch (Exception)
             {
-                MessageBox.Show(DriveMaster.Properties.Res.Helper.数据非法);
+                if (!invalidShown)
+                {
+                    invalidShown = true;
+                    MessageBox.Show(DriveMaster.Properties.Res.Helper.数据非法);
+                }
             }
 
             switch (flag)
@@ -185,7 +193,7 @@ namespace DriveMaster
                 case FLAG.停机成功:
                     if (!btnWritePrm.IsEnabled)
                     {
-                        btnRun.IsEnabled = true;
+                        btnWritePrm.IsEnabled = true;
                     }
                     if (btnRun.IsEnabled)
                     {
@@ -193,11 +201,11 @@ namespace DriveMaster
                     }
                     if (btnIdent.IsEnabled)
                     {
-                        btnRun.IsEnabled = false;
+                        btnIdent.IsEnabled = false;
                     }
                     if (btnWriteIdent.IsEnabled)
                     {
-                        btnRun.IsEnabled = false;
+                        btnWriteIdent.IsEnabled = false;
                     }
                     break;
 
@@ -371,7 +379,8 @@ namespace DriveMaster
                         }
                         if (Falging == true)
                         {
-                            txt.Foreground = System.Windows.Media.Brushes.Red;
+                            txt.Foreground = System.Windows.Media.Brushes.Black;
+                            TXT[i].Foreground = System.Windows.Media.Brushes.Red;
                             btnWritePrm.IsEnabled = false;
                             return;
                         }
@@ -639,7 +648,7 @@ namespace DriveMaster
 
             Logger.Info($"ParameterIdentify: {index}. {_cdx.Data.PrmIdent[index].Name[0]}, Value:{data}, Sta:{sta?.bResult}");
 
-            if (sta?.bResult == false)
+            if (!(sta?.bResult ?? false))
             {
                 MessageBox.Show(_cdx.Data.PrmIdent[index].Name[0] + DriveMaster.Properties.Resources.设置失败, DriveMaster.Properties.Resources.操作提示, MessageBoxButton.OKCancel);
                 return false;
@@ -711,6 +720,11 @@ namespace DriveMaster
 
         private async void WindowClosing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            if (closeConfirmed)
+            {
+                e.Cancel = false;
+                return;
+            }
             if (!_cdx.IsOpen || !_cdx.CommOK)
             {
                 e.Cancel = false;
@@ -726,6 +740,7 @@ namespace DriveMaster
                 }
                 if (btnEnable.Tag as string == "str_停止")
                 {
+                    e.Cancel = true;
                     CommandSerialPort sta = await _cdx.ParamIdentify(SYSTEM_PRM_IDENTIFY_RW.WRITE ,0, 1, 2);
 
                     Logger.Info($"ParameterIdentify: {0}. {_cdx.Data.PrmIdent[0].Name[0]}, Value:{2}, Sta:{sta?.bResult}");
@@ -733,9 +748,14 @@ namespace DriveMaster
                     if (!(sta?.bResult ?? false))
                     {
                         result = MessageBox.Show(DriveMaster.Properties.Resources.下使能操作失败_是否坚持关闭操作窗口, DriveMaster.Properties.Resources.操作提示, MessageBoxButton.YesNo, MessageBoxImage.Warning);
-                        e.Cancel = result == MessageBoxResult.No ? true : false;
-                        return;
+                        if (result == MessageBoxResult.No)
+                        {
+                            return;
+                        }
                     }
+                    closeConfirmed = true;
+                    Dispatcher.BeginInvoke(new Action(Close));
+                    return;
                 }
                 e.Cancel = false;
                 return;
