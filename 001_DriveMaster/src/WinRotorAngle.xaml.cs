@@ -38,6 +38,7 @@ namespace DriveMaster
         private string strCurStateMachine = "";
         private bool bBrokenNetwork = false;
         private bool ForceClose = false;
+        private bool bTickRunning = false;
 
         /// <summary>
         /// 磁极相位角检测窗口
@@ -123,6 +124,20 @@ namespace DriveMaster
         }
 
         private async void Timer_Elapsed(object sender, EventArgs e)
+        {
+            if (bTickRunning) return;
+            bTickRunning = true;
+            try
+            {
+                await TimerTick();
+            }
+            finally
+            {
+                bTickRunning = false;
+            }
+        }
+
+        private async Task TimerTick()
         {
             if (gb01.Visibility == Visibility.Visible)
             {
@@ -657,7 +672,7 @@ namespace DriveMaster
         {
             if (Regex.IsMatch(str, @"^([0-9]{1,}[.][0-9]*)$") == false)
             {
-                return Regex.IsMatch(str, @"[0-9]+$");
+                return Regex.IsMatch(str, @"^[0-9]+$");
             }
             else
             {
