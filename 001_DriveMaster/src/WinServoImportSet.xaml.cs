@@ -177,7 +177,7 @@ namespace DriveMaster
                         int k = GetBitNumber(info[j]);
                         var obj = lsChkBits[k].Content as TextBlock;
                         obj.Text = info[j];
-                        t = i * 8 + j;
+                        t = k;
                         lsChkBits[t].IsChecked = DorveDor.GetBit((ulong)SvrItem.Value, t) == 1;
                         if (lsChkBits[t].IsChecked == true)
                         {
@@ -392,7 +392,7 @@ namespace DriveMaster
                         byte bTemp = (byte)((value >> i * 8) & 0xFF);
                         if (cboarr[i].ItemsSource == null)
                         {
-                            if (bTemp == 0) break;
+                            if (bTemp == 0) continue;
                             OutRange(true);
                             break;
                         }
@@ -415,7 +415,7 @@ namespace DriveMaster
 
                             break;
                         }
-                        OutRange(false);
+                        ShowValue(value);
                     }
 
                     break;
@@ -478,7 +478,7 @@ namespace DriveMaster
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show(txtHex.Text + DriveMaster.Properties.Res.Helper.数据非法);
+                    MessageBox.Show(txtDec.Text + DriveMaster.Properties.Res.Helper.数据非法);
                 }
             }
             else
@@ -500,7 +500,7 @@ namespace DriveMaster
                 }
                 catch (Exception)
                 {
-                    MessageBox.Show(txtHex.Text + DriveMaster.Properties.Res.Helper.数据非法);
+                    MessageBox.Show(txtBin.Text + DriveMaster.Properties.Res.Helper.数据非法);
                 }
             }
             else
@@ -529,7 +529,8 @@ namespace DriveMaster
 	            catch (Exception)
 	            {
                     value_ServoImportSet = 0;
-                    MessageBox.Show(txtHex.Text + DriveMaster.Properties.Res.Helper.数据非法);
+                    MessageBox.Show(txtDec.Text + DriveMaster.Properties.Res.Helper.数据非法);
+                    return;
 	            }
                 switch (SvrItem.Attribute.MaskType)
                 {
@@ -626,7 +627,7 @@ namespace DriveMaster
         /// <returns></returns>
         public bool IsBinary(string str)
         {
-            return Regex.IsMatch(str, "[0-1][ ]+$");
+            return Regex.IsMatch(str, "^[01 ]*[01][01 ]*$");
 
         }
         /// <summary>

@@ -551,7 +551,7 @@ namespace DriveMaster
                             // 当前字节无对应解释内容，当前字节值为0
                             if (by == 0)
                             {
-                                break;
+                                continue;
                             }
                             else // 当前字节值为非0
                             {
@@ -579,10 +579,6 @@ namespace DriveMaster
                             // 值不在显示范围内
                             OutRange(true);
                             break;
-                        }
-                        else
-                        {
-                            OutRange(false);
                         }
                     }
                     break;
