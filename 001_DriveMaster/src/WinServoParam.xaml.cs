@@ -540,7 +540,7 @@ namespace DriveMaster
                     }
                     else
                     {
-                        FileStream fs = new FileStream(sFile, FileMode.Open, FileAccess.Write);
+                        FileStream fs = new FileStream(sFile, FileMode.Create, FileAccess.Write);
                         StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
                         sw.WriteLine(sList);
                         sw.Close();
@@ -870,7 +870,8 @@ namespace DriveMaster
 
             }
 
-            string deviceType = _cdx.Data.Info.ID.DeviceType.Value.Split('-')[4].Substring(0, 3);
+            string[] deviceTypeParts = _cdx.Data.Info.ID.DeviceType.Value.Split('-');
+            string deviceType = deviceTypeParts.Length > 4 && deviceTypeParts[4].Length >= 3 ? deviceTypeParts[4].Substring(0, 3) : string.Empty;
 
             if (deviceType.Equals("C01")) mnuImportXML.Visibility = Visibility.Visible;
             else mnuImportXML.Visibility = Visibility.Collapsed;
@@ -1155,7 +1156,7 @@ namespace DriveMaster
                             Global.Main.win.wServo.Focus();
                             _mainWin.win.wServo.Show();
                             _mainWin.dicSvr.Add(drive.Value.Axis, Global.Main.win.wServo);
-                            break;
+                            return;
                         }
                     }
                 }
@@ -1190,7 +1191,7 @@ namespace DriveMaster
                             Global.Main.win.wServo.Focus();
                             _mainWin.win.wServo.Show();
                             _mainWin.dicSvr.Add(drive.Value.Axis, Global.Main.win.wServo);
-                            break;
+                            return;
                         }
                     }
                 }
