@@ -40,7 +40,7 @@ namespace DriveMaster
             if (t.Index == 44) return;
 
             var btn = SelectedTabItem.ButtonCollection.Where(b => b.Content.Equals(Properties.Res.Helper.伺服禁止));
-            if (t.Index == 27 && btn != null)
+            if (t.Index == 27 && btn.Any())
             {
                 var limit = ExFunctions.GetStringValue(textBox.Text, 10);
                 if (limit >= t.Vmin && limit <= t.Vmax)
