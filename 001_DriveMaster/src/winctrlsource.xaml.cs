@@ -32,7 +32,7 @@ namespace DriveMaster
             m_isAll = isAll;
             //LDC1-2驱动器设为电机
             string[] da = _cdx.Data.Info.Connection.DeviceType?.Trim('\0').Trim().Split('-');
-            string devtype = da[0];
+            string devtype = da?[0] ?? string.Empty;
             if ((devtype.Contains("CDLD")) || (_cdx.Data.Info.Connection.DeviceName != null && _cdx.Data.Info.Connection.DeviceName.Contains("LD")))
             {
                 switch (_cdx.Data.Info.Connection.FirmwareBranchNumber)
@@ -130,7 +130,6 @@ namespace DriveMaster
                                     {
                                         Hide();
                                         ret = await mw.WaitSoftwareReset((item2.Value.Axis + 1));
-                                        Close();
                                     }
                                     else
                                     {
@@ -144,6 +143,10 @@ namespace DriveMaster
                             }
                         }
                     }
+                }
+                if (!IsVisible)
+                {
+                    Close();
                 }
             }
             else
