@@ -690,6 +690,7 @@ namespace DriveMaster
                     break;
                 case 4://维护日期
 
+                    if (this.dpkDate.SelectedDate == null) break;
                     DateTime dp = this.dpkDate.SelectedDate.Value;
                     UInt16 year = Convert.ToUInt16(dp.Year);
                     byte month = Convert.ToByte(dp.Month);
@@ -722,8 +723,8 @@ namespace DriveMaster
                     break;
 
                 case 5://地址
-                    byte module = Convert.ToByte(txbModuleAddr.Text);
-                    byte axis = Convert.ToByte(txbAxisAddr.Text);
+                    byte module, axis;
+                    if (!byte.TryParse(txbModuleAddr.Text, out module) || !byte.TryParse(txbAxisAddr.Text, out axis)) break;
                     int mtype = txbType.SelectedIndex;
                     UInt16 uitemp = Convert.ToUInt16((module << 8) + axis);
 
@@ -1055,7 +1056,7 @@ namespace DriveMaster
                         cboEncoder2.ItemsSource = ls;
                         cboEncoder2.SelectedValue = null;
                     }
-                   
+                    labEncoder1.Content = cboEncoder1.SelectedValue?.ToString().Split(':')[0];
                     break;
 
                 default:
@@ -1180,7 +1181,7 @@ namespace DriveMaster
             }
             else if ((string)cboSeries.SelectedItem != null && ((string)cboSeries.SelectedItem).Contains("CDLD"))
             {
-                this.labSeriesCDLD.Content = cboSeries.SelectedValue?.ToString();
+                this.labSeriesCDLD.Content = cboSeries.SelectedValue?.ToString().Split(':')[0];
             }
             else if ((string)cboSeries.SelectedItem != null && ((string)cboSeries.SelectedItem).Contains("CCR"))
             {
