@@ -51,6 +51,7 @@ namespace DriveMaster
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 1);
             dispatcherTimer.Start();
+            this.Closed += (s, e) => dispatcherTimer.Stop();
         }
 
         void dispatcherTimer_Tick(object sender, EventArgs e)
@@ -132,6 +133,7 @@ namespace DriveMaster
                     if (!Global.SetDBFile(_cdxTmp, ref msg))
                     {
                         MessageBox.Show(msg);
+                        bIsStartSearch = false;
                         return;
                     }
 
