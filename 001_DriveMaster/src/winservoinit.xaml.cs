@@ -95,6 +95,7 @@ namespace DriveMaster
                 if (isAllSet)
                 {
                     await AlltoDefault();
+                    mainWin.lsCDX.ForEach(c => c.Data.lstMonRefreshNeedTempUpdate.Remove(208));
                 }
                 else
                 {
@@ -114,7 +115,7 @@ namespace DriveMaster
 
                     Global.Main.win.wServo.sbiStatus.Content = string.Format(Properties.Resources.恢复参数出厂值_0_响应时间_1_ms, _cdx.LastRxStatus, _cdx.LogCOM.ResponseTime);
 
-                    if (code == CTRL_CODE.伺服参数当前值恢复默认值)
+                    if (ret && code == CTRL_CODE.伺服参数当前值恢复默认值)
                     {
                         TimeSpan ts = new TimeSpan(DateTime.Now.Ticks);
                         DateTime startdate = DateTime.Now;
@@ -159,7 +160,7 @@ namespace DriveMaster
 
                                                         if (sta)
                                                         {
-                                                            sta = await Global.Main.WaitSoftwareReset(_cdx.Axis + 1);
+                                                            sta = await Global.Main.WaitSoftwareReset(Global.Main.lsCDX[i].Axis + 1);
                                                         }
                                                     }
                                                 }
@@ -192,7 +193,7 @@ namespace DriveMaster
                         } while ((byteLo != 0x02 && ts.TotalSeconds < 20));
                     }
 
-                    if (code == CTRL_CODE.伺服参数所有信息初始化)
+                    if (ret && code == CTRL_CODE.伺服参数所有信息初始化)
                     {
                         TimeSpan ts = new TimeSpan(DateTime.Now.Ticks);
                         DateTime startdate = DateTime.Now;
@@ -242,7 +243,7 @@ namespace DriveMaster
 
                                                         if (sta)
                                                         {
-                                                            sta = await Global.Main.WaitSoftwareReset(_cdx.Axis + 1);
+                                                            sta = await Global.Main.WaitSoftwareReset(Global.Main.lsCDX[i].Axis + 1);
                                                         }
                                                     }
                                                 }
@@ -273,6 +274,11 @@ namespace DriveMaster
 
                             ts = DateTime.Now - startdate;
                         } while ((byteLo != 0x02 && ts.TotalSeconds < 20));
+                    }
+
+                    if (code == CTRL_CODE.伺服参数所有信息初始化)
+                    {
+                        _cdx.Data.lstMonRefreshNeedTempUpdate.Remove(208);
                     }
                 }
             }
@@ -342,6 +348,12 @@ namespace DriveMaster
 
                         ts = DateTime.Now - startdate;
                     } while ((byteLo != 0x02 && ts.TotalSeconds < 20));
+
+                    if (byteLo != 0x02 || strResult[byteHi] != Properties.Resources.成功0)
+                    {
+                        MessageBox.Show("[" + Properties.Resources.轴 + (i + 1) + "]" + Properties.Resources.恢复参数出厂值失败, Properties.Resources.伺服参数, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return false;
+                    }
                 }
 
                 if (code == CTRL_CODE.伺服参数所有信息初始化)
@@ -385,6 +397,12 @@ namespace DriveMaster
 
                         ts = DateTime.Now - startdate;
                     } while ((byteLo != 0x02 && ts.TotalSeconds < 20));
+
+                    if (byteLo != 0x02 || strResult[byteHi] != Properties.Resources.成功0)
+                    {
+                        MessageBox.Show("[" + Properties.Resources.轴 + (i + 1) + "]" + Properties.Resources.恢复参数出厂值失败, Properties.Resources.伺服参数, MessageBoxButton.OK, MessageBoxImage.Error);
+                        return false;
+                    }
                 }
             }
 
