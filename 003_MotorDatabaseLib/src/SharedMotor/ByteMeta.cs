@@ -35,7 +35,7 @@ namespace MotorDatabaseLib.SharedMotor
         {
             if (Child?.Count > 0)
             {
-                ByteMeta meta = new ByteMeta();
+                ByteMeta meta = (ByteMeta)Activator.CreateInstance(GetType());
                 foreach(PropertyDescriptor item in TypeDescriptor.GetProperties(this))
                 {
                     foreach(PropertyDescriptor innerItem in TypeDescriptor.GetProperties(meta))
