@@ -233,15 +233,19 @@ namespace MotorDatabaseLib.SharedMotor.Dialog
 
         public async Task<bool> SaveasOkCommandFunc()
         {
-            //判断数据库内是否还有当前文件，有则删除
-            if (File.Exists(DirPath + MotorName + ExtName))
-            {
-                File.Delete(DirPath + MotorName + ExtName);
-            }
+            string oldPath = DirPath + MotorName + ExtName;
 
             MotorName = Alias;
 
             await SaveCommandFunc(null);
+
+            //保存成功后，判断数据库内是否还有原文件，有则删除
+            string savedPath = (_win?.Tag as Tuple<string, string, string, string, string>)?.Item1;
+            if (_win?.DialogResult == true && File.Exists(oldPath)
+                && (savedPath == null || !string.Equals(Path.GetFullPath(savedPath), Path.GetFullPath(oldPath), StringComparison.OrdinalIgnoreCase)))
+            {
+                File.Delete(oldPath);
+            }
 
             IsOpenPopup = false;
             return await Task.FromResult(true);
