@@ -116,13 +116,13 @@ namespace MotorDatabaseLib
         {
             try
             {
-                // Reads all sections of the folder's security descriptor, adds two rules to it and
-                // writes the whole descriptor back.
+                // Reads the access section of the folder's security descriptor, adds two rules to it and
+                // writes it back.
                 System.IO.DirectoryInfo di = new System.IO.DirectoryInfo(dirPath);
 
                 //DirectorySecurityオブジェクトの取得
                 System.Security.AccessControl.DirectorySecurity ds =
-                    di.GetAccessControl(System.Security.AccessControl.AccessControlSections.All);
+                    di.GetAccessControl(System.Security.AccessControl.AccessControlSections.Access);
 
                 //継承アクセス権を取得する
                 System.Security.AccessControl.InheritanceFlags inherits =
