@@ -12,7 +12,7 @@ namespace DriveMaster.Tests
     /// The holding-brake, fault-trace and mechanical-analysis windows' requests, sent through the drive
     /// class as the windows send them, to the drive stand-in over a socat pseudo-terminal pair. The reply
     /// handler is the test's own (DorveDor's names WPF types); it takes the request and the reply apart
-    /// as DorveDor.2.cs does for these commands, and keeps the others raw.
+    /// as DorveDor.Replies.cs does for these commands, and keeps the others raw.
     /// </summary>
     [Collection("COM")]
     public sealed class WindowJobsCableTests : DriveCable

@@ -1,8 +1,0 @@
-using System.Windows;
-
-namespace DriveMaster
-{
-	public partial class WinTryRun : Window
-	{
-	}
-}
