@@ -21,7 +21,7 @@ namespace DriveMaster
     /// </summary>
     public partial class MainWindow : Window
     {
-        #region MN-2419 - 故障记录导出报 ArgumentOutOfRangeException
+        #region 故障记录导出
 
         /// <summary>
 		/// 导出故障记录

@@ -3212,7 +3212,6 @@ namespace DriveMaster.Src.DataTrace
 							/* 读取值 */
 							double dataItem = _cdx.Data.Trace.ChannelValue[j][i];
 
-							//for issue52
 							if (double.IsNaN(dataItem))
 							{
 								dataItem = 0;
@@ -3248,7 +3247,7 @@ namespace DriveMaster.Src.DataTrace
 							{
 								foreach (var subItem in item.BitChannel)
 								{
-									// issue034 nDataTrace改变
+									// nDataTrace改变
 									record = record + "," + (GetBit((ulong)dataItem, subItem.BitNo) * 3 + subItem.BitNo * 10);
 
 								}
