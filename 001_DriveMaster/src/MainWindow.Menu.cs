@@ -918,7 +918,7 @@ namespace DriveMaster
                         }
                     }
                     if (CDX.wTrace.WindowState == WindowState.Minimized) CDX.wTrace.WindowState = WindowState.Normal;
-                    if (!listTrac.Contains(CDX.wTrace)) CDX.wTrace.btnStart.Click += new RoutedEventHandler(Abcd_Click);
+                    if (!listTrac.Contains(CDX.wTrace)) CDX.wTrace.btnStart.Click += new RoutedEventHandler(StartCheckedTraces_Click);
                     AddToWindowInfo(CDX.wTrace, true, CDX.PortNumber, CDX.Axis);
                     Global.gUser.SetControlAuthority(CDX.wTrace, CDX, (int)gLogin.User.UserType);
                     CDX.wTrace.Focus();

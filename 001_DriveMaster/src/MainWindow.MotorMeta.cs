@@ -206,7 +206,7 @@ namespace DriveMaster
                 // 把选中的配置值写入驱动器
                 WriteServeParam = WriteMotorConfig,
                 // 从驱动器读取参数到列表项
-                ReadServeParam = ExecuteWriteRAM,
+                ReadServeParam = ExecuteReadRAM,
             };
             ConfigurationViewModel = svm;
 

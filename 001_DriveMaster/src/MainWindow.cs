@@ -639,7 +639,7 @@ namespace DriveMaster
 			}
 		}
 
-		private void Abcd_Click(object sender, RoutedEventArgs e)
+		private void StartCheckedTraces_Click(object sender, RoutedEventArgs e)
 		{
 			string strA = (sender as Button).Content.ToString();
 

@@ -144,8 +144,8 @@ namespace DriveMaster
                 for (int t = 0; t < cboarr[i].Items.Count; t++)
                 {
                     string tt = cboarr[i].Items[t].ToString().Trim();
-                    string gg = tt.Substring(2, 2);
-                    if ((byte)((SvrItem.Value >> i * 8) & 0xFF) == (Convert.ToByte(gg, 16)))
+                    string byteHex = tt.Substring(2, 2);
+                    if ((byte)((SvrItem.Value >> i * 8) & 0xFF) == (Convert.ToByte(byteHex, 16)))
                     {
                         cboarr[i].SelectedIndex = t;
                         break;
@@ -378,7 +378,7 @@ namespace DriveMaster
 
         private void UpdateToControls(int value)
         {
-            string xxx = string.Empty;
+            string byteHex = string.Empty;
 
             switch (SvrItem.Attribute.MaskType)
             {
@@ -400,9 +400,9 @@ namespace DriveMaster
                         t = 0;
                         for (; t < cboarr[i].Items.Count; t++)
                         {
-                            xxx = cboarr[i].Items[t].ToString().Trim();
-                            xxx = xxx.Substring(2, 2);
-                            byte data = Convert.ToByte(xxx, 16);
+                            byteHex = cboarr[i].Items[t].ToString().Trim();
+                            byteHex = byteHex.Substring(2, 2);
+                            byte data = Convert.ToByte(byteHex, 16);
                             if (bTemp == data)
                             {
                                 cboarr[i].SelectedIndex = t;

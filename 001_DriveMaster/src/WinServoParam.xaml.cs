@@ -99,16 +99,16 @@ namespace DriveMaster
             }
         }
 
-        private int kq = 0;
-        private int eq = 0;
+        private int selectedGroupIndex = 0;
+        private int selectedChildIndex = 0;
         public void Original_Value()
         {
-            if (eq == 0)
+            if (selectedChildIndex == 0)
             {
                 int a = 0;
                 foreach (TreeViewItem item in trvServoParm.Items)
                 {
-                    if (kq == a)
+                    if (selectedGroupIndex == a)
                     {
                         item.IsSelected = true;
                         break;
@@ -125,7 +125,7 @@ namespace DriveMaster
                     bool isC = false;
                     foreach (TreeViewItem citem in item.Items)
                     {
-                        if (kq == a && eq == i)
+                        if (selectedGroupIndex == a && selectedChildIndex == i)
                         {
                             citem.IsSelected = true;
                             isC = true;
@@ -605,18 +605,18 @@ namespace DriveMaster
             {
                 if (citem.IsSelected)
                 {
-                    kq = i;
-                    eq = 0;
+                    selectedGroupIndex = i;
+                    selectedChildIndex = 0;
                     break;
                 }
-                kq = i;
+                selectedGroupIndex = i;
                 int j = 0;
                 bool isParent = false;
                 foreach (TreeViewItem titem in citem.Items)
                 {
                     if (titem.IsSelected)
                     {
-                        eq = j;
+                        selectedChildIndex = j;
                         isParent = true;
                         break;
                     }

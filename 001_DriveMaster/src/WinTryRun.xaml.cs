@@ -136,7 +136,7 @@ namespace DriveMaster
             {
                 Interval = new TimeSpan(0, 0, 0, 0, 600),
             };
-            this.statusTimer.Tick += this.OnLoaded;
+            this.statusTimer.Tick += this.StatusTimer_Tick;
             this.statusTimer.Start();
 
             if (_cdx.dbName.Contains("CDS7F") || _cdx.dbName.Contains("CDS7S") || _cdx.dbName.Contains("CDRA") || _cdx.dbName.Contains("CDRD") || _cdx.dbName.Contains("CCR"))

@@ -380,7 +380,7 @@ namespace DriveMaster.Src.DataTrace
 			{
 				for (int Index = 0; Index < VM?.ConfigCollection?.Count; ++Index )
 				{
-					// 先擦掉上一个显示, 顺便也修复了 issues22
+					// 先擦掉上一个显示
 					VM.ConfigCollection[Index].IsSelected = SelectedIndex == Index ? true : false;
 				}
 			}
@@ -398,7 +398,7 @@ namespace DriveMaster.Src.DataTrace
 		}
 		private void CboChanQty_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			#region issues141 修改
+			#region 窗口加载前不处理
 			if (!this.IsLoaded)
 				return;
 			#endregion
@@ -778,7 +778,7 @@ namespace DriveMaster.Src.DataTrace
 		}
 		private void TxtTrigLevel_TextChanged(object sender, TextChangedEventArgs e)
 		{
-			#region issues141 修改
+			#region 窗口加载前不处理
 			if (!this.IsLoaded)
 				return;
 			#endregion
@@ -1576,7 +1576,7 @@ namespace DriveMaster.Src.DataTrace
 			}
 			labAllTime.Content = string.Format(Properties.Resources.总时间_0_0_1, stimeCalc, timeUnit);
 		}
-		public static void Refresh(DependencyObject obj)  //for issues72
+		public static void Refresh(DependencyObject obj)
 		{
 			obj.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle,
 #pragma warning disable
@@ -1993,7 +1993,7 @@ namespace DriveMaster.Src.DataTrace
 
 		private void SetTrigUnit()
 		{
-			if (VM.CurrentSelectedConfig.TrigChannel == -1)  //fix issues72
+			if (VM.CurrentSelectedConfig.TrigChannel == -1)
 				VM.CurrentSelectedConfig.TrigChannel = 0;
 
 			if (!VM.CurrentSelectedConfig.IsBitTrig)
@@ -2997,7 +2997,7 @@ namespace DriveMaster.Src.DataTrace
 		}
 		private async void CboChanLen_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			#region issues141 修改
+			#region 窗口加载前不处理
 			if (!this.IsLoaded)
 				return;
 			#endregion
@@ -3090,7 +3090,7 @@ namespace DriveMaster.Src.DataTrace
 							sUnit = trigCh.MonUnit;
 						}
 
-						#region issues119 修改
+						#region 文件头信息
 						txtData = "{\\cff0066描述:" + _cfg.Description + "}\r\n" +
 									"{\\cff6600备注:" + _cfg.Remark + "}\r\n" +
 									"{\\cff6600" + Res.Helper.采样周期 + _cfg.SampleTimeCalc + Res.Helper.通道点数 + _cfg.ChannelDataLen + Res.Helper.触发通道 + (_cfg.TrigChannel + 1) + Res.Helper.触发模式 + _cfg.TrigMode +
@@ -3168,7 +3168,7 @@ namespace DriveMaster.Src.DataTrace
 					}
 				}
 
-				#region issues120 修改
+				#region 行结束
 				chNo += "\r\n";
 				color += "\r\n";
 				isShow += "\r\n";
@@ -3352,7 +3352,7 @@ namespace DriveMaster.Src.DataTrace
 		}
 		private void txtTrigLevel_PreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
-			#region issues141 修改
+			#region 窗口加载前不处理
 			if (!this.IsLoaded)
 				return;
 			#endregion

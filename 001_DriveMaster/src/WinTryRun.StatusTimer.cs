@@ -19,7 +19,7 @@ namespace DriveMaster
         /// <summary>
         /// 加载TryRun内容
         /// </summary>
-        public async void OnLoaded(object sender, EventArgs e)
+        public async void StatusTimer_Tick(object sender, EventArgs e)
         {
             bool isCmdOk = false;
             if (SelectedTabItem?.Group == TRIAL_RUN_GROUP.误差补偿测量模式 || 

@@ -24,7 +24,7 @@ namespace DriveMaster
     /// </summary>
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
-        private async Task<bool> ExecuteWriteRAM(Meta m)
+        private async Task<bool> ExecuteReadRAM(Meta m)
         {
             if (m.ThisTypeName == "ByteMeta")
             {
