@@ -59,7 +59,7 @@ namespace DriveMaster
 						InofoDevice = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_HDR));
 						if (InofoDevice.dbch_devicetype == DBT_DEVTYP_PORT)
 						{
-							var portName = Marshal.PtrToStringUni((IntPtr)(lParam.ToInt64() + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed))));
+							var portName = Marshal.PtrToStringUni(lParam + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed)));
 							Dispatcher?.InvokeAsync(async () =>
 							{
                                 try
@@ -103,7 +103,7 @@ namespace DriveMaster
 						InofoDeviceRe = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(lParam, typeof(DEV_BROADCAST_HDR));
 						if (InofoDeviceRe.dbch_devicetype == DBT_DEVTYP_PORT)
 						{
-							var portName = Marshal.PtrToStringUni((IntPtr)(lParam.ToInt64() + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed))));
+							var portName = Marshal.PtrToStringUni(lParam + Marshal.SizeOf(typeof(DEV_BROADCAST_PORT_Fixed)));
 							Dispatcher?.InvokeAsync(async () =>
 							{
 								if (!PortNames.Contains(portName))
@@ -402,7 +402,7 @@ namespace DriveMaster
                 Console.WriteLine("标识符：" + pt.Id.ToString());
                 Console.WriteLine("基本优先级：" + pt.BasePriority.ToString());
                 Console.WriteLine("当前优先级：" + pt.CurrentPriority.ToString());
-                Console.WriteLine("内存地址：" + pt.StartAddress.ToInt64().ToString());
+                Console.WriteLine("内存地址：" + pt.StartAddress.ToString());
                 Console.WriteLine("启动时间：" + pt.StartTime.ToString());
                 Console.WriteLine("使用时间：" + pt.UserProcessorTime.ToString());
 

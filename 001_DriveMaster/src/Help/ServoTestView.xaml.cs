@@ -159,7 +159,7 @@ namespace DriveMaster.Src.Help
                 this.MessageLogger.AppendText(String.Format("间隔:{0}ms\n", ms));
                 Logger.Info(String.Format("间隔:{0}ms", ms));
 
-                dispatcherTimer.Interval = new TimeSpan(10000L * Math.Max(0, ms));//定时触发间隔，单位毫秒（1毫秒 = 10000个Tick）
+                dispatcherTimer.Interval = new TimeSpan(TimeSpan.TicksPerMillisecond * Math.Max(0, ms));//定时触发间隔，单位毫秒（1毫秒 = 10000个Tick）
                 dispatcherTimer.Start();
 
                 Cun = 0;

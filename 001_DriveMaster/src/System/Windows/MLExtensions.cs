@@ -28,7 +28,7 @@ namespace System.Windows
                 // Searches inside the resource's logical tree as well, so a named descendant of a
                 // resource is found, not only the resource itself.
                 var o = LogicalTreeHelper.FindLogicalNode(r, name);
-                if (o is UIElement) return (UIElement)o;
+                if (o is UIElement found) return found;
             }
 
             var childNumber = VisualTreeHelper.GetChildrenCount(parent);
