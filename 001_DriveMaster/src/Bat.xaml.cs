@@ -91,9 +91,9 @@ namespace DriveMaster
                         Console.WriteLine(String.Format("It is error: 轴{0}连接失败", i + 1));
                         Console.Error.WriteLine(String.Format("Random Error: 轴{0}连接失败", i + 1));
                         CloseDM();
-                        // A failed axis adds no entry to listData, so the CSV columns are numbered
-                        // by successful axes, not by drive axis.
-                        continue;
+                        // A failed axis ends the backup without writing the CSV, whose columns
+                        // are numbered by drive axis.
+                        return;
                     }
                     // Runs only when i is 0, and the database file chosen here stays in effect for
                     // every later axis.
@@ -150,13 +150,14 @@ namespace DriveMaster
                     if (!sta)
                     {
                         // A failed read leaves the previous axis's values in Data.Svr, so the axis
-                        // is marked failed and, like a failed connection, adds no column.
+                        // is marked failed and, like a failed connection, ends the backup.
                         axis1[i].DisplayName = string.Format("轴{0}失败", i + 1);
                         axis1[i].IsSelected = Visibility.Visible;
                         axis1[i].solidColorBrush = Brushes.Red;
                         Console.WriteLine(String.Format("It is error: 轴{0}读取失败", i + 1));
                         Console.Error.WriteLine(String.Format("Random Error: 轴{0}读取失败", i + 1));
-                        continue;
+                        CloseDM();
+                        return;
                     }
                     this.axis1[i].DisplayName = $"轴{i + 1}完成";
                     this.axis1[i].IsSelected = Visibility.Visible;

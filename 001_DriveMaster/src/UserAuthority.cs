@@ -1081,10 +1081,11 @@ UNION ALL
             {
                 TreeViewItem tvi = (TreeViewItem)Global.Main.trvDevs.Items[i];
                 if (tvi == null) continue;
+                if ((tvi.Tag as DorveDor)?.PortNumber.ToString() != portNumber) continue;
 
                 for (int j = 0; j < tvi.Items.Count; j++)
                 {
-                    if (j != axis) continue;
+                    if (((tvi.Items[j] as TreeViewItem)?.Tag as DorveDor)?.Axis != axis) continue;
 
                     TreeViewItem tvi2 = (TreeViewItem)tvi.Items[j];
                     if (tvi2 == null) continue;

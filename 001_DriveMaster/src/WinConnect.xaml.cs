@@ -314,6 +314,9 @@ namespace DriveMaster
                         // by its return value.
                         if (Main.lsCDX.Count > 0)
                         {
+                            // The probe leaves _cdx at the last axis it tried, disposed if that axis
+                            // did not answer, so the last drive it connected is taken.
+                            _cdx = Main.lsCDX.Last();
                             Main.CDX = _cdx;
                             UpdateMainWindow(_cdx);
 

@@ -215,8 +215,12 @@ namespace DriveMaster
                 ErrorCode err = this.dtgError.SelectedItem as ErrorCode;
                 if (err == null) return;
                 TextBox txt = sender as TextBox;
-                int GroupNo = 0;
-                Int32.TryParse (txt.Text, out GroupNo);
+                ushort GroupNo = 0;
+                if (!UInt16.TryParse(txt.Text, out GroupNo))
+                {
+                    txt.Foreground = Brushes.Red;
+                    return;
+                }
 
                 bool sta = false;
                 sta = await this._cdx.AlarmConfig(ALARM_CFG_RW.WRITE, err.Number, ALARM_CFG_RESETSTA.不可复位故障, (ushort)GroupNo, 0, false, "", CommunicationProtocol.CommandPriorityLevel.High);

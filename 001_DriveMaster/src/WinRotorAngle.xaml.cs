@@ -712,8 +712,12 @@ namespace DriveMaster
         /// <param name="e"></param>
         private async void Rotor_Closing(object sender, CancelEventArgs e)
         {
+            if (ForceClose) return;
+            // A Cancel set after the await comes too late: the close is cancelled first and done
+            // again once the detection has been stopped.
+            e.Cancel = true;
             bool b = await WantCloseThisWindow();
-            e.Cancel = b;
+            if (!b) CloseForced();
         }
 
         /// <summary>

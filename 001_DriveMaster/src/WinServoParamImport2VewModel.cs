@@ -423,7 +423,8 @@ namespace DriveMaster
         /// <param name="obj"></param>
         private void OpenLink(object obj)
         {
-            string path = SvrFileName.Substring(0, SvrFileName.LastIndexOf("\\"));
+            if (string.IsNullOrEmpty(SvrFileName)) return;
+            string path = System.IO.Path.GetDirectoryName(SvrFileName);
             Process.Start("explorer.exe", "\"" + path.Replace("\"", string.Empty) + "\"");
         }
         /// <summary>

@@ -721,6 +721,7 @@ namespace DriveMaster
             {
                 d = 0;
                 MessageBox.Show("WriteDebugInfo" + value + DriveMaster.Properties.Res.Helper.数据非法);
+                return;
             }
             DEBUG_TYPE etp = WinDataTracking.GetDebugTypeFromVar(VarSel.DataType);
             if (IsHex) etp = DEBUG_TYPE.UINT32;

@@ -90,6 +90,7 @@ namespace DriveMaster
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
+            if (dataGrid.SelectedIndex < 0) return;
             DataGridTemplateColumn TmpDGTC = dataGrid.Columns[4] as DataGridTemplateColumn;
             FrameworkElement FE = TmpDGTC.GetCellContent(dataGrid.Items[dataGrid.SelectedIndex]);
             Grid TmpGrid = TmpDGTC.CellTemplate.FindName("address", FE) as Grid;

@@ -191,6 +191,11 @@ namespace DriveMaster
 
                             ts = DateTime.Now - startdate;
                         } while ((byteLo != 0x02 && ts.TotalSeconds < 20));
+
+                        if (byteLo != 0x02 || strResult[byteHi] != Properties.Resources.成功0)
+                        {
+                            MessageBox.Show(Properties.Resources.恢复参数出厂值失败, Properties.Resources.伺服参数, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        }
                     }
 
                     if (ret && code == CTRL_CODE.伺服参数所有信息初始化)
@@ -274,6 +279,11 @@ namespace DriveMaster
 
                             ts = DateTime.Now - startdate;
                         } while ((byteLo != 0x02 && ts.TotalSeconds < 20));
+
+                        if (byteLo != 0x02 || strResult[byteHi] != Properties.Resources.成功0)
+                        {
+                            MessageBox.Show(Properties.Resources.恢复参数出厂值失败, Properties.Resources.伺服参数, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                        }
                     }
 
                     if (code == CTRL_CODE.伺服参数所有信息初始化)

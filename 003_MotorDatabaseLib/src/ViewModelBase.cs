@@ -69,14 +69,14 @@ namespace MotorDatabaseLib
                 //アクセスコントロールの編集
                 fs.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
                     "Everyone",
-                    System.Security.AccessControl.FileSystemRights.FullControl,
+                    System.Security.AccessControl.FileSystemRights.ReadAndExecute,
                     System.Security.AccessControl.AccessControlType.Allow));
 
                 // The Users rule goes into the same FileSecurity object, so the single
                 // SetAccessControl call below applies both rules together.
                 fs.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
                     "Users",
-                    System.Security.AccessControl.FileSystemRights.FullControl,
+                    System.Security.AccessControl.FileSystemRights.Modify,
                     System.Security.AccessControl.AccessControlType.Allow));
 
                 //ACLを設定する
@@ -132,7 +132,7 @@ namespace MotorDatabaseLib
                 //アクセスルールを作成する
                 System.Security.AccessControl.FileSystemAccessRule
                     everyoneFileSystemAccessRule =
-                    new System.Security.AccessControl.FileSystemAccessRule("Everyone", System.Security.AccessControl.FileSystemRights.FullControl,
+                    new System.Security.AccessControl.FileSystemAccessRule("Everyone", System.Security.AccessControl.FileSystemRights.ReadAndExecute,
                     inherits, System.Security.AccessControl.PropagationFlags.None,
                     System.Security.AccessControl.AccessControlType.Allow);
 
@@ -140,7 +140,7 @@ namespace MotorDatabaseLib
                 // they apply to this folder and are inherited by its subfolders and files.
                 System.Security.AccessControl.FileSystemAccessRule
                     usersFileSystemAccessRule =
-                    new System.Security.AccessControl.FileSystemAccessRule("Users", System.Security.AccessControl.FileSystemRights.FullControl,
+                    new System.Security.AccessControl.FileSystemAccessRule("Users", System.Security.AccessControl.FileSystemRights.Modify,
                     inherits, System.Security.AccessControl.PropagationFlags.None,
                     System.Security.AccessControl.AccessControlType.Allow);
 

@@ -345,7 +345,7 @@ namespace DorveDor
                 {
                     return false;
                 }
-                if (!OpenDatabase(_cdx))
+                if (!OpenDatabase(_cdx, dbFile))
                 {
                     return false;
                 }
@@ -506,7 +506,7 @@ namespace DorveDor
                             string str2 = reader["DispFmt"] != DBNull.Value ? (string)reader["DispFmt"] : "";
                             item.DisplayFormat = str2.Split('\n').ToList<string>();
 
-                            string strName = SwitchMON_GROUP4MultiLanguage(((Enums.MON_GROUP)Convert.ToInt32(reader["Group"])).ToString());
+                            string strName = reader["Group"] != DBNull.Value ? SwitchMON_GROUP4MultiLanguage(((Enums.MON_GROUP)Convert.ToInt32(reader["Group"])).ToString()) : Helper.全部;
                             if (_cdx != null && _cdx.dbName.Contains("CCR_C") && strName == Helper.EtherCAT通讯)
                             {
                                 strName = Helper.CANopen通讯;

@@ -5713,7 +5713,7 @@ namespace DorveDor
                 /// and Value holds the text read from the device. Only Value raises a change event,
                 /// and only on change.
                 /// </summary>
-                public class cIDInfo
+                public class cIDInfo : INotifyPropertyChanged
                 {
                     // Inherited from LINK-UP manual
 
@@ -7030,7 +7030,7 @@ namespace DorveDor
 
             /// <summary>
             /// Parses the text into Vdef for UINT16 and UINT32 types; '70000' as UINT32 sets 70000.
-            /// Other types store only the text.
+            /// Other types store only the text. On a parse failure the text reverts to Vdef, as sVmin does.
             /// </summary>
             public string sVdef
             {
@@ -7057,7 +7057,7 @@ namespace DorveDor
                     }
                     catch (System.Exception e)
                     {
-                        Vdef = Convert.ToUInt16(_sVdef);
+                        sVdef = _vdef.ToString();
                         System.Diagnostics.Debug.WriteLine("Parameter Identify DefValue: " + e.Message);
                     }
                     OnPropertyChanged("sVdef");
@@ -7161,7 +7161,7 @@ namespace DorveDor
                     }
                     catch (System.Exception e)
                     {
-                        Vmax = Convert.ToUInt16(_sVmax);
+                        sVmax = _vmax.ToString();
                         System.Diagnostics.Debug.WriteLine("Parameter Identify MaxValue: " + e.Message);
                     }
 

@@ -472,12 +472,12 @@ namespace DriveMaster.Src.FailureTrace
                 FaultTraceConfig.BitParameter bit = (sender as FrameworkElement).DataContext as FaultTraceConfig.BitParameter;
                 if (bit == null) return;
                 string sGroup = (sender as TextBox).Text.Replace("\r", "").Replace("\n", "").Trim();
-                if (sGroup.Length == 0)
+                if (!byte.TryParse(sGroup, out byte group))
                 {
                     System.Windows.MessageBox.Show(Properties.Resources.组号不能为空_请输入合法的组号);
                     return;
                 }
-                bit.BitGroup = byte.Parse(sGroup);
+                bit.BitGroup = group;
                 SendChangeParam(bit);
             }
         }
@@ -814,12 +814,12 @@ namespace DriveMaster.Src.FailureTrace
                 FaultTraceConfig.ChannelParameter ch = (sender as Control).DataContext as FaultTraceConfig.ChannelParameter;
                 if (ch == null) return;
                 string sGroup = (sender as TextBox).Text.Replace("\r", "").Replace("\n", "").Trim();
-                if (sGroup.Length == 0)
+                if (!byte.TryParse(sGroup, out byte group))
                 {
                     System.Windows.MessageBox.Show(Properties.Resources.组号不能为空_请输入合法的组号);
                     return;
                 }
-                ch.ChGroup = byte.Parse(sGroup);
+                ch.ChGroup = group;
                 SendChangeParam(ch);
             }
         }
@@ -984,7 +984,7 @@ namespace DriveMaster.Src.FailureTrace
 
                             for (var index = 0; index < 16; index++)
                             {
-                                if (!_cfg.Channels[index].IsPDO)
+                                if (!compare.Channels[index].IsPDO)
                                 {
                                     _cfg.Channels[index].MonNumber = compare.Channels[index].MonNumber;
                                     _cfg.Channels[index].MonUnit = compare.Channels[index].MonUnit;
@@ -1014,8 +1014,7 @@ namespace DriveMaster.Src.FailureTrace
                             bitCfgUI.Children.Clear();
                             foreach (FaultTraceConfig.BitParameter bt in _cfg.Bits)
                             {
-                                FaultTraceConfig.BitParameter bit = new FaultTraceConfig.BitParameter() { No = bt.No, BitName = bt.BitName };
-                                BitCfgUIChanged(bit);
+                                BitCfgUIChanged(bt);
                             }
                         }
                     }

@@ -1043,7 +1043,14 @@ namespace DriveMaster.Src.MechanicalAnalysis
             // is checked. The key itself is not tested.
             if (Activated && btnSpaceEmergencyStop.IsChecked == true)
             {
-                await StopAnalysis();
+                try
+                {
+                    await StopAnalysis();
+                }
+                catch (Exception ex)
+                {
+                    ShowExceptionPrompt(ex);
+                }
             }
         }
 
