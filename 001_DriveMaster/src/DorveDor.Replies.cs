@@ -587,7 +587,7 @@ namespace DriveMaster
                         rspParam.Add((ushort)0);
                         nRet1 = ConvertRespsonData(arg, ref rspParam, 0);
                         var nret = (ushort)rspParam[0];
-                        if (nret == 0)
+                        if (nRet1 && nret == 0)
                         {
                             nRet1 = true;
                         }
@@ -1491,7 +1491,7 @@ namespace DriveMaster
 
                         nRet1 = ConvertRespsonData(arg, ref rspParam, 0);
                         var ret = (ushort)rspParam[0];
-                        if (ret == 0)
+                        if (nRet1 && ret == 0)
                         {
                             for (int i = 0; i < analysis.Length; i++)
                             {

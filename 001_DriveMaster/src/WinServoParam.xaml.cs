@@ -697,7 +697,7 @@ namespace DriveMaster
 
             if (_cdx != null)
             {
-                OnLineServoSet(this, item, "ValueText", _cdx);
+                await OnLineServoSet(this, item, "ValueText", _cdx);
                 if (item.Address == 51)
                 {
                     string mon = global::DorveDor.Database.Database_GetMaxVerTableName(_cdx, "_Prop_Monitor");
@@ -708,7 +708,7 @@ namespace DriveMaster
                 }
             }
         }
-        private async void OnLineServoSet(WinServoParam winServoParam, ServoParameter item, string sortMemberPath, DorveDor cdx)
+        private async Task OnLineServoSet(WinServoParam winServoParam, ServoParameter item, string sortMemberPath, DorveDor cdx)
         {
             bool sta = false;
             WinServoSetting set = new WinServoSetting(null, this, item, sortMemberPath, cdx);
@@ -1079,25 +1079,25 @@ namespace DriveMaster
             }
             return null;
         }
-        private void MenuItemRightKey_Click(object sender, RoutedEventArgs e)
+        private async void MenuItemRightKey_Click(object sender, RoutedEventArgs e)
         {
             MenuItem mnuBtn = sender as MenuItem; if (mnuBtn == null) return;
             switch (mnuBtn.Name)
             {
                 case "mnuModifyCurValue":
-                    OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "ValueText", _cdx);
+                    await OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "ValueText", _cdx);
                     break;
                 case "mnuModifyDefaultValue":
                 case "mnuModifyDefaultValueRightKey":
-                    OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "DefaultValueText", _cdx);
+                    await OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "DefaultValueText", _cdx);
                     break;
                 case "mnuModifyMinValue":
                 case "mnuModifyMinValueRightKey":
-                    OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "MinimumValueText", _cdx);
+                    await OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "MinimumValueText", _cdx);
                     break;
                 case "mnuModifyMaxValue":
                 case "mnuModifyMaxValueRightKey":
-                    OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "MaximumValueText", _cdx);
+                    await OnLineServoSet(this, (ServoParameter)dtgSvr.SelectedItem, "MaximumValueText", _cdx);
                     break;
                 default:
                     break;

@@ -970,13 +970,25 @@ namespace DriveMaster.Src.FailureTrace
                     {
                         var JSON = new Newtonsoft.Json.JsonSerializer();
                         FaultTraceConfig compare = new FaultTraceConfig();
-                        compare = JSON.Deserialize<FaultTraceConfig>(reader);
-                        if (compare.Channels.Count > 16)
+                        try
+                        {
+                            compare = JSON.Deserialize<FaultTraceConfig>(reader);
+                        }
+                        catch (Newtonsoft.Json.JsonException)
+                        {
+                            compare = null;
+                        }
+                        if (compare?.Channels.Count > 16)
                         {
                             for (int i = 0; i < 16; i++)
                             {
                                 compare.Channels.RemoveAt(0);
                             }
+                        }
+                        if (compare == null || compare.Channels.Count < 16)
+                        {
+                            System.Windows.MessageBox.Show(Properties.Res.Helper.提示文件读取失败);
+                            return;
                         }
                         if (_cfg != null && _cfg.Channels.Count > 0)
                         {

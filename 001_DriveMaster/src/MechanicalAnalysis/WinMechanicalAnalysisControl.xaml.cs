@@ -738,7 +738,7 @@ namespace DriveMaster.Src.MechanicalAnalysis
                 ErrorCode = v[0];
 
             MechAnalysisFault fault = _cdx.Data.MAFault.Find(x => x.Num == Convert.ToUInt16(ErrorCode.EquipmentValue));
-            PromptMessage = string.Format(Helper.WizardStep8, fault.FaultName, fault.Suggest);
+            PromptMessage = string.Format(Helper.WizardStep8, fault?.FaultName, fault?.Suggest);
         }
 
         /// <summary>数据处理</summary>
